@@ -1,0 +1,175 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+public enum BGMType
+{
+    Title,
+    Forest,
+    Throne,
+    Sweet,
+    Sand,
+    Water,
+    Wind,
+    ABGM,
+    BBGM,
+    CBGM,
+    DBGM,
+    EBGM,
+    TC,
+    VS,
+    
+    Max
+}
+
+public enum SFXType
+{
+    Beat,
+    Spin,
+    BombExplosion,
+    RainbowBombExplosion,
+    SliceBeat,
+    Ballon,
+
+    WinBalloincluding2pop,
+    WinBalloIncluding3pop,
+
+    Peron,
+    EnchantedForestPeron,
+
+    CandyBeat,
+    CandyBomb,
+    CandyColorBomb,
+
+    RibbonMove,
+    RibbonSpin,
+
+    BGMWind,
+    BGMWindpop,
+
+    BGMShermanHello,
+
+    BGMStartChest,
+    BGMMagicWand,
+    BGMFalling,
+    BGMPodocarpus,
+    BGMStartChest2,
+    BGMSong,
+    BGMWaterfall,
+    BGMSnowball,
+    BGMSpark,
+    BGMBlockBreak,
+    BGMIceBreak,
+    BGMSuccess,
+    BGMFail,
+    BGM1st,
+    BGMCymbal,
+
+    VSWindow,
+    VSPinpon,
+    VSStar,
+    VSSpeedUp,
+    VSTransparency,
+    VSQuestion,
+    VSTime,
+
+    TCKetched,
+    TCPeg,
+
+    FileUpload,
+    Download,
+
+    CoinGet,
+    Gachashake,
+    GachaPull,
+    NewGet,
+    NormalGet,
+    RareGet,
+    SecretGet,
+    SuperRareGet,
+    WebView,
+
+    MakeItemObject,
+    BombObject,
+    SkipObject,
+    DirectionObject,
+
+    CountDown
+
+}
+
+/// <summary>
+/// Front end loaded as a prefab from Constants.AUDIO_PLAY_MANAGER_PATH. Its clip lists are filled
+/// in the prefab.
+/// </summary>
+public class AudioPlayManager : MonoBehaviour 
+{
+    private static AudioPlayManager _instance = null;
+
+    public List<AudioClip> BGMList;
+    public List<AudioClip> _sfxList;
+
+    public static AudioPlayManager GetSharedInstance()
+    {
+        if (_instance == null)
+        {
+            GameObject mainCanvas = Instantiate(Resources.Load(Constants.AUDIO_PLAY_MANAGER_PATH)) as GameObject;
+            mainCanvas.name = "AudioPlayManager";
+            _instance = mainCanvas.GetComponent<AudioPlayManager>();
+            DontDestroyOnLoad(mainCanvas);
+        }
+        return _instance;
+    }
+
+    /// <summary>
+    /// Registers the clips in order, so BGMList must follow BGMType: PlayBGM(BGMType.Forest) plays
+    /// BGMList[1]. All music is set to loop.
+    /// </summary>
+    void Awake()
+    {
+        for (int i = 0; i < this.BGMList.Count; i++)
+        {
+            AudioManager.GetSharedInstance().AddBgmAudioClip(this.BGMList[i], true);
+        }
+
+    }
+
+    public void BGMMute(bool mute = true)
+    {
+        AudioManager.GetSharedInstance().SetBgmMute(mute);
+
+    }
+
+	/// <summary>
+	/// Passing play as false stops all music instead of starting a track.
+	/// </summary>
+	public void PlayBGM(BGMType type, bool play = true)
+    {
+        if (play)
+        {
+            AudioManager.GetSharedInstance().PlayBGM(type);
+        }
+        else
+        {
+            AudioManager.GetSharedInstance().StopBGM();
+        }
+    }
+
+    public BGMType GetLastBGMType()
+    {
+        return AudioManager.GetSharedInstance().GetLastBGMType();
+    }
+
+    public void SFXMute(bool mute = true)
+    {
+        AudioManager.GetSharedInstance().SetSfxMute(mute);
+    }
+
+    /// <summary>
+    /// The SFXType value indexes _sfxList directly, so the list order must match the enum. A
+    /// shorter list throws ArgumentOutOfRangeException.
+    /// </summary>
+    public void PlaySFX(SFXType type)
+    {
+        AudioManager.GetSharedInstance().PlaySimpleSound(this._sfxList[(int)type], 1f, false);
+    }
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+
+
+/// <summary>
+/// Implicit values run from COLLECT at 0 to QUESTION_BOX at 3.
+/// </summary>
+public enum MISSION_TYPE
+{
+    COLLECT,
+    KOROCKE,
+    BUCHAIKU,
+    QUESTION_BOX
+}

@@ -1,0 +1,30 @@
+using UnityEngine;
+
+
+/// <summary>
+/// Values follow declaration order; the three FIRST_ITEM_READY_STAGE entries are consecutive, 15 to
+/// 17.
+/// </summary>
+public enum PopupType
+{
+	STAR_INFO,
+	MORE_STAR_1,
+	MORE_STAR_2,
+	MORE_STAR_3,
+	OPEN_SLOT,
+	HEART_NOT_ZERO,
+	CONFIRM_CHANGE,
+	FIND_FRIEND,
+	MORE_HEART,
+	CLOSE_STAGE,
+	ITEN_BUY_FAIL,
+	REVIEW_POPUP,
+	RESERVATION_USER_GIFT,
+	NOT_ENOUGH_AD,
+	APP_QUIT,
+	FIRST_ITEM_READY_STAGE_1,
+	FIRST_ITEM_READY_STAGE_2,
+	FIRST_ITEM_READY_STAGE_3, 
+	UNPREPARED_START_ITEM,
+	GOOGLE_PLAY_SERVICE_LOGIN_FAIL
+}

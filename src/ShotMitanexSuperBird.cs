@@ -1,0 +1,41 @@
+using UnityEngine;
+
+using Spine.Unity;
+
+public class ShotMitanexSuperBird : MonoBehaviour
+{
+	[SpineAnimation("", "", true)]
+	public string superBirdAnimation;
+
+	private SkeletonAnimation _animation;
+
+	private void Awake()
+	{
+		this.SetAnimation(base.GetComponent<SkeletonAnimation>());
+	}
+
+	/// <summary>
+	/// Sets the animation but does not re-activate the object, which the delayed call hides 1.233 s
+	/// later.
+	/// </summary>
+	public void Play()
+	{
+		this.GetAnimation().AnimationName = this.superBirdAnimation;
+		AudioPlayManager.GetSharedInstance().PlaySFX(SFXType.SKILL_BOMB_SET);
+		LeanTween.delayedCall(1.233f, delegate()
+		{
+			this.GetAnimation().AnimationName = string.Empty;
+			base.gameObject.SetActive(false);
+		});
+	}
+
+	private void SetAnimation(SkeletonAnimation animation)
+	{
+		this._animation = animation;
+	}
+
+	public SkeletonAnimation GetAnimation()
+	{
+		return this._animation;
+	}
+}
