@@ -395,3 +395,13 @@ public class AppLovinNativeADS : MonoBehaviour
     }
 
 }
+
+static class XElementExtension
+{
+    // The attribute's value, empty when the element lacks it.
+    public static string GetString(this XElement element, string attributeName)
+    {
+        XAttribute attribute = element.Attribute(attributeName);
+        return attribute != null ? attribute.Value : string.Empty;
+    }
+}

@@ -53,6 +53,22 @@ public enum BUBBLE_TYPE
     DARK_CLOUD,
     BULLET_LEFT,
     BULLET_RIGHT,
+    // Other names for the values above. YELLOW, the last base colour, stands in the purple place;
+    // BONUS is the bee run (+9), BOMB the chameleon run (+24).
+    ONE = BLUE,
+    PURPLE = YELLOW,
+    BONUS_BLUE = BEE_BLUE,
+    BONUS_PURPLE = BEE_YELLOW,
+    BOMB_BLUE = CAMELEON_BLUE,
+    BOMB_PURPLE = CAMELEON_YELLOW,
+    CAMELEON_PURPLE = CAMELEON_YELLOW,
+    // No run of these kinds here: each range below is empty (its first name above its last), so
+    // the branches that test it select nothing.
+    SAMESAME_1 = INGAME_ITEM_SAMESAME,
+    SAMESAME_5 = INGAME_ITEM_WARTER,
+    MISSILE_LEFT = BULLET_LEFT,
+    NORMAL_MISSILE_LEFT = BULLET_LEFT,
+    PUZZLE_28 = CAMELEON_YELLOW,
 }
 
 /// <summary>
@@ -66,4 +82,5 @@ public enum BULLET_DIRECTION
     TWO, //2시-1칸
     THREE, //3시-2칸
     FIVE, //5시-3칸
+    ONE = ELEVEN,
 }

@@ -74,6 +74,7 @@ public class DefineManager
             case DefineType.GUIDE_AD_RESET_DATE:
             case DefineType.CLEAR_STAGE:
             case DefineType.CLEAR_STAR:
+            case DefineType.CLEAR_SCORE:
             case DefineType.CHARACTER:
             case DefineType.USED_CHARACTER:
             case DefineType.UNLOCK_SLOT:
@@ -147,6 +148,7 @@ public class DefineManager
             case DefineType.GUIDE_AD_RESET_DATE:
             case DefineType.CLEAR_STAGE:
             case DefineType.CLEAR_STAR:
+            case DefineType.CLEAR_SCORE:
             case DefineType.CHARACTER:
             case DefineType.USED_CHARACTER:
             case DefineType.UNLOCK_SLOT:

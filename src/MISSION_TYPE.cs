@@ -9,5 +9,8 @@ public enum MISSION_TYPE
     COLLECT,
     KOROCKE,
     BUCHAIKU,
-    QUESTION_BOX
+    QUESTION_BOX,
+    // Other names of the first mission type.
+    NORMAL = COLLECT,
+    SCORE = COLLECT
 }

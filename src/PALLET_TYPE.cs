@@ -14,5 +14,10 @@ public enum PALLET_TYPE
 	RANDOM,
 	REMOVE,
 	BUCHAIKU,
-	KOROCKE
+	KOROCKE,
+	// Map tool pallets past KOROCKE, at their BUBBLE_TYPE values (the two are cast to each other).
+	CLOUD = (int)BUBBLE_TYPE.CLOUD,
+	QUESTIONBOX_PARENT = (int)BUBBLE_TYPE.QUESTION_BOX,
+	QUESTIONBOX_CHILD = (int)BUBBLE_TYPE.QUESTION_BOX_CHILD,
+	ADD_ICE = (int)BUBBLE_TYPE.ICE
 }

@@ -81,7 +81,7 @@ public class ServerManager : MonoBehaviour
     public void Authorize(string uniqueId, WebProtocolManager.ResponseDelegate callback)
 	{
         // uniqueId is not placed on the request here.
-        ToServer.Authorize authorize = new ToServer.Authorize();
+        WebProtocol.ToServer.Authorize authorize = new WebProtocol.ToServer.Authorize();
 
 		Send(authorize, callback);
 	}

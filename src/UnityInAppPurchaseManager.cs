@@ -226,7 +226,7 @@ public class UnityInAppPurchaseManager : IStoreListener
 
 			MemoryKPIManager.GetSharedInstance ().CoinCharge (product.definition.id, signature, (res) => 
 			{
-				CoinCharge recvData = res as CoinCharge;
+				WebProtocol.Memory.ToClient.CoinCharge recvData = res as WebProtocol.Memory.ToClient.CoinCharge;
 
 				if (recvData.code == 0) 
 				{
@@ -298,7 +298,7 @@ public class UnityInAppPurchaseManager : IStoreListener
 
 		MemoryKPIManager.GetSharedInstance ().CoinCharge (product.definition.id, signature, (res) => 
 		{
-			CoinCharge recvData = res as CoinCharge;
+			WebProtocol.Memory.ToClient.CoinCharge recvData = res as WebProtocol.Memory.ToClient.CoinCharge;
 
 			if (recvData.code == 0) 
 			{
@@ -352,7 +352,7 @@ public class UnityInAppPurchaseManager : IStoreListener
 		} 
 		else if (product.metadata.isoCurrencyCode == "USD") 
 		{
-			mobileInsightCurrency.SetHardCurrency ( MICurrencyType.Usd );
+			mobileInsightCurrency.SetHardCurrency ( MICurrencyType.USD );
 		}
 		else if (product.metadata.isoCurrencyCode == "SGD") 
 		{

@@ -239,12 +239,12 @@ namespace WebProtocol.Memory.ToClient
             }
 
             // Slots stay -1 unless the checked key is present. In that case the first three
-            // entries of the "slot" array are read, and it needs at least three.
-            if (response["detail"]["items"]["charactdrSlot"] != null)
+            // entries of the "characterSlotIndex" array are read, and it needs at least three.
+            if (response["detail"]["items"]["characterSlotIndex"] != null)
             {
-                slot_1 = response["detail"]["items"]["slot"].asArray()[0].asInt();
-                slot_2 = response["detail"]["items"]["slot"].asArray()[1].asInt();
-                slot_3 = response["detail"]["items"]["slot"].asArray()[2].asInt();
+                slot_1 = response["detail"]["items"]["characterSlotIndex"].asArray()[0].asInt();
+                slot_2 = response["detail"]["items"]["characterSlotIndex"].asArray()[1].asInt();
+                slot_3 = response["detail"]["items"]["characterSlotIndex"].asArray()[2].asInt();
             }
 
             if (response["detail"]["items"]["earlyHeart"] != null)
