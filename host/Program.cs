@@ -113,7 +113,10 @@ public static class Program
         Console.WriteLine(button.Click() ? "clicked " + PathOf(target) : "not clickable: " + PathOf(target));
     }
 
-    /// <summary>The active objects that show a text or hold a button, with their texts.</summary>
+    /// <summary>
+    /// What a player sees: the active buttons and texts, the bubbles and other spawned objects,
+    /// each with its screen point.
+    /// </summary>
     private static void Print()
     {
         foreach (GameObject root in Engine.Roots())
@@ -121,9 +124,13 @@ public static class Program
             {
                 if (!go.activeInHierarchy) continue;
                 Text text = go.GetComponents<Text>().FirstOrDefault();
+                Bubble bubble = go.GetComponents<Bubble>().FirstOrDefault();
                 bool button = go.GetComponents<Button>().Length > 0;
-                if (!button && (text == null || string.IsNullOrEmpty(text.text))) continue;
-                Console.WriteLine((button ? "[button] " : "         ") + PathOf(go) + (text != null ? " : " + text.text : ""));
+                string kind = button ? "[button] " : bubble != null ? "[bubble " + bubble.GetBubbleType() + "] " : go.name.EndsWith("(Clone)") ? "[object] " : null;
+                if (kind == null && (text == null || string.IsNullOrEmpty(text.text))) continue;
+                Vector3 p = Camera.main.WorldToScreenPoint(go.transform.position);
+                string at = bubble != null || kind == "[object] " ? string.Format(" at {0:F0} {1:F0}", p.x, p.y) : "";
+                Console.WriteLine((kind ?? "         ") + PathOf(go) + at + (text != null && text.text.Length > 0 ? " : " + text.text : ""));
             }
     }
 
@@ -201,7 +208,7 @@ public static class Scenes
         PlayManager play = Root<PlayManager>("PlayManager");
         Root<IngameUIController>("Canvas");
         Root<InputController>("InputController");
-        Root<BoardController>("BoardController");
+        Launcher(Root<BoardController>("BoardController"));
         Root<AimController>("AimController");
         Root<TutorialController>("TutorialController");
         Root<FallingNeko>("FallingNeko");
@@ -218,6 +225,15 @@ public static class Scenes
             neko.SetActive(false);
             neko.AddComponent<ResultNeko>();
         }
+    }
+
+    /// <summary>The launcher stands in the touch zone below the board (world y -3 to -5.3).</summary>
+    private static void Launcher(BoardController board)
+    {
+        board._shotPoint = board.transform.Find("ShotPoint");
+        board._shotPoint.position = new Vector3(0f, -4.2f, 0f);
+        board._subPoint = board.transform.Find("SubPoint");
+        board._subPoint.position = new Vector3(-1.3f, -4.6f, 0f);
     }
 
     private static void Maptool()

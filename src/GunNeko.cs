@@ -36,8 +36,8 @@ public class GunNeko : MonoBehaviour
         // assigned again.
         GetAnimation().AnimationName = null;
         GetAnimation().AnimationName = animationName;
-        // Music is muted for the sequence. The shot sound plays at 1.9 s and music is unmuted 1.2
-        // s later, 3.1 s after Play.
+        // Music is muted for the sequence. The shot sound plays at 1.9 s and music goes back to the
+        // player's BGM setting 1.2 s later, 3.1 s after Play.
         AudioPlayManager.GetSharedInstance().BGMMute(true);
         AudioPlayManager.GetSharedInstance().PlaySFX(SFXType.COWBOY);
         LeanTween.delayedCall(1.9f, () =>
@@ -45,7 +45,7 @@ public class GunNeko : MonoBehaviour
             AudioPlayManager.GetSharedInstance().PlaySFX(SFXType.COWBOY_SHOT);
             LeanTween.delayedCall(1.2f, () =>
             {
-                AudioPlayManager.GetSharedInstance().BGMMute(false);
+                AudioPlayManager.GetSharedInstance().BGMMute(!SystemData.Get.GetBGM());
             });
         });
     }

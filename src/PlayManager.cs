@@ -379,7 +379,7 @@ public class PlayManager : MonoBehaviour {
 		}
 
 		// The result is saved before any animation, so leaving mid-sequence still keeps the clear.
-		UserData.Get.ClearStageInfo( UserData.Get.GetCurrentStageIndex(), rate, 0 );
+		UserData.Get.ClearStageInfo( UserData.Get.GetCurrentStageIndex(), rate, GetScore() );
 
 		LeanTween.moveY( Camera.main.gameObject, -12f, 0.75f ).setOnComplete( () => {
 			float delay = 0;

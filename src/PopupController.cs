@@ -263,23 +263,23 @@ public class PopupController : MonoBehaviour
 			// HEART_DEFAULT is sold as the HEART_X5 product. Every other listed type passes
 			// through unchanged. An unlisted type starts no purchase, yet the overlay still turns
 			// on and the popup still closes.
-			UnityInAppPurchaseManager.GetSharedInstance ().InitiatingPurchase (BUY_TYPE.HEART_X5, _successCallback, _cancelCallback, _failedCallBack);
+			UnityInAppPurchaseManager.GetSharedInstance ().InitiatingPurchase (BUY_TYPE.HEART_X5, _successCallback, _failedCallBack, _cancelCallback);
 		} else if (type == BUY_TYPE.UNLIMIT_3) {
-			UnityInAppPurchaseManager.GetSharedInstance ().InitiatingPurchase (BUY_TYPE.UNLIMIT_3, _successCallback, _cancelCallback, _failedCallBack);
+			UnityInAppPurchaseManager.GetSharedInstance ().InitiatingPurchase (BUY_TYPE.UNLIMIT_3, _successCallback, _failedCallBack, _cancelCallback);
 		} else if (type == BUY_TYPE.UNLIMIT_24) {
-			UnityInAppPurchaseManager.GetSharedInstance ().InitiatingPurchase (BUY_TYPE.UNLIMIT_24, _successCallback, _cancelCallback, _failedCallBack);
+			UnityInAppPurchaseManager.GetSharedInstance ().InitiatingPurchase (BUY_TYPE.UNLIMIT_24, _successCallback, _failedCallBack, _cancelCallback);
 		} else if (type == BUY_TYPE.START_BUBBLE_X3) {
-			UnityInAppPurchaseManager.GetSharedInstance ().InitiatingPurchase (BUY_TYPE.START_BUBBLE_X3, _successCallback, _cancelCallback, _failedCallBack);
+			UnityInAppPurchaseManager.GetSharedInstance ().InitiatingPurchase (BUY_TYPE.START_BUBBLE_X3, _successCallback, _failedCallBack, _cancelCallback);
 		} else if (type == BUY_TYPE.START_BUBBLE_X45) {
-			UnityInAppPurchaseManager.GetSharedInstance ().InitiatingPurchase (BUY_TYPE.START_BUBBLE_X45, _successCallback, _cancelCallback, _failedCallBack);
+			UnityInAppPurchaseManager.GetSharedInstance ().InitiatingPurchase (BUY_TYPE.START_BUBBLE_X45, _successCallback, _failedCallBack, _cancelCallback);
 		} else if (type == BUY_TYPE.START_CHICK_X5) {
-			UnityInAppPurchaseManager.GetSharedInstance ().InitiatingPurchase (BUY_TYPE.START_CHICK_X5, _successCallback, _cancelCallback, _failedCallBack);
+			UnityInAppPurchaseManager.GetSharedInstance ().InitiatingPurchase (BUY_TYPE.START_CHICK_X5, _successCallback, _failedCallBack, _cancelCallback);
 		} else if (type == BUY_TYPE.START_CHICK_X75) {
-			UnityInAppPurchaseManager.GetSharedInstance ().InitiatingPurchase (BUY_TYPE.START_CHICK_X75, _successCallback, _cancelCallback, _failedCallBack);
+			UnityInAppPurchaseManager.GetSharedInstance ().InitiatingPurchase (BUY_TYPE.START_CHICK_X75, _successCallback, _failedCallBack, _cancelCallback);
 		} else if (type == BUY_TYPE.START_GUIDE_X3) {
-			UnityInAppPurchaseManager.GetSharedInstance ().InitiatingPurchase (BUY_TYPE.START_GUIDE_X3, _successCallback, _cancelCallback, _failedCallBack);
+			UnityInAppPurchaseManager.GetSharedInstance ().InitiatingPurchase (BUY_TYPE.START_GUIDE_X3, _successCallback, _failedCallBack, _cancelCallback);
 		} else if (type == BUY_TYPE.START_GUIDE_X45) {
-			UnityInAppPurchaseManager.GetSharedInstance ().InitiatingPurchase (BUY_TYPE.START_GUIDE_X45, _successCallback, _cancelCallback, _failedCallBack);
+			UnityInAppPurchaseManager.GetSharedInstance ().InitiatingPurchase (BUY_TYPE.START_GUIDE_X45, _successCallback, _failedCallBack, _cancelCallback);
 		}
 		// The progress overlay is turned on here, and this popup closes right away without turning
 		// it off again.

@@ -16,7 +16,7 @@ internal static class LaterFrame
         if (!_ticking)
         {
             _ticking = true;
-            Engine.AddSystem(Tick);
+            Engine.AddSystem(Tick, () => _pending.Clear());
         }
     }
 

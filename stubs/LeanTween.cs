@@ -211,7 +211,7 @@ public static class LeanTween
         if (!_registered)
         {
             _registered = true;
-            UnityEngine.Engine.AddSystem(Tick);
+            UnityEngine.Engine.AddSystem(Tick, _tweens.Clear);
         }
         LTDescr tween = new LTDescr(hasTarget, trans, time, begin);
         _tweens.Add(tween);

@@ -677,7 +677,14 @@ namespace UnityEngine
         public static int ActiveScene { get; private set; } = -1;
         public static bool QuitRequested { get; set; }
 
-        public static void AddSystem(Action tick) { _systems.Add(tick); }
+        private static readonly List<Action> _resets = new List<Action>();
+
+        /// <summary>Runs tick once a frame; Reset calls reset, which forgets the system's pending work.</summary>
+        public static void AddSystem(Action tick, Action reset)
+        {
+            _systems.Add(tick);
+            _resets.Add(reset);
+        }
 
         /// <summary>A scene-placed root object whose content isn't written anywhere: it hands out blanks.</summary>
         public static GameObject SceneObject(string name) { return new GameObject(name, true); }
@@ -780,6 +787,7 @@ namespace UnityEngine
             _invokes.Clear();
             _pendingDestroys.Clear();
             _timedDestroys.Clear();
+            foreach (Action reset in _resets) reset();
             _pendingScene = -1;
             ActiveScene = -1;
             QuitRequested = false;

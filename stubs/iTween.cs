@@ -135,7 +135,7 @@ public class iTween
         if (!_registered)
         {
             _registered = true;
-            UnityEngine.Engine.AddSystem(Tick);
+            UnityEngine.Engine.AddSystem(Tick, _tweens.Clear);
         }
         Tween tween = new Tween();
         tween.id = _nextId++;
