@@ -21,6 +21,14 @@ public abstract class Harness : IDisposable
         Environment.SetEnvironmentVariable(WWW.ServerSetting, null);
         PlayerPrefs.Reload();
         Engine.Reset();
+        Engine.SceneLoader = Scenes.Build;
+    }
+
+    /// <summary>Loads a scene as the player does, with the host's scene-placed scripts.</summary>
+    protected static void Load(SceneType scene)
+    {
+        Engine.LoadSceneNow((int)scene);
+        Run(0.1f);
     }
 
     public virtual void Dispose()
