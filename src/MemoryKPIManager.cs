@@ -48,7 +48,6 @@ public class MemoryKPIManager
     private static MemoryKPIManager _sharedInstance;
 
     private string _userId = string.Empty;
-    private string _apiKey;
     private bool _isAuthorized;
 
     public static MemoryKPIManager GetSharedInstance()
@@ -59,11 +58,6 @@ public class MemoryKPIManager
         }
 
         return _sharedInstance;
-    }
-
-    private MemoryKPIManager()
-    {
-        _apiKey = PlayerPrefs.GetString(_apiKeyPrefsKey, string.Empty);
     }
 
     public int GetGameID()
@@ -88,12 +82,11 @@ public class MemoryKPIManager
 
     public string GetApiKey()
     {
-        return _apiKey;
+        return PlayerPrefs.GetString(_apiKeyPrefsKey, string.Empty);
     }
 
     public void SetApiKey(string apiKey)
     {
-        _apiKey = apiKey;
         PlayerPrefs.SetString(_apiKeyPrefsKey, apiKey);
         PlayerPrefs.Save();
     }

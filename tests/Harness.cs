@@ -54,6 +54,18 @@ public abstract class Harness : IDisposable
         return condition();
     }
 
+    /// <summary>RunUntil at the pace of real time, for requests to the stand-in server.</summary>
+    protected static bool RunUntilReal(Func<bool> condition, float seconds = 10f)
+    {
+        for (float t = 0f; t < seconds; t += 1f / 60f)
+        {
+            if (condition()) return true;
+            System.Threading.Thread.Sleep(16);
+            Engine.Step(1f / 60f);
+        }
+        return condition();
+    }
+
     protected static GameObject Find(string path)
     {
         foreach (GameObject root in Engine.Roots())

@@ -1,0 +1,70 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+using ToClient = WebProtocol.Memory.ToClient;
+
+public class ServerTests : Harness
+{
+    public ServerTests() { MemoryKPIManager.GetSharedInstance().SetIsAuthorized(false); }
+
+    public override void Dispose()
+    {
+        GameServer.Stop();
+        base.Dispose();
+    }
+
+    private static void StartServer(string folder)
+    {
+        Environment.SetEnvironmentVariable(WWW.ServerSetting, GameServer.Start(folder));
+    }
+
+    private static bool LeaveTitleWithSecondButton()
+    {
+        Load(SceneType.SCENE_TITLE);
+        Run(1.5f);
+        Assert.True(Tap("Canvas/Panel/Button_Gameplay_Google"));
+        return RunUntilReal(() => Engine.ActiveScene == (int)SceneType.SCENE_GAME || Engine.ActiveScene == (int)SceneType.SCENE_MENU, 20f);
+    }
+
+    [Fact]
+    public void TheSecondStartButtonJoinsAndAClearedStageComesBackFromTheServer()
+    {
+        StartServer(Path.Combine(DataPath, "maps"));
+        Assert.True(LeaveTitleWithSecondButton());
+        Assert.True(MemoryKPIManager.GetSharedInstance().GetIsAuthorized());
+
+        UserData.Get.ClearStageInfo(1, 3, 4321);
+        ToClient.GetUserStage got = null;
+        Assert.True(RunUntilReal(() =>
+        {
+            if (got == null) MemoryKPIManager.GetSharedInstance().GetUserStage(1, 300, r => got = r as ToClient.GetUserStage);
+            return got != null && got.userStageList.Exists(s => s.stage == 1 && s.clear);
+        }, 10f));
+        MemoryKPIManager.UserStageData stage = got.userStageList.Find(s => s.stage == 1);
+        Assert.Equal(3, stage.stars);
+        Assert.Equal(4321, stage.score);
+    }
+
+    [Fact]
+    public void ALaterRunLogsInAndRestoresTheSavedProgress()
+    {
+        StartServer(Path.Combine(DataPath, "maps"));
+        Assert.True(LeaveTitleWithSecondButton());
+        UserData.Get.ClearStageInfo(1, 2, 900);
+        RunUntilReal(() => false, 1f);
+
+        UserData.Get.SetPlayerStage(new System.Collections.Generic.List<bool>(new bool[300]), new System.Collections.Generic.List<int>(new int[300]), new System.Collections.Generic.List<int>(new int[300]));
+        MemoryKPIManager.GetSharedInstance().SetIsAuthorized(false);
+        Assert.True(LeaveTitleWithSecondButton());
+        Assert.True(UserData.Get.GetPlayerData().ClearStageList[0]);
+        Assert.Equal(900, UserData.Get.GetPlayerData().ClearScoreList[0]);
+    }
+
+    [Fact]
+    public void OfflineTheSecondStartButtonFailsAndTheGameStaysPlayable()
+    {
+        Assert.True(LeaveTitleWithSecondButton());
+        Assert.False(MemoryKPIManager.GetSharedInstance().GetIsAuthorized());
+    }
+}
