@@ -88,29 +88,56 @@ public static class Program
                 Print();
                 break;
             case "scene":
-                Console.WriteLine("scene " + Engine.ActiveScene + " " + (SceneType)Engine.ActiveScene);
+                // "scene N" loads build index N, as a build that opens on that scene would.
+                if (words.Length > 1) Engine.LoadScene(int.Parse(words[1]));
+                else Console.WriteLine("scene " + Engine.ActiveScene + " " + (SceneType)Engine.ActiveScene);
+                break;
+            case "type":
+                Type(words[1], words.Length > 2 ? command.Substring(command.IndexOf(words[1]) + words[1].Length).Trim() : "");
                 break;
             case "quit":
                 Engine.QuitRequested = true;
                 break;
             default:
-                Console.WriteLine("commands: wait SECONDS | click PATH | touch down|move|up X Y | key escape | print | scene | quit");
+                Console.WriteLine("commands: wait SECONDS | click PATH | type PATH TEXT | touch down|move|up X Y | key escape | print | scene [N] | quit");
                 break;
         }
         return now;
     }
 
-    /// <summary>Taps the button of the active object at that path, or of the newest active object with that name.</summary>
+    /// <summary>Taps the button (or toggle) of the active object at that path, or of the newest active object with that name.</summary>
     private static void Click(string path)
+    {
+        GameObject target = Active<Button>(path) ?? Active<Toggle>(path);
+        if (target == null) { Console.WriteLine("no active button at " + path); return; }
+        Toggle toggle = target.GetComponents<Toggle>().FirstOrDefault();
+        if (toggle != null && target.GetComponents<Button>().Length == 0)
+        {
+            if (toggle.interactable) toggle.isOn = !toggle.isOn;
+            Console.WriteLine("toggled " + PathOf(target) + (toggle.isOn ? " on" : " off"));
+            return;
+        }
+        Button button = target.GetComponents<Button>()[0];
+        Console.WriteLine(button.Click() ? "clicked " + PathOf(target) : "not clickable: " + PathOf(target));
+    }
+
+    /// <summary>Types the text into the input field of the active object at that path.</summary>
+    private static void Type(string path, string text)
+    {
+        GameObject target = Active<InputField>(path);
+        if (target == null) { Console.WriteLine("no active input field at " + path); return; }
+        target.GetComponents<InputField>()[0].text = text;
+        Console.WriteLine("typed into " + PathOf(target) + ": " + text);
+    }
+
+    private static GameObject Active<T>(string path) where T : Component
     {
         GameObject target = null;
         foreach (GameObject root in Engine.Roots())
             foreach (GameObject go in Walk(root.transform))
-                if (go.activeInHierarchy && go.GetComponents<Button>().Length > 0 && (PathOf(go) == path || PathOf(go).EndsWith("/" + path) || go.name == path))
+                if (go.activeInHierarchy && go.GetComponents<T>().Length > 0 && (PathOf(go) == path || PathOf(go).EndsWith("/" + path) || go.name == path))
                     target = go;
-        if (target == null) { Console.WriteLine("no active button at " + path); return; }
-        Button button = target.GetComponents<Button>()[0];
-        Console.WriteLine(button.Click() ? "clicked " + PathOf(target) : "not clickable: " + PathOf(target));
+        return target;
     }
 
     /// <summary>
@@ -126,11 +153,17 @@ public static class Program
                 Text text = go.GetComponents<Text>().FirstOrDefault();
                 Bubble bubble = go.GetComponents<Bubble>().FirstOrDefault();
                 bool button = go.GetComponents<Button>().Length > 0;
-                string kind = button ? "[button] " : bubble != null ? "[bubble " + bubble.GetBubbleType() + "] " : go.name.EndsWith("(Clone)") ? "[object] " : null;
-                if (kind == null && (text == null || string.IsNullOrEmpty(text.text))) continue;
+                InputField field = go.GetComponents<InputField>().FirstOrDefault();
+                Toggle toggle = go.GetComponents<Toggle>().FirstOrDefault();
+                string kind = button ? "[button] " : field != null ? "[field] " : toggle != null ? (toggle.isOn ? "[toggle on] " : "[toggle off] ")
+                    : bubble != null ? "[bubble " + bubble.GetBubbleType() + "] " : go.name.EndsWith("(Clone)") ? "[object] " : null;
+                string shown = field != null ? field.text : text != null ? text.text : null;
+                if (kind == null && string.IsNullOrEmpty(shown)) continue;
                 Vector3 p = Camera.main.WorldToScreenPoint(go.transform.position);
+                // Off-screen bubbles and the map tool's faint cell grid aren't seen.
+                if (bubble != null && (p.x < 0 || p.x > Screen.width || p.y < 0 || p.y > Screen.height || PathOf(go).Contains("/_backBoard/"))) continue;
                 string at = bubble != null || kind == "[object] " ? string.Format(" at {0:F0} {1:F0}", p.x, p.y) : "";
-                Console.WriteLine((kind ?? "         ") + PathOf(go) + at + (text != null && text.text.Length > 0 ? " : " + text.text : ""));
+                Console.WriteLine((kind ?? "         ") + PathOf(go) + at + (!string.IsNullOrEmpty(shown) ? " : " + shown : ""));
             }
     }
 
