@@ -269,12 +269,63 @@ public static class Scenes
         board._subPoint.position = new Vector3(-1.3f, -4.6f, 0f);
     }
 
+    /// <summary>
+    /// The map tool's bands (MaptoolManager.BoardProcess, world x): pallet below -7.2, shot seeds
+    /// -6.3 to -4.8, board within 3.8 of 0 (y -3 to 6.7), korocke row above. The camera shows them all.
+    /// </summary>
     private static void Maptool()
     {
-        Root<MaptoolManager>("MaptoolManager");
+        Camera camera = Blank("Main Camera").AddComponent<Camera>();
+        camera.transform.position = new Vector3(-2.9f, 2f, -10f);
+        camera.orthographicSize = 12f;
+
+        MaptoolManager tool = Root<MaptoolManager>("MaptoolManager");
         Root<BoardController>("BoardController");
-        Root<MaptoolUIController>("Canvas");
-        Root<PalletController>("PalletController");
         Root<InputController>("InputController");
+
+        // One pallet item per PALLET_TYPE, 0.8 apart downwards from (-9, 6); "active" marks the pick.
+        // Every other child is an item, so the prefab is an asset, not a child.
+        PalletController pallet = Root<PalletController>("PalletController");
+        pallet._bubblePrefab = Resources.Load<GameObject>("Bubble");
+        pallet._active = pallet.transform.Find("active").gameObject;
+        pallet._active.SetActive(false);
+        PALLET_TYPE[] types = (PALLET_TYPE[])Enum.GetValues(typeof(PALLET_TYPE));
+        for (int i = 0; i < types.Length; ++i)
+        {
+            Transform item = pallet.transform.Find(types[i].ToString());
+            item.localPosition = new Vector3(-9f, 6f - 0.8f * i, 0f);
+            item.gameObject.AddComponent<Bubble>()._bubbleType = (BUBBLE_TYPE)types[i];
+        }
+
+        // The seed template is shot slot 0 of its column; the tool copies it below.
+        tool._bubbleSeed = Blank("BubbleSeed").transform.Find("Seed").gameObject;
+        tool._bubbleSeed.transform.localPosition = new Vector3(-5.55f, 6f, 0f);
+        tool._bubbleSeed.AddComponent<Bubble>()._bubbleType = BUBBLE_TYPE.RANDOM;
+
+        // A korocke anchor above each of the ten roof columns, named by its index.
+        Transform korockes = Blank("Korocke").transform;
+        tool._korockes = new Transform[10];
+        for (int i = 0; i < tool._korockes.Length; ++i)
+        {
+            tool._korockes[i] = korockes.Find(i.ToString());
+            tool._korockes[i].position = new Vector3(-3.33f + 0.74f * i, 7.12f, 0f);
+        }
+
+        // The fields as many as the map holds: 8 mission counts, 5 ratios of each kind, a toggle per mission.
+        MaptoolUIController ui = Root<MaptoolUIController>("Canvas");
+        ui._missionCount = Fields<InputField>(ui.transform.Find("_missionCount"), 8);
+        ui._randomRatio = Fields<InputField>(ui.transform.Find("_randomRatio"), 5);
+        ui._mapRandomRatio = Fields<InputField>(ui.transform.Find("_mapRandomRatio"), 5);
+        ui._missionToggles = Fields<Toggle>(ui.transform.Find("_missionToggles"), 4);
+        for (int i = 1; i < ui._missionToggles.Length; ++i) ui._missionToggles[i].isOn = false;
+        ui._saveMissionButton = ui.transform.Find("_saveMissionButton").gameObject.AddComponent<Button>();
+        ui._saveMissionButton.gameObject.SetActive(false);
+    }
+
+    private static T[] Fields<T>(Transform parent, int count) where T : Component
+    {
+        T[] fields = new T[count];
+        for (int i = 0; i < count; ++i) fields[i] = parent.Find(i.ToString()).gameObject.AddComponent<T>();
+        return fields;
     }
 }
