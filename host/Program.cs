@@ -239,7 +239,11 @@ public static class Scenes
     private static void Game()
     {
         PlayManager play = Root<PlayManager>("PlayManager");
-        Root<IngameUIController>("Canvas");
+        IngameUIController ui = Root<IngameUIController>("Canvas");
+        // The map tool and cheat buttons start hidden; the code shows the first two on non-mobile builds only.
+        ui._maptoolBackButton = Hidden(ui.transform.Find("_maptoolBackButton"));
+        ui._cheatSubBubbleButton = Hidden(ui.transform.Find("_cheatSubBubbleButton"));
+        ui._clearCheatButton = Hidden(ui.transform.Find("_clearCheatButton"));
         Root<InputController>("InputController");
         Launcher(Root<BoardController>("BoardController"));
         Root<AimController>("AimController");
@@ -258,6 +262,12 @@ public static class Scenes
             neko.SetActive(false);
             neko.AddComponent<ResultNeko>();
         }
+    }
+
+    private static Button Hidden(Transform t)
+    {
+        t.gameObject.SetActive(false);
+        return t.gameObject.AddComponent<Button>();
     }
 
     /// <summary>The launcher stands in the touch zone below the board (world y -3 to -5.3).</summary>
