@@ -93,7 +93,7 @@ public static class Program
                 else Console.WriteLine("scene " + Engine.ActiveScene + " " + (SceneType)Engine.ActiveScene);
                 break;
             case "type":
-                Type(words[1], words.Length > 2 ? command.Substring(command.IndexOf(words[1]) + words[1].Length).Trim() : "");
+                Type(words[1], words.Length > 2 ? command.Substring(command.IndexOf(words[1], 4) + words[1].Length).Trim() : "");
                 break;
             case "quit":
                 Engine.QuitRequested = true;
