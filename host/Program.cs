@@ -88,29 +88,56 @@ public static class Program
                 Print();
                 break;
             case "scene":
-                Console.WriteLine("scene " + Engine.ActiveScene + " " + (SceneType)Engine.ActiveScene);
+                // "scene N" loads build index N, as a build that opens on that scene would.
+                if (words.Length > 1) Engine.LoadScene(int.Parse(words[1]));
+                else Console.WriteLine("scene " + Engine.ActiveScene + " " + (SceneType)Engine.ActiveScene);
+                break;
+            case "type":
+                Type(words[1], words.Length > 2 ? command.Substring(command.IndexOf(words[1], 4) + words[1].Length).Trim() : "");
                 break;
             case "quit":
                 Engine.QuitRequested = true;
                 break;
             default:
-                Console.WriteLine("commands: wait SECONDS | click PATH | touch down|move|up X Y | key escape | print | scene | quit");
+                Console.WriteLine("commands: wait SECONDS | click PATH | type PATH TEXT | touch down|move|up X Y | key escape | print | scene [N] | quit");
                 break;
         }
         return now;
     }
 
-    /// <summary>Taps the button of the active object at that path, or of the newest active object with that name.</summary>
+    /// <summary>Taps the button (or toggle) of the active object at that path, or of the newest active object with that name.</summary>
     private static void Click(string path)
+    {
+        GameObject target = Active<Button>(path) ?? Active<Toggle>(path);
+        if (target == null) { Console.WriteLine("no active button at " + path); return; }
+        Toggle toggle = target.GetComponents<Toggle>().FirstOrDefault();
+        if (toggle != null && target.GetComponents<Button>().Length == 0)
+        {
+            if (toggle.interactable) toggle.isOn = !toggle.isOn;
+            Console.WriteLine("toggled " + PathOf(target) + (toggle.isOn ? " on" : " off"));
+            return;
+        }
+        Button button = target.GetComponents<Button>()[0];
+        Console.WriteLine(button.Click() ? "clicked " + PathOf(target) : "not clickable: " + PathOf(target));
+    }
+
+    /// <summary>Types the text into the input field of the active object at that path.</summary>
+    private static void Type(string path, string text)
+    {
+        GameObject target = Active<InputField>(path);
+        if (target == null) { Console.WriteLine("no active input field at " + path); return; }
+        target.GetComponents<InputField>()[0].text = text;
+        Console.WriteLine("typed into " + PathOf(target) + ": " + text);
+    }
+
+    private static GameObject Active<T>(string path) where T : Component
     {
         GameObject target = null;
         foreach (GameObject root in Engine.Roots())
             foreach (GameObject go in Walk(root.transform))
-                if (go.activeInHierarchy && go.GetComponents<Button>().Length > 0 && (PathOf(go) == path || PathOf(go).EndsWith("/" + path) || go.name == path))
+                if (go.activeInHierarchy && go.GetComponents<T>().Length > 0 && (PathOf(go) == path || PathOf(go).EndsWith("/" + path) || go.name == path))
                     target = go;
-        if (target == null) { Console.WriteLine("no active button at " + path); return; }
-        Button button = target.GetComponents<Button>()[0];
-        Console.WriteLine(button.Click() ? "clicked " + PathOf(target) : "not clickable: " + PathOf(target));
+        return target;
     }
 
     /// <summary>
@@ -126,11 +153,17 @@ public static class Program
                 Text text = go.GetComponents<Text>().FirstOrDefault();
                 Bubble bubble = go.GetComponents<Bubble>().FirstOrDefault();
                 bool button = go.GetComponents<Button>().Length > 0;
-                string kind = button ? "[button] " : bubble != null ? "[bubble " + bubble.GetBubbleType() + "] " : go.name.EndsWith("(Clone)") ? "[object] " : null;
-                if (kind == null && (text == null || string.IsNullOrEmpty(text.text))) continue;
+                InputField field = go.GetComponents<InputField>().FirstOrDefault();
+                Toggle toggle = go.GetComponents<Toggle>().FirstOrDefault();
+                string kind = button ? "[button] " : field != null ? "[field] " : toggle != null ? (toggle.isOn ? "[toggle on] " : "[toggle off] ")
+                    : bubble != null ? "[bubble " + bubble.GetBubbleType() + "] " : go.name.EndsWith("(Clone)") ? "[object] " : null;
+                string shown = field != null ? field.text : text != null ? text.text : null;
+                if (kind == null && string.IsNullOrEmpty(shown)) continue;
                 Vector3 p = Camera.main.WorldToScreenPoint(go.transform.position);
+                // Off-screen bubbles and the map tool's faint cell grid aren't seen.
+                if (bubble != null && (p.x < 0 || p.x > Screen.width || p.y < 0 || p.y > Screen.height || PathOf(go).Contains("/_backBoard/"))) continue;
                 string at = bubble != null || kind == "[object] " ? string.Format(" at {0:F0} {1:F0}", p.x, p.y) : "";
-                Console.WriteLine((kind ?? "         ") + PathOf(go) + at + (text != null && text.text.Length > 0 ? " : " + text.text : ""));
+                Console.WriteLine((kind ?? "         ") + PathOf(go) + at + (!string.IsNullOrEmpty(shown) ? " : " + shown : ""));
             }
     }
 
@@ -206,7 +239,11 @@ public static class Scenes
     private static void Game()
     {
         PlayManager play = Root<PlayManager>("PlayManager");
-        Root<IngameUIController>("Canvas");
+        IngameUIController ui = Root<IngameUIController>("Canvas");
+        // The map tool and cheat buttons start hidden; the code shows the first two on non-mobile builds only.
+        ui._maptoolBackButton = Hidden(ui.transform.Find("_maptoolBackButton"));
+        ui._cheatSubBubbleButton = Hidden(ui.transform.Find("_cheatSubBubbleButton"));
+        ui._clearCheatButton = Hidden(ui.transform.Find("_clearCheatButton"));
         Root<InputController>("InputController");
         Launcher(Root<BoardController>("BoardController"));
         Root<AimController>("AimController");
@@ -227,6 +264,12 @@ public static class Scenes
         }
     }
 
+    private static Button Hidden(Transform t)
+    {
+        t.gameObject.SetActive(false);
+        return t.gameObject.AddComponent<Button>();
+    }
+
     /// <summary>The launcher stands in the touch zone below the board (world y -3 to -5.3).</summary>
     private static void Launcher(BoardController board)
     {
@@ -236,12 +279,63 @@ public static class Scenes
         board._subPoint.position = new Vector3(-1.3f, -4.6f, 0f);
     }
 
+    /// <summary>
+    /// The map tool's bands (MaptoolManager.BoardProcess, world x): pallet below -7.2, shot seeds
+    /// -6.3 to -4.8, board within 3.8 of 0 (y -3 to 6.7), korocke row above. The camera shows them all.
+    /// </summary>
     private static void Maptool()
     {
-        Root<MaptoolManager>("MaptoolManager");
+        Camera camera = Blank("Main Camera").AddComponent<Camera>();
+        camera.transform.position = new Vector3(-2.9f, 2f, -10f);
+        camera.orthographicSize = 12f;
+
+        MaptoolManager tool = Root<MaptoolManager>("MaptoolManager");
         Root<BoardController>("BoardController");
-        Root<MaptoolUIController>("Canvas");
-        Root<PalletController>("PalletController");
         Root<InputController>("InputController");
+
+        // One pallet item per PALLET_TYPE, 0.8 apart downwards from (-9, 6); "active" marks the pick.
+        // Every other child is an item, so the prefab is an asset, not a child.
+        PalletController pallet = Root<PalletController>("PalletController");
+        pallet._bubblePrefab = Resources.Load<GameObject>("Bubble");
+        pallet._active = pallet.transform.Find("active").gameObject;
+        pallet._active.SetActive(false);
+        PALLET_TYPE[] types = (PALLET_TYPE[])Enum.GetValues(typeof(PALLET_TYPE));
+        for (int i = 0; i < types.Length; ++i)
+        {
+            Transform item = pallet.transform.Find(types[i].ToString());
+            item.localPosition = new Vector3(-9f, 6f - 0.8f * i, 0f);
+            item.gameObject.AddComponent<Bubble>()._bubbleType = (BUBBLE_TYPE)types[i];
+        }
+
+        // The seed template is shot slot 0 of its column; the tool copies it below.
+        tool._bubbleSeed = Blank("BubbleSeed").transform.Find("Seed").gameObject;
+        tool._bubbleSeed.transform.localPosition = new Vector3(-5.55f, 6f, 0f);
+        tool._bubbleSeed.AddComponent<Bubble>()._bubbleType = BUBBLE_TYPE.RANDOM;
+
+        // A korocke anchor above each of the ten roof columns, named by its index.
+        Transform korockes = Blank("Korocke").transform;
+        tool._korockes = new Transform[10];
+        for (int i = 0; i < tool._korockes.Length; ++i)
+        {
+            tool._korockes[i] = korockes.Find(i.ToString());
+            tool._korockes[i].position = new Vector3(-3.33f + 0.74f * i, 7.12f, 0f);
+        }
+
+        // The fields as many as the map holds: 8 mission counts, 5 ratios of each kind, a toggle per mission.
+        MaptoolUIController ui = Root<MaptoolUIController>("Canvas");
+        ui._missionCount = Fields<InputField>(ui.transform.Find("_missionCount"), 8);
+        ui._randomRatio = Fields<InputField>(ui.transform.Find("_randomRatio"), 5);
+        ui._mapRandomRatio = Fields<InputField>(ui.transform.Find("_mapRandomRatio"), 5);
+        ui._missionToggles = Fields<Toggle>(ui.transform.Find("_missionToggles"), 4);
+        for (int i = 1; i < ui._missionToggles.Length; ++i) ui._missionToggles[i].isOn = false;
+        ui._saveMissionButton = ui.transform.Find("_saveMissionButton").gameObject.AddComponent<Button>();
+        ui._saveMissionButton.gameObject.SetActive(false);
+    }
+
+    private static T[] Fields<T>(Transform parent, int count) where T : Component
+    {
+        T[] fields = new T[count];
+        for (int i = 0; i < count; ++i) fields[i] = parent.Find(i.ToString()).gameObject.AddComponent<T>();
+        return fields;
     }
 }
