@@ -2,6 +2,7 @@
 // imports): the UI components keep the values the game sets and reads back; nothing is drawn.
 using System;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
@@ -132,6 +133,22 @@ namespace UnityEngine.UI
                 _text = v;
                 onValueChanged.Invoke(v);
             }
+        }
+    }
+
+    /// <summary>Its content follows the pointer's drag along the allowed axes (the canvas is the screen's size).</summary>
+    public class ScrollRect : Behaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
+    {
+        public RectTransform content { get; set; }
+        public bool horizontal { get; set; } = true;
+        public bool vertical { get; set; } = true;
+
+        public virtual void OnBeginDrag(PointerEventData eventData) { }
+        public virtual void OnEndDrag(PointerEventData eventData) { }
+
+        public virtual void OnDrag(PointerEventData eventData)
+        {
+            content.anchoredPosition += new Vector2(horizontal ? eventData.delta.x : 0f, vertical ? eventData.delta.y : 0f);
         }
     }
 }
