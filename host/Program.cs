@@ -10,6 +10,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public static class Program
@@ -150,6 +151,8 @@ public static class Program
             foreach (GameObject go in Walk(root.transform))
             {
                 if (!go.activeInHierarchy) continue;
+                foreach (ScrollRect scroll in go.GetComponents<ScrollRect>())
+                    Console.WriteLine(string.Format("[scroll] {0} : content at {1:F0} {2:F0}", PathOf(go), scroll.content.anchoredPosition.x, scroll.content.anchoredPosition.y));
                 Text text = go.GetComponents<Text>().FirstOrDefault();
                 Bubble bubble = go.GetComponents<Bubble>().FirstOrDefault();
                 bool button = go.GetComponents<Button>().Length > 0;
@@ -229,11 +232,33 @@ public static class Scenes
     {
         MenuSceneController menu = Root<MenuSceneController>("Canvas");
         Transform panel = menu.transform.Find("Panel");
+        // The ad banner, the star info and the TV event popup start hidden; the menu shows them when due.
+        panel.Find("POPUP_BANNER").gameObject.SetActive(false);
+        panel.Find("Panel_Top/STAR/INFO").gameObject.SetActive(false);
+        panel.Find("TV_EVENT_POPUP").gameObject.SetActive(false);
         panel.Find("TV_EVENT_POPUP").gameObject.AddComponent<ImagePopupManager>();
         GameObject tutorial = panel.Find("Tutorial_Lobby").gameObject;
         tutorial.SetActive(false);
         tutorial.AddComponent<LobbyTutorialController>();
-        panel.Find("ReservationGift").gameObject.AddComponent<ReservationGiftController>();
+        // The gift panel that the menu shows or hides by the reservation date.
+        panel.Find("Reservation_Gift").gameObject.AddComponent<ReservationGiftController>();
+        StageScroll(menu, panel.Find("Scroll View"));
+        Root<EventSystem>("EventSystem");
+    }
+
+    /// <summary>The map pages scroll sideways; the drag's start and end reach the menu through an event trigger.</summary>
+    private static void StageScroll(MenuSceneController menu, Transform view)
+    {
+        ScrollRect scroll = view.gameObject.AddComponent<ScrollRect>();
+        scroll.content = (RectTransform)view.Find("Viewport/Content");
+        scroll.vertical = false;
+        EventTrigger trigger = view.gameObject.AddComponent<EventTrigger>();
+        EventTrigger.Entry begin = new EventTrigger.Entry { eventID = EventTriggerType.BeginDrag };
+        begin.callback.AddListener(data => menu.StartDrag());
+        EventTrigger.Entry end = new EventTrigger.Entry { eventID = EventTriggerType.EndDrag };
+        end.callback.AddListener(data => menu.EndDrag());
+        trigger.triggers.Add(begin);
+        trigger.triggers.Add(end);
     }
 
     private static void Game()
