@@ -14,7 +14,7 @@ public class PopupController : MonoBehaviour
 {
 	/// <summary>
 	/// Holds only the most recently created popup. Each factory overwrites it and DelayDestroy
-	/// clears it.
+	/// clears it while it still holds that popup.
 	/// </summary>
 	private static PopupController _instance = null;
 
@@ -1037,7 +1037,7 @@ public class PopupController : MonoBehaviour
 		// A realtime wait lets the popup be destroyed even while Time.timeScale is 0. It gives
 		// Popup_Disappear 0.25 s before the object goes.
 		yield return new WaitForSecondsRealtime (0.25f);
-		_instance = null;
+		if (_instance == this) _instance = null;
 		// Destroying the object also stops any sound coroutine still pending on it.
 		Destroy (gameObject);
 	}
