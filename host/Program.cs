@@ -119,7 +119,9 @@ public static class Program
             return;
         }
         Button button = target.GetComponents<Button>()[0];
-        Console.WriteLine(button.Click() ? "clicked " + PathOf(target) : "not clickable: " + PathOf(target));
+        // As in Unity, an exception thrown by a click's listener is logged and the game goes on.
+        try { Console.WriteLine(button.Click() ? "clicked " + PathOf(target) : "not clickable: " + PathOf(target)); }
+        catch (Exception ex) { UnityEngine.Debug.LogException(ex); }
     }
 
     /// <summary>Types the text into the input field of the active object at that path.</summary>
