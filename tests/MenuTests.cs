@@ -1,0 +1,238 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class MenuTests : Harness
+{
+    /// <summary>The save of a player who cleared the first stages with these stars, as UserData stores it.</summary>
+    private static void Cleared(params int[] stars)
+    {
+        DefineManager.Instance().SetDefine(DefineType.CLEAR_STAGE, string.Join(",", stars.Select(s => "1")));
+        DefineManager.Instance().SetDefine(DefineType.CLEAR_STAR, string.Join(",", stars));
+    }
+
+    /// <summary>Starts the game from its logo and taps the title's start, as a player on a later run does.</summary>
+    private static void OpenMenu()
+    {
+        PlayerPrefs.SetInt(DefineType.FIRST_RUN.ToString(), 1);
+        Load(SceneType.SCENE_LOGO);
+        Assert.True(RunUntil(() => Engine.ActiveScene == (int)SceneType.SCENE_TITLE, 10f));
+        Tap("Canvas/Panel/Button_Gameplay_Apple");
+        Assert.True(RunUntil(() => Engine.ActiveScene == (int)SceneType.SCENE_MENU, 2f));
+        Run(0.2f);
+    }
+
+    private static string TextAt(string path) { return Find(path).GetComponent<Text>().text; }
+
+    private static bool Shown(string path) { return Find(path).activeInHierarchy; }
+
+    private static void Drag(float fromX, float toX)
+    {
+        Input.QueueMouse(new Vector3(fromX, 700f, 0f), false);
+        Input.QueueMouse(new Vector3(fromX, 700f, 0f), true);
+        Input.QueueMouse(new Vector3(toX, 700f, 0f), true);
+        Input.QueueMouse(new Vector3(toX, 700f, 0f), false);
+        Run(1f);
+    }
+
+    private const string Map = "Canvas/Panel/Scroll View/Viewport/Content/";
+    private const string StagePanel = "Canvas/Popup_StageStart(Clone)/Popup/";
+    private const string HeartShop = "Canvas/Popup_BuyHeart(Clone)/Popup/";
+
+    [Fact]
+    public void TitleStartPlaysStageOneOnAFirstRunThenOpensTheMenuAndTheBackKeyAsksToQuit()
+    {
+        Load(SceneType.SCENE_TITLE);
+        Escape();
+        Assert.Equal("Quit the game?", TextAt("Canvas/Popup_Default(Clone)/Popup/Text_Message"));
+        Escape();
+        Assert.True(RunUntil(() => PopupController.GetInstance() == null, 1f));
+
+        Assert.True(Tap("Canvas/Panel/Button_Gameplay_Apple"));
+        Assert.True(RunUntil(() => Engine.ActiveScene == (int)SceneType.SCENE_GAME, 5f));
+
+        UserData.Get.ClearStageInfo(1, 3);
+        Load(SceneType.SCENE_TITLE);
+        Assert.True(Tap("Canvas/Panel/Button_Gameplay_Google"));
+        Assert.True(RunUntil(() => Engine.ActiveScene == (int)SceneType.SCENE_MENU, 5f));
+    }
+
+    [Fact]
+    public void MapShowsStarsCurrentAndLockDragsPagesOpensStagesUpToTheNextAndTheBackKeyClosesThenAsksToQuit()
+    {
+        Cleared(3, 2, 1, 3, 3, 3, 3, 3, 3, 3, 2, 2);
+        OpenMenu();
+        Sprite[] marks = MenuSpriteManager.GetSharedInstance().StageSprite;
+        Assert.Equal("31 / 900", TextAt("Canvas/Panel/Panel_Top/STAR/Text"));
+        Assert.Same(marks[2], Find(Map + "Map_1/Stage_2/Image").GetComponent<Image>().sprite);
+        Assert.Same(marks[(int)StageButtonType.CURRENT], Find(Map + "Map_2/Stage_13/Image").GetComponent<Image>().sprite);
+        Assert.True(Shown(Map + "Map_2/Stage_13/Outline"));
+        Assert.Same(marks[(int)StageButtonType.LOCK], Find(Map + "Map_2/Stage_14/Image").GetComponent<Image>().sprite);
+
+        RectTransform content = (RectTransform)Find(Map.TrimEnd('/')).transform;
+        Assert.Equal(-750f, content.anchoredPosition.x);
+        Drag(600f, 300f);
+        Assert.Equal(-1500f, content.anchoredPosition.x, 0);
+        Drag(100f, 150f);
+        Assert.Equal(-1500f, content.anchoredPosition.x, 0);
+        Drag(100f, 400f);
+        Assert.Equal(-750f, content.anchoredPosition.x, 0);
+
+        Assert.True(Tap(Map + "Map_2/Stage_14"));
+        Assert.True(StagePanelController.GetInstance() == null);
+        Assert.True(Tap(Map + "Map_2/Stage_13"));
+        Assert.True(StagePanelController.GetInstance() != null);
+        Escape();
+        Assert.True(RunUntil(() => StagePanelController.GetInstance() == null, 1f));
+        Escape();
+        Assert.Equal("Quit the game?", TextAt("Canvas/Popup_Default(Clone)/Popup/Text_Message"));
+    }
+
+    [Fact]
+    public void StagePanelShowsTheMissionGetsAGuideFromAnAdAndPlaySpendsAHeart()
+    {
+        Cleared(3, 3, 3, 3, 3, 3, 3, 3, 3, 3, 3, 3);
+        OpenMenu();
+        Tap(Map + "Map_2/Stage_13");
+        Assert.Equal(UserData.Get.GetStageData(12).GetShotCount().ToString(), TextAt(StagePanel + "Text_BubbleCount"));
+        Assert.Equal("7 / 10", TextAt(StagePanel + "Gauge/Text (1)"));
+        Assert.Equal(0.7f, Find(StagePanel + "Gauge/Image_GaugeFull").GetComponent<Image>().fillAmount, 3);
+
+        Tap(StagePanel + "START_ITEM_GUIDE");
+        Assert.True(Tap(StagePanel.Replace("Popup/", "Popup_BuyGuide(Clone)/Popup/Button_Buy_Ads")));
+        Assert.True(RunUntil(() => TextAt(StagePanel + "START_ITEM_GUIDE/Count/Text") == "1", 5f));
+        Tap(StagePanel + "START_ITEM_GUIDE");
+        Assert.True(Shown(StagePanel + "START_ITEM_GUIDE/Image_Selected"));
+
+        Tap(StagePanel + "Button_Play");
+        Assert.True(RunUntil(() => Engine.ActiveScene == (int)SceneType.SCENE_GAME, 6f));
+        Run(0.5f);
+        Assert.Equal(4, UserData.Get.CurrentHeart());
+        Assert.Equal(0, UserData.Get.GetCountGuide());
+    }
+
+    [Fact]
+    public void HeartsRefillEveryHalfHourAndTheShopsFifthAdIsTheLastOfTheDay()
+    {
+        Cleared(3, 3, 3, 3, 3, 3);
+        DefineManager.Instance().SetDefine(DefineType.HEART, 2);
+        DefineManager.Instance().SetDefine(DefineType.HEART_TIME, DateTime.Now.AddMinutes(-45).ToString());
+        DefineManager.Instance().SetDefine(DefineType.HEART_AD_COUNT, 4);
+        DefineManager.Instance().SetDefine(DefineType.HEART_AD_RESET_DATE, DateTime.Today.ToString());
+        OpenMenu();
+        Assert.Equal("4 / 5", TextAt("Canvas/Panel/Panel_Top/HEART/Text"));
+        Run(1.1f);
+        Assert.StartsWith("14:", TextAt("Canvas/Panel/Panel_Top/HEART/Text_Time"));
+
+        Tap("Canvas/Panel/Panel_Top/HEART/Button_More");
+        Assert.Equal("1", TextAt(HeartShop + "AD_BuyHeart/Button_Buy_Ads/Noti/Text"));
+        Tap(HeartShop + "AD_BuyHeart/Button_Buy_Ads");
+        Assert.True(RunUntil(() => UserData.Get.CurrentHeart() == 5, 5f));
+        Run(1f);
+        Assert.Equal("MAX", TextAt("Canvas/Panel/Panel_Top/HEART/Text"));
+        Assert.False(Shown(HeartShop + "AD_BuyHeart/Button_Buy_Ads"));
+        TimeSpan left = DateTime.Today.AddDays(1) - DateTime.Now;
+        Assert.Contains(left.Hours.ToString("00"), TextAt(HeartShop + "AD_BuyHeart/Disabled/Text_Time"));
+    }
+
+    [Fact]
+    public void DailyGiftsResetOnANewDayAndAnAdOpensTheNextBoxWithAPresent()
+    {
+        Cleared(3, 3, 3, 3, 3, 3);
+        DefineManager.Instance().SetDefine(DefineType.PRESENTS_COUNT, 5);
+        DefineManager.Instance().SetDefine(DefineType.PRESENTS_RESET_DATE, DateTime.Today.AddDays(-1).ToString());
+        OpenMenu();
+        Run(1.1f);
+        Assert.Equal(0, UserData.Get.GetPresentCount());
+
+        Tap("Canvas/Panel/Panel_Bottom/Button_Ads_Item");
+        string box = "Canvas/Popup_AdsPresent(Clone)/Popup/Item_GiftBox_";
+        Assert.False(Tap(box + "1"));
+        int before = UserData.Get.CurrentHeart() + UserData.Get.GetCountPlusBall() + UserData.Get.GetCountStartBomb() + UserData.Get.GetCountGuide()
+            + UserData.Get.GetPlusBall5() + UserData.Get.GetRainbowBomb() + UserData.Get.GetWaterCannon() + UserData.Get.GetColorBomb();
+        Assert.True(Tap(box + "0"));
+        Assert.True(RunUntil(() => UserData.Get.GetPresentCount() == 1, 5f));
+        int after = UserData.Get.CurrentHeart() + UserData.Get.GetCountPlusBall() + UserData.Get.GetCountStartBomb() + UserData.Get.GetCountGuide()
+            + UserData.Get.GetPlusBall5() + UserData.Get.GetRainbowBomb() + UserData.Get.GetWaterCannon() + UserData.Get.GetColorBomb();
+        Assert.True(after > before);
+        Assert.True(Shown(box + "0/Alreay"));
+        Assert.True(Shown(box + "1/Set"));
+        Assert.Equal("4", TextAt("Canvas/Panel/Panel_Bottom/Button_Ads_Item/Noti/Text"));
+    }
+
+    [Fact]
+    public void ReservationGiftsAreHiddenAfterTheEventAndEachIsClaimedOnce()
+    {
+        Cleared(3, 3, 3, 3, 3, 3);
+        OpenMenu();
+        Assert.False(Shown("Canvas/Panel/Reservation_Gift"));
+
+        // As the menu shows it before the event's end date.
+        Find("Canvas/Panel/Reservation_Gift").SetActive(true);
+        string gift = "Canvas/Panel/Reservation_Gift/";
+        Tap(gift + "1M/Set/Button");
+        Assert.True(Tap(gift + "1M_REWARD_POPUP/Popup/Button_Recieve"));
+        Assert.True(UserData.Get.GetInfinityHeart());
+        Assert.False(Shown(gift + "1M"));
+        Assert.False(Tap(gift + "1M/Set/Button"));
+        Tap(gift + "3M/Set/Button");
+        Tap(gift + "3M_REWARD_POPUP/Popup/Button_Recieve");
+        Assert.Equal(10, UserData.Get.GetCountGuide());
+        Assert.False(Shown(gift + "3M_REWARD_POPUP"));
+
+        OpenMenu();
+        Assert.True(UserData.Get.IsTVITem1() && UserData.Get.IsTVITem2() && !UserData.Get.IsTVITem3());
+    }
+
+    [Fact]
+    public void RefusedPurchasesGrantNothingNoHeartOpensTheHeartShopAndStartItemsWaitForStageSix()
+    {
+        Cleared(3, 3, 3, 3, 3, 3);
+        DefineManager.Instance().SetDefine(DefineType.HEART, 0);
+        DefineManager.Instance().SetDefine(DefineType.HEART_TIME, DateTime.Now.AddMinutes(20).ToString());
+        OpenMenu();
+        Tap(Map + "Map_1/Stage_7");
+        Tap(StagePanel + "START_ITEM_BOMB");
+        Assert.True(Tap(StagePanel.Replace("Popup/", "Popup_BuyBomb(Clone)/Popup/Button_3_Buy")));
+        string failed = StagePanel.Replace("Popup/", "Popup_Default(Clone)/Popup/");
+        Assert.True(RunUntil(() => Find("Canvas/Popup_StageStart(Clone)").transform.Find("Popup_Default(Clone)") != null, 2f));
+        Run(0.5f);
+        Assert.Equal("The purchase did not go through.", TextAt(failed + "Text_Message"));
+        Assert.True(Tap(failed + "Button_OnlyOk"));
+        Assert.Equal(0, UserData.Get.GetCountStartBomb());
+
+        Tap(StagePanel + "Button_Play");
+        Run(1f);
+        Assert.Equal((int)SceneType.SCENE_MENU, Engine.ActiveScene);
+        Assert.True(Tap(StagePanel.Replace("Popup/", "Popup_BuyHeart(Clone)/Popup/Button_Buy")));
+        Run(0.5f);
+        Assert.Equal(0, UserData.Get.CurrentHeart());
+        Assert.False(UserData.Get.GetInfinityHeart());
+
+        Escape();
+        Run(0.3f);
+        Escape();
+        Run(0.3f);
+        Tap(Map + "Map_1/Stage_5");
+        Tap(StagePanel + "START_ITEM_GUIDE");
+        Assert.Equal("This item is not ready yet.", TextAt(failed + "Text_Message"));
+    }
+
+    [Fact]
+    public void InfiniteHeartsCountDownAndEndWhenTheirTimeIsUp()
+    {
+        Cleared(3, 3, 3, 3, 3, 3);
+        DefineManager.Instance().SetDefine(DefineType.HEART_INFINITY, 1);
+        DefineManager.Instance().SetDefine(DefineType.HEART_INFINITY_TIME, DateTime.Now.AddMinutes(30).ToString());
+        OpenMenu();
+        Assert.StartsWith("00:29:", TextAt("Canvas/Panel/Panel_Top/HEART_Infinite/Text"));
+        Assert.False(Shown("Canvas/Panel/Panel_Top/HEART"));
+
+        UserData.Get.SetInfinityHeart(DateTime.Now.AddSeconds(-1));
+        Run(1.1f);
+        Assert.False(UserData.Get.GetInfinityHeart());
+        Assert.True(Shown("Canvas/Panel/Panel_Top/HEART"));
+    }
+}
