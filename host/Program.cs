@@ -196,7 +196,12 @@ public static class Scenes
     {
         MenuSceneController menu = Root<MenuSceneController>("Canvas");
         Transform panel = menu.transform.Find("Panel");
-        panel.Find("TV_EVENT_POPUP").gameObject.AddComponent<ImagePopupManager>();
+        // The scene holds these hidden; the code shows them when due (the back key reads them).
+        GameObject tvEvent = panel.Find("TV_EVENT_POPUP").gameObject;
+        tvEvent.SetActive(false);
+        tvEvent.AddComponent<ImagePopupManager>();
+        panel.Find("POPUP_BANNER").gameObject.SetActive(false);
+        panel.Find("Panel_Top/STAR/INFO").gameObject.SetActive(false);
         GameObject tutorial = panel.Find("Tutorial_Lobby").gameObject;
         tutorial.SetActive(false);
         tutorial.AddComponent<LobbyTutorialController>();
