@@ -100,13 +100,20 @@ public static class Program
         return now;
     }
 
-    /// <summary>Taps the button of the active object at that path, or of the newest active object with that name.</summary>
+    /// <summary>
+    /// Taps the button of the active object at that path, or of the newest active object with that name;
+    /// "PATH #N" taps the N-th of several alike, in the order print lists them.
+    /// </summary>
     private static void Click(string path)
     {
         GameObject target = null;
+        int nth = path.Contains(" #") ? int.Parse(path.Substring(path.LastIndexOf(" #") + 2)) : 0;
+        bool pick = nth > 0;
+        if (pick) path = path.Substring(0, path.LastIndexOf(" #"));
         foreach (GameObject root in Engine.Roots())
             foreach (GameObject go in Walk(root.transform))
-                if (go.activeInHierarchy && go.GetComponents<Button>().Length > 0 && (PathOf(go) == path || PathOf(go).EndsWith("/" + path) || go.name == path))
+                if (go.activeInHierarchy && go.GetComponents<Button>().Length > 0 && (PathOf(go) == path || PathOf(go).EndsWith("/" + path) || go.name == path)
+                    && (!pick || --nth == 0))
                     target = go;
         if (target == null) { Console.WriteLine("no active button at " + path); return; }
         Button button = target.GetComponents<Button>()[0];
