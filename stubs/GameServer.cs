@@ -423,7 +423,7 @@ public static class GameServer
         }
     }
 
-    // Ad network weights per platform and language block, and "ad": stage plays between ads (0: none).
+    // Ad network weights per platform and language block, and "ad": stage plays between popup ads (0: none).
     private static string AdRatioJson()
     {
         JsonObject weights = new JsonObject();
@@ -439,7 +439,7 @@ public static class GameServer
         JsonObject json = new JsonObject();
         json["ios"] = platform.DeepClone();
         json["android"] = platform.DeepClone();
-        json["ad"] = 0;
+        json["ad"] = 3;
         return json.ToJsonString();
     }
 
