@@ -106,7 +106,10 @@ public static class Program
         return now;
     }
 
-    /// <summary>Taps the button (or toggle) of the active object at that path, or of the newest active object with that name.</summary>
+    /// <summary>
+    /// Taps the button (or flips the toggle) of the active object at that path, or of the newest
+    /// active object with that name; "PATH #N" taps the N-th of several alike, in the order print lists them.
+    /// </summary>
     private static void Click(string path)
     {
         GameObject target = Active<Button>(path) ?? Active<Toggle>(path);
@@ -136,9 +139,13 @@ public static class Program
     private static GameObject Active<T>(string path) where T : Component
     {
         GameObject target = null;
+        int nth = path.Contains(" #") ? int.Parse(path.Substring(path.LastIndexOf(" #") + 2)) : 0;
+        bool pick = nth > 0;
+        if (pick) path = path.Substring(0, path.LastIndexOf(" #"));
         foreach (GameObject root in Engine.Roots())
             foreach (GameObject go in Walk(root.transform))
-                if (go.activeInHierarchy && go.GetComponents<T>().Length > 0 && (PathOf(go) == path || PathOf(go).EndsWith("/" + path) || go.name == path))
+                if (go.activeInHierarchy && go.GetComponents<T>().Length > 0 && (PathOf(go) == path || PathOf(go).EndsWith("/" + path) || go.name == path)
+                    && (!pick || --nth == 0))
                     target = go;
         return target;
     }
@@ -234,11 +241,12 @@ public static class Scenes
     {
         MenuSceneController menu = Root<MenuSceneController>("Canvas");
         Transform panel = menu.transform.Find("Panel");
-        // The ad banner, the star info and the TV event popup start hidden; the menu shows them when due.
+        // The scene holds these hidden; the code shows them when due (the back key reads them).
+        GameObject tvEvent = panel.Find("TV_EVENT_POPUP").gameObject;
+        tvEvent.SetActive(false);
+        tvEvent.AddComponent<ImagePopupManager>();
         panel.Find("POPUP_BANNER").gameObject.SetActive(false);
         panel.Find("Panel_Top/STAR/INFO").gameObject.SetActive(false);
-        panel.Find("TV_EVENT_POPUP").gameObject.SetActive(false);
-        panel.Find("TV_EVENT_POPUP").gameObject.AddComponent<ImagePopupManager>();
         GameObject tutorial = panel.Find("Tutorial_Lobby").gameObject;
         tutorial.SetActive(false);
         tutorial.AddComponent<LobbyTutorialController>();
