@@ -126,7 +126,7 @@ public static class Program
                 Text text = go.GetComponents<Text>().FirstOrDefault();
                 Bubble bubble = go.GetComponents<Bubble>().FirstOrDefault();
                 bool button = go.GetComponents<Button>().Length > 0;
-                string kind = button ? "[button] " : bubble != null ? "[bubble " + bubble.GetBubbleType() + "] " : go.name.EndsWith("(Clone)") ? "[object] " : null;
+                string kind = button ? "[button] " : bubble != null ? "[bubble " + bubble.GetBubbleType() + "] " : go.name.EndsWith("(Clone)") || PathOf(go).StartsWith("AimController/") && go.GetComponents<SpriteRenderer>().Length > 0 ? "[object] " : null;
                 if (kind == null && (text == null || string.IsNullOrEmpty(text.text))) continue;
                 Vector3 p = Camera.main.WorldToScreenPoint(go.transform.position);
                 string at = bubble != null || kind == "[object] " ? string.Format(" at {0:F0} {1:F0}", p.x, p.y) : "";
@@ -206,10 +206,15 @@ public static class Scenes
     private static void Game()
     {
         PlayManager play = Root<PlayManager>("PlayManager");
-        Root<IngameUIController>("Canvas");
+        IngameUIController ui = Root<IngameUIController>("Canvas");
+        // The pause popup waits off screen, as the scene places it; its first opening wires its buttons.
+        ui._pauseView = ui.transform.Find("_pauseView").gameObject;
+        ui._pauseView.transform.localPosition = new Vector3(2000f, 0f, 0f);
         Root<InputController>("InputController");
-        Launcher(Root<BoardController>("BoardController"));
-        Root<AimController>("AimController");
+        BoardController board = Root<BoardController>("BoardController");
+        Launcher(board);
+        Effects(board);
+        Aim(Root<AimController>("AimController"));
         Root<TutorialController>("TutorialController");
         Root<FallingNeko>("FallingNeko");
         Root<ShotProcess>("ShotProcess");
@@ -234,6 +239,33 @@ public static class Scenes
         board._shotPoint.position = new Vector3(0f, -4.2f, 0f);
         board._subPoint = board.transform.Find("SubPoint");
         board._subPoint.position = new Vector3(-1.3f, -4.6f, 0f);
+    }
+
+    /// <summary>The effect prefabs that the code finds by their instance names.</summary>
+    private static void Effects(BoardController board)
+    {
+        board._shotSubBubbleBackground = board.transform.Find("Fx_BubbleBackground").gameObject;
+        board._samesameItemIdleEffect = board.transform.Find("Fx_Item_Bomb_Idle").gameObject;
+        board._rainbowItemIdleEffect = board.transform.Find("Fx_Item_RainbowBomb_Idle").gameObject;
+        board._bulletIdle = board.transform.Find("Fx_Bullet_Idle").gameObject;
+    }
+
+    /// <summary>The aim line's dots (one every 0.4 along the arrow and the bounce trail) and the laser under one holder, hidden until aiming.</summary>
+    private static void Aim(AimController aim)
+    {
+        aim._arrow = aim.transform.Find("Arrow").gameObject;
+        aim._bounceDash = aim.transform.Find("BounceDash").gameObject;
+        aim._goal = aim.transform.Find("Goal").gameObject;
+        aim._waterLaserGuide = aim.transform.Find("Laser/Guide").gameObject;
+        aim._waterLaserActive = aim.transform.Find("Laser/Active").gameObject;
+        foreach (GameObject line in new[] { aim._arrow, aim._bounceDash })
+            for (int i = 1; i <= 20; ++i)
+                line.transform.Find("Dot" + i).localPosition = new Vector3(0f, 0.4f * i, 0f);
+        aim._arrow.SetActive(false);
+        aim._bounceDash.SetActive(false);
+        aim._goal.SetActive(false);
+        aim._waterLaserGuide.SetActive(false);
+        aim._waterLaserActive.SetActive(false);
     }
 
     private static void Maptool()
