@@ -210,6 +210,12 @@ public static class Scenes
         // The pause popup waits off screen, as the scene places it; its first opening wires its buttons.
         ui._pauseView = ui.transform.Find("_pauseView").gameObject;
         ui._pauseView.transform.localPosition = new Vector3(2000f, 0f, 0f);
+        // The clear popup's OK button sits in its popup; the cheat and map-tool buttons start hidden.
+        ui._clearView = ui.transform.Find("_clearView").gameObject;
+        ui._clearView.transform.Find("Popup/Button_OK").gameObject.AddComponent<Button>();
+        ui._maptoolBackButton = Hidden(ui, "_maptoolBackButton");
+        ui._cheatSubBubbleButton = Hidden(ui, "_cheatSubBubbleButton");
+        ui._clearCheatButton = Hidden(ui, "_clearCheatButton");
         Root<InputController>("InputController");
         BoardController board = Root<BoardController>("BoardController");
         Launcher(board);
@@ -239,6 +245,13 @@ public static class Scenes
         board._shotPoint.position = new Vector3(0f, -4.2f, 0f);
         board._subPoint = board.transform.Find("SubPoint");
         board._subPoint.position = new Vector3(-1.3f, -4.6f, 0f);
+    }
+
+    private static Button Hidden(Component owner, string name)
+    {
+        GameObject go = owner.transform.Find(name).gameObject;
+        go.SetActive(false);
+        return go.AddComponent<Button>();
     }
 
     /// <summary>The effect prefabs that the code finds by their instance names.</summary>
