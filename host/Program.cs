@@ -210,9 +210,16 @@ public static class Scenes
         // The pause popup waits off screen, as the scene places it; its first opening wires its buttons.
         ui._pauseView = ui.transform.Find("_pauseView").gameObject;
         ui._pauseView.transform.localPosition = new Vector3(2000f, 0f, 0f);
-        // The clear popup's OK button sits in its popup; the cheat and map-tool buttons start hidden.
+        // Each popup view holds its Popup first; the clear popup's OK button sits in it; the cheat
+        // and map-tool buttons start hidden.
+        ui._continueView = View(ui, "_continueView");
+        ui._gameoverView = View(ui, "_gameoverView");
+        ui._ingameShopRainbowBombView = View(ui, "_ingameShopRainbowBombView");
+        ui._ingameShopWaterBombView = View(ui, "_ingameShopWaterBombView");
+        ui._ingameShopSameSameBombView = View(ui, "_ingameShopSameSameBombView");
         ui._clearView = ui.transform.Find("_clearView").gameObject;
         ui._clearView.transform.Find("Popup/Button_OK").gameObject.AddComponent<Button>();
+        ui._clearView.SetActive(false);
         ui._maptoolBackButton = Hidden(ui, "_maptoolBackButton");
         ui._cheatSubBubbleButton = Hidden(ui, "_cheatSubBubbleButton");
         ui._clearCheatButton = Hidden(ui, "_clearCheatButton");
@@ -245,6 +252,13 @@ public static class Scenes
         board._shotPoint.position = new Vector3(0f, -4.2f, 0f);
         board._subPoint = board.transform.Find("SubPoint");
         board._subPoint.position = new Vector3(-1.3f, -4.6f, 0f);
+    }
+
+    private static GameObject View(Component owner, string name)
+    {
+        Transform view = owner.transform.Find(name);
+        view.Find("Popup");
+        return view.gameObject;
     }
 
     private static Button Hidden(Component owner, string name)
