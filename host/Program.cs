@@ -220,15 +220,19 @@ public static class Scenes
         ui._clearView = ui.transform.Find("_clearView").gameObject;
         ui._clearView.transform.Find("Popup/Button_OK").gameObject.AddComponent<Button>();
         ui._clearView.SetActive(false);
-        ui._maptoolBackButton = Hidden(ui, "_maptoolBackButton");
-        ui._cheatSubBubbleButton = Hidden(ui, "_cheatSubBubbleButton");
-        ui._clearCheatButton = Hidden(ui, "_clearCheatButton");
+        ui._maptoolBackButton = Hidden(ui, "_maptoolBackButton").AddComponent<Button>();
+        ui._cheatSubBubbleButton = Hidden(ui, "_cheatSubBubbleButton").AddComponent<Button>();
+        ui._clearCheatButton = Hidden(ui, "_clearCheatButton").AddComponent<Button>();
         Root<InputController>("InputController");
         BoardController board = Root<BoardController>("BoardController");
         Launcher(board);
         Effects(board);
         Aim(Root<AimController>("AimController"));
-        Root<TutorialController>("TutorialController");
+        // The tutorial's overlay, balloon and panels wait hidden until a step shows them.
+        TutorialController tutorial = Root<TutorialController>("TutorialController");
+        tutorial._blackout = Hidden(tutorial, "_blackout");
+        tutorial._textBalloon = Hidden(tutorial, "_textBalloon");
+        tutorial._descriptionUI = Hidden(tutorial, "_descriptionUI");
         Root<FallingNeko>("FallingNeko");
         Root<ShotProcess>("ShotProcess");
         Root<MoveCollisionProcess>("MoveCollisionProcess");
@@ -261,11 +265,11 @@ public static class Scenes
         return view.gameObject;
     }
 
-    private static Button Hidden(Component owner, string name)
+    private static GameObject Hidden(Component owner, string name)
     {
         GameObject go = owner.transform.Find(name).gameObject;
         go.SetActive(false);
-        return go.AddComponent<Button>();
+        return go;
     }
 
     /// <summary>The effect prefabs that the code finds by their instance names.</summary>
