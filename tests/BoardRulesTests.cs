@@ -30,10 +30,10 @@ public class BoardRulesTests : StageHarness
     public void BeesAndChameleonsMatchTheirColourAndAPoppedBeeStingsAHoneycombFirstWhichSendsOneMore()
     {
         Open(7);
-        Lay(BUBBLE_TYPE.RED, (8, 8, BUBBLE_TYPE.BEE_RED), (10, 8, BUBBLE_TYPE.CAMELEON_RED), (2, 8, BUBBLE_TYPE.BLUE),
-            (16, 8, BUBBLE_TYPE.HONEYCOMB), (14, 8, BUBBLE_TYPE.GREEN));
+        Lay(BUBBLE_TYPE.RED, (8, 8, BUBBLE_TYPE.BEE_RED), (10, 8, BUBBLE_TYPE.CAMELEON_RED), (0, 8, BUBBLE_TYPE.BLUE), (2, 8, BUBBLE_TYPE.GREEN),
+            (4, 8, BUBBLE_TYPE.BLUE), (14, 8, BUBBLE_TYPE.GREEN), (16, 8, BUBBLE_TYPE.HONEYCOMB), (18, 8, BUBBLE_TYPE.BLUE));
         Shoot(Cell(9, 7));
-        Assert.Single(Left());
+        Assert.Equal(4, Left().Length);
         Assert.DoesNotContain(BUBBLE_TYPE.HONEYCOMB, Left());
     }
 
