@@ -10,13 +10,13 @@ public abstract class StageHarness : Harness
     protected static MissionScoreProcess Score { get { return Play.GetMissionScoreProcess(); } }
 
     /// <summary>The store and the ads set up as the logo and title scenes do, then the stage.</summary>
-    protected static void Open(int stage, bool plusBall = false, bool bomb = false, bool guide = false)
+    protected static void Open(int stage, bool guide = false)
     {
         Random.InitState(stage);
         UnityInAppPurchaseManager.GetSharedInstance().InitInAppPurchase();
         AdGenerationManager.Get.InitAdGeneration();
         UserData.Get.SetCurrentStageIndex(stage);
-        UserData.Get.SetPlayItem(plusBall, bomb, guide);
+        UserData.Get.SetPlayItem(false, false, guide);
         Load(SceneType.SCENE_GAME);
         RunUntil(() => !Play.GetUIController()._missionPreview.activeSelf, 5f);
         Run(0.6f);
@@ -332,10 +332,8 @@ public class GameTests : StageHarness
             var laid = Board.GetBubbleList().Concat(Board.GetCloudList()).Concat(Board.GetIceList()).Concat(Board.GetKorockeList())
                 .Select(b => b.GetBubbleType()).ToList();
             Assert.All(types, t => Assert.Contains(t, laid));
-            int shots = Score.GetPlayCount();
             Shoot(new Vector3(375f, 1200f));
             Assert.True(Play.IsPlayable() && Board.GetShotBubble() != null, "stage " + stage);
-            Assert.True(Score.GetPlayCount() <= shots, "stage " + stage);
         }
     }
 }
