@@ -284,19 +284,14 @@ public static class Scenes
     /// <summary>The aim line's dots (one every 0.4 along the arrow and the bounce trail) and the laser under one holder, hidden until aiming.</summary>
     private static void Aim(AimController aim)
     {
-        aim._arrow = aim.transform.Find("Arrow").gameObject;
-        aim._bounceDash = aim.transform.Find("BounceDash").gameObject;
-        aim._goal = aim.transform.Find("Goal").gameObject;
-        aim._waterLaserGuide = aim.transform.Find("Laser/Guide").gameObject;
-        aim._waterLaserActive = aim.transform.Find("Laser/Active").gameObject;
+        aim._arrow = Hidden(aim, "Arrow");
+        aim._bounceDash = Hidden(aim, "BounceDash");
+        aim._goal = Hidden(aim, "Goal");
+        aim._waterLaserGuide = Hidden(aim, "Laser/Guide");
+        aim._waterLaserActive = Hidden(aim, "Laser/Active");
         foreach (GameObject line in new[] { aim._arrow, aim._bounceDash })
             for (int i = 1; i <= 20; ++i)
                 line.transform.Find("Dot" + i).localPosition = new Vector3(0f, 0.4f * i, 0f);
-        aim._arrow.SetActive(false);
-        aim._bounceDash.SetActive(false);
-        aim._goal.SetActive(false);
-        aim._waterLaserGuide.SetActive(false);
-        aim._waterLaserActive.SetActive(false);
     }
 
     private static void Maptool()
