@@ -168,7 +168,7 @@ public static class Program
                 InputField field = go.GetComponents<InputField>().FirstOrDefault();
                 Toggle toggle = go.GetComponents<Toggle>().FirstOrDefault();
                 string kind = button ? "[button] " : field != null ? "[field] " : toggle != null ? (toggle.isOn ? "[toggle on] " : "[toggle off] ")
-                    : bubble != null ? "[bubble " + bubble.GetBubbleType() + "] " : go.name.EndsWith("(Clone)") ? "[object] " : null;
+                    : bubble != null ? "[bubble " + bubble.GetBubbleType() + "] " : go.name.EndsWith("(Clone)") || PathOf(go).StartsWith("AimController/") && go.GetComponents<SpriteRenderer>().Length > 0 ? "[object] " : null;
                 string shown = field != null ? field.text : text != null ? text.text : null;
                 if (kind == null && string.IsNullOrEmpty(shown)) continue;
                 Vector3 p = Camera.main.WorldToScreenPoint(go.transform.position);
@@ -275,14 +275,32 @@ public static class Scenes
     {
         PlayManager play = Root<PlayManager>("PlayManager");
         IngameUIController ui = Root<IngameUIController>("Canvas");
-        // The map tool and cheat buttons start hidden; the code shows the first two on non-mobile builds only.
-        ui._maptoolBackButton = Hidden(ui.transform.Find("_maptoolBackButton"));
-        ui._cheatSubBubbleButton = Hidden(ui.transform.Find("_cheatSubBubbleButton"));
-        ui._clearCheatButton = Hidden(ui.transform.Find("_clearCheatButton"));
+        // The pause popup waits off screen, as the scene places it; its first opening wires its buttons.
+        ui._pauseView = ui.transform.Find("_pauseView").gameObject;
+        ui._pauseView.transform.localPosition = new Vector3(2000f, 0f, 0f);
+        // Each popup view holds its Popup first; the clear popup's OK button sits in it; the cheat
+        // and map-tool buttons start hidden.
+        ui._continueView = View(ui, "_continueView");
+        ui._gameoverView = View(ui, "_gameoverView");
+        ui._ingameShopRainbowBombView = View(ui, "_ingameShopRainbowBombView");
+        ui._ingameShopWaterBombView = View(ui, "_ingameShopWaterBombView");
+        ui._ingameShopSameSameBombView = View(ui, "_ingameShopSameSameBombView");
+        ui._clearView = ui.transform.Find("_clearView").gameObject;
+        ui._clearView.transform.Find("Popup/Button_OK").gameObject.AddComponent<Button>();
+        ui._clearView.SetActive(false);
+        ui._maptoolBackButton = Hidden(ui, "_maptoolBackButton").AddComponent<Button>();
+        ui._cheatSubBubbleButton = Hidden(ui, "_cheatSubBubbleButton").AddComponent<Button>();
+        ui._clearCheatButton = Hidden(ui, "_clearCheatButton").AddComponent<Button>();
         Root<InputController>("InputController");
-        Launcher(Root<BoardController>("BoardController"));
-        Root<AimController>("AimController");
-        Root<TutorialController>("TutorialController");
+        BoardController board = Root<BoardController>("BoardController");
+        Launcher(board);
+        Effects(board);
+        Aim(Root<AimController>("AimController"));
+        // The tutorial's overlay, balloon and panels wait hidden until a step shows them.
+        TutorialController tutorial = Root<TutorialController>("TutorialController");
+        tutorial._blackout = Hidden(tutorial, "_blackout");
+        tutorial._textBalloon = Hidden(tutorial, "_textBalloon");
+        tutorial._descriptionUI = Hidden(tutorial, "_descriptionUI");
         Root<FallingNeko>("FallingNeko");
         Root<ShotProcess>("ShotProcess");
         Root<MoveCollisionProcess>("MoveCollisionProcess");
@@ -299,12 +317,6 @@ public static class Scenes
         }
     }
 
-    private static Button Hidden(Transform t)
-    {
-        t.gameObject.SetActive(false);
-        return t.gameObject.AddComponent<Button>();
-    }
-
     /// <summary>The launcher stands in the touch zone below the board (world y -3 to -5.3).</summary>
     private static void Launcher(BoardController board)
     {
@@ -312,6 +324,42 @@ public static class Scenes
         board._shotPoint.position = new Vector3(0f, -4.2f, 0f);
         board._subPoint = board.transform.Find("SubPoint");
         board._subPoint.position = new Vector3(-1.3f, -4.6f, 0f);
+    }
+
+    private static GameObject View(Component owner, string name)
+    {
+        Transform view = owner.transform.Find(name);
+        view.Find("Popup");
+        return view.gameObject;
+    }
+
+    private static GameObject Hidden(Component owner, string name)
+    {
+        GameObject go = owner.transform.Find(name).gameObject;
+        go.SetActive(false);
+        return go;
+    }
+
+    /// <summary>The effect prefabs that the code finds by their instance names.</summary>
+    private static void Effects(BoardController board)
+    {
+        board._shotSubBubbleBackground = board.transform.Find("Fx_BubbleBackground").gameObject;
+        board._samesameItemIdleEffect = board.transform.Find("Fx_Item_Bomb_Idle").gameObject;
+        board._rainbowItemIdleEffect = board.transform.Find("Fx_Item_RainbowBomb_Idle").gameObject;
+        board._bulletIdle = board.transform.Find("Fx_Bullet_Idle").gameObject;
+    }
+
+    /// <summary>The aim line's dots (one every 0.4 along the arrow and the bounce trail) and the laser under one holder, hidden until aiming.</summary>
+    private static void Aim(AimController aim)
+    {
+        aim._arrow = Hidden(aim, "Arrow");
+        aim._bounceDash = Hidden(aim, "BounceDash");
+        aim._goal = Hidden(aim, "Goal");
+        aim._waterLaserGuide = Hidden(aim, "Laser/Guide");
+        aim._waterLaserActive = Hidden(aim, "Laser/Active");
+        foreach (GameObject line in new[] { aim._arrow, aim._bounceDash })
+            for (int i = 1; i <= 20; ++i)
+                line.transform.Find("Dot" + i).localPosition = new Vector3(0f, 0.4f * i, 0f);
     }
 
     /// <summary>
