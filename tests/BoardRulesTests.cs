@@ -54,8 +54,12 @@ public class BoardRulesTests : StageHarness
         Lay(BUBBLE_TYPE.BLUE, (4, 8, BUBBLE_TYPE.BLUE), (8, 8, BUBBLE_TYPE.GREEN), (10, 8, BUBBLE_TYPE.GREEN),
             (9, 7, BUBBLE_TYPE.BULLET_LEFT), (5, 7, BUBBLE_TYPE.RED), (3, 7, BUBBLE_TYPE.YELLOW));
         Board.GetBubbleList().First(b => b.GetBubbleType() == BUBBLE_TYPE.BULLET_LEFT).SetBulletDirection(BULLET_DIRECTION.NINE);
+        SystemData.Get.SetBGM(false);
         Shoot(Cell(10, 6));
         Assert.Equal(new[] { BUBBLE_TYPE.BLUE, BUBBLE_TYPE.GREEN, BUBBLE_TYPE.GREEN }, Left());
+        // The cowboy's shot mutes the music and then gives back the player's setting: still off.
+        Run(3.5f);
+        Assert.All(AudioManager.GetSharedInstance().GetComponentsInChildren<AudioSource>().Where(a => a.ignoreListenerVolume), a => Assert.True(a.mute));
     }
 
     [Fact]
