@@ -9,16 +9,11 @@ namespace UnityEngine.UI
     public abstract class Graphic : Behaviour
     {
         public virtual Color color { get; set; } = Color.white;
-        public bool raycastTarget { get; set; } = true;
-        public virtual Material material { get; set; }
-        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { color = new Color(color.r, color.g, color.b, alpha); }
         public virtual void SetNativeSize() { }
-        public void SetAllDirty() { }
     }
 
     public abstract class MaskableGraphic : Graphic
     {
-        public bool maskable { get; set; } = true;
     }
 
     public class Text : MaskableGraphic
@@ -26,46 +21,28 @@ namespace UnityEngine.UI
         public string text { get; set; } = "";
         public Font font { get; set; }
         public int fontSize { get; set; } = 14;
-        public FontStyle fontStyle { get; set; }
         public TextAnchor alignment { get; set; }
-        public float lineSpacing { get; set; } = 1f;
-        public bool supportRichText { get; set; } = true;
         public bool resizeTextForBestFit { get; set; }
-        public int resizeTextMinSize { get; set; } = 10;
         public int resizeTextMaxSize { get; set; } = 40;
-        public HorizontalWrapMode horizontalOverflow { get; set; }
-        public VerticalWrapMode verticalOverflow { get; set; }
     }
-
-    public enum HorizontalWrapMode { Wrap, Overflow }
-    public enum VerticalWrapMode { Truncate, Overflow }
 
     public class Image : MaskableGraphic
     {
         public enum Type { Simple, Sliced, Tiled, Filled }
-        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
 
         public Sprite sprite { get; set; }
-        public Sprite overrideSprite { get { return sprite; } set { sprite = value; } }
         public Type type { get; set; }
-        public FillMethod fillMethod { get; set; }
         public float fillAmount { get; set; } = 1f;
-        public bool fillClockwise { get; set; } = true;
-        public bool preserveAspect { get; set; }
     }
 
     public class RawImage : MaskableGraphic
     {
         public Texture texture { get; set; }
-        public Rect uvRect { get; set; } = new Rect(0f, 0f, 1f, 1f);
     }
 
     public class Selectable : Behaviour
     {
         public bool interactable { get; set; } = true;
-        public Graphic targetGraphic { get; set; }
-        public Image image { get { return targetGraphic as Image; } set { targetGraphic = value; } }
-        public bool IsInteractable() { return interactable; }
     }
 
     public class Button : Selectable
@@ -109,7 +86,6 @@ namespace UnityEngine.UI
 
     public class ToggleGroup : Behaviour
     {
-        public bool allowSwitchOff { get; set; }
     }
 
     public class InputField : Selectable
@@ -118,10 +94,7 @@ namespace UnityEngine.UI
         public class OnChangeEvent : UnityEvent<string> { }
 
         private string _text = "";
-        public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
-        public Text textComponent { get; set; }
-        public int characterLimit { get; set; }
 
         public string text
         {

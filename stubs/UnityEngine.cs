@@ -19,16 +19,7 @@ namespace UnityEngine
 {
     // ------------------------------------------------------------------ attributes
     [AttributeUsage(AttributeTargets.Field)] public class SerializeField : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public class HideInInspector : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class SpaceAttribute : Attribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class TextAreaAttribute : Attribute { public TextAreaAttribute() { } public TextAreaAttribute(int minLines, int maxLines) { } }
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public class RequireComponent : Attribute { public RequireComponent(Type type) { } }
-    [AttributeUsage(AttributeTargets.Class)] public class DisallowMultipleComponent : Attribute { }
-    [AttributeUsage(AttributeTargets.Class)] public class ExecuteInEditMode : Attribute { }
-    [AttributeUsage(AttributeTargets.Class)] public class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) { } }
 
     // ------------------------------------------------------------------ object model
     public class Object
@@ -40,7 +31,6 @@ namespace UnityEngine
 
         public virtual string name { get { return _name; } set { _name = value; } }
 
-        public int GetInstanceID() { return _id; }
 
         internal static bool IsNull(Object o) { return ReferenceEquals(o, null) || o._destroyed; }
 
@@ -59,7 +49,6 @@ namespace UnityEngine
 
         public static void Destroy(Object obj) { Engine.Destroy(obj, 0f); }
         public static void Destroy(Object obj, float t) { Engine.Destroy(obj, t); }
-        public static void DestroyImmediate(Object obj) { Engine.DestroyNow(obj); }
 
         public static void DontDestroyOnLoad(Object target)
         {
@@ -87,8 +76,6 @@ namespace UnityEngine
         }
     }
 
-    public enum HideFlags { None = 0 }
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
     public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 
     public sealed class GameObject : Object
@@ -132,7 +119,6 @@ namespace UnityEngine
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
         public bool activeSelf { get { return _activeSelf; } }
-        public bool isStatic { get; set; }
 
         public bool activeInHierarchy
         {
@@ -154,7 +140,6 @@ namespace UnityEngine
             if (before != after) Engine.ActiveChanged(this, after);
         }
 
-        public bool CompareTag(string t) { return tag == t; }
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 
@@ -259,12 +244,6 @@ namespace UnityEngine
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
 
-        public void BroadcastMessage(string methodName, object value = null)
-        {
-            foreach (GameObject go in _transform.Walk())
-                go.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
-        }
-
         /// <summary>Finds an active object by name, or by path from a root.</summary>
         public static GameObject Find(string name)
         {
@@ -287,15 +266,7 @@ namespace UnityEngine
             return null;
         }
 
-        public static GameObject FindWithTag(string tag)
-        {
-            foreach (GameObject root in Engine.Roots())
-                foreach (GameObject go in root._transform.Walk())
-                    if (go.tag == tag && go.activeInHierarchy) return go;
-            return null;
-        }
 
-        public static GameObject CreatePrimitive(PrimitiveType type) { return new GameObject(type.ToString()); }
     }
 
     public class Component : Object
@@ -317,10 +288,8 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>() { return _gameObject.GetComponentsInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return _gameObject.GetComponentsInChildren<T>(includeInactive); }
         public T GetComponentInParent<T>() { return _gameObject.GetComponentInParent<T>(); }
-        public bool CompareTag(string t) { return _gameObject.tag == t; }
         public void SendMessage(string methodName) { _gameObject.SendMessage(methodName); }
         public void SendMessage(string methodName, object value) { _gameObject.SendMessage(methodName, value); }
-        public void BroadcastMessage(string methodName, object value = null) { _gameObject.BroadcastMessage(methodName, value); }
     }
 
     public class Behaviour : Component
@@ -348,7 +317,6 @@ namespace UnityEngine
         internal bool _started;
         internal int _order;
 
-        public bool useGUILayout { get; set; } = true;
 
         public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
 
@@ -364,23 +332,10 @@ namespace UnityEngine
             return c;
         }
 
-        public void StopCoroutine(Coroutine routine) { Engine.StopCoroutine(this, routine, null, null); }
-        public void StopCoroutine(IEnumerator routine) { Engine.StopCoroutine(this, null, routine, null); }
-        public void StopCoroutine(string methodName) { Engine.StopCoroutine(this, null, null, methodName); }
-        public void StopAllCoroutines() { Engine.StopAllCoroutines(this); }
-
-        public void Invoke(string methodName, float time) { Engine.Invoke(this, methodName, time, -1f); }
-        public void InvokeRepeating(string methodName, float time, float repeatRate) { Engine.Invoke(this, methodName, time, repeatRate); }
-        public void CancelInvoke() { Engine.CancelInvoke(this, null); }
-        public void CancelInvoke(string methodName) { Engine.CancelInvoke(this, methodName); }
-        public bool IsInvoking(string methodName) { return Engine.IsInvoking(this, methodName); }
 
         public static void print(object message) { Debug.Log(message); }
     }
 
-    public class ScriptableObject : Object { }
-
-    public enum Space { World, Self }
 
     public class Transform : Component, IEnumerable
     {
@@ -404,12 +359,10 @@ namespace UnityEngine
         public Transform parent { get { return _parent; } set { SetParent(value, true); } }
         public Transform root { get { Transform t = this; while (t._parent != null) t = t._parent; return t; } }
         public int childCount { get { return _children.Count; } }
-        public bool hasChanged { get; set; }
 
         public Vector3 localPosition { get { return _localPosition; } set { _localPosition = value; } }
         public Quaternion localRotation { get { return _localRotation; } set { _localRotation = value; } }
         public Vector3 localScale { get { return _localScale; } set { _localScale = value; } }
-        public Vector3 localEulerAngles { get { return _localRotation.eulerAngles; } set { _localRotation = Quaternion.Euler(value); } }
 
         public Vector3 position
         {
@@ -451,33 +404,6 @@ namespace UnityEngine
 
         private static float Div(float a, float b) { return b == 0f ? 0f : a / b; }
 
-        public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
-
-        public void Translate(Vector3 translation) { Translate(translation, Space.Self); }
-        public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z), Space.Self); }
-        public void Translate(Vector3 translation, Space relativeTo)
-        {
-            position += relativeTo == Space.World ? translation : TransformDirection(translation);
-        }
-
-        public void Rotate(Vector3 eulers) { Rotate(eulers, Space.Self); }
-        public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z), Space.Self); }
-        public void Rotate(Vector3 eulers, Space relativeTo)
-        {
-            Quaternion q = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self) _localRotation = _localRotation * q;
-            else rotation = q * rotation;
-        }
-        public void Rotate(Vector3 axis, float angle) { _localRotation = _localRotation * Quaternion.AngleAxis(angle, axis); }
-
-        public void LookAt(Transform target) { LookAt(target.position); }
-        public void LookAt(Vector3 worldPosition)
-        {
-            Vector3 d = worldPosition - position;
-            if (d != Vector3.zero) rotation = Quaternion.FromToRotation(Vector3.forward, d);
-        }
-
         public void SetParent(Transform p) { SetParent(p, true); }
 
         public void SetParent(Transform p, bool worldPositionStays)
@@ -505,7 +431,6 @@ namespace UnityEngine
             if (wasActive != isActive) Engine.ActiveChanged(_gameObject, isActive);
         }
 
-        public void SetPositionAndRotation(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
 
         public Transform GetChild(int index)
         {
@@ -513,29 +438,12 @@ namespace UnityEngine
             return _children[index];
         }
 
-        public int GetSiblingIndex() { return _parent == null ? 0 : _parent._children.IndexOf(this); }
-
         public void SetSiblingIndex(int index)
         {
             if (_parent == null) return;
             List<Transform> list = _parent._children;
             list.Remove(this);
             list.Insert(Mathf.Clamp(index, 0, list.Count), this);
-        }
-
-        public void SetAsFirstSibling() { SetSiblingIndex(0); }
-        public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-
-        public bool IsChildOf(Transform p)
-        {
-            for (Transform t = this; t != null; t = t._parent)
-                if (t == p) return true;
-            return false;
-        }
-
-        public void DetachChildren()
-        {
-            foreach (Transform c in _children.ToArray()) c.SetParent(null, true);
         }
 
         /// <summary>
@@ -556,7 +464,6 @@ namespace UnityEngine
             return t;
         }
 
-        public Transform FindChild(string n) { return Find(n); }
 
         internal Transform FindExisting(string n)
         {
@@ -632,21 +539,6 @@ namespace UnityEngine
 
         public Rect rect { get { return new Rect(-sizeDelta.x * pivot.x, -sizeDelta.y * pivot.y, sizeDelta.x, sizeDelta.y); } }
 
-        public enum Axis { Horizontal, Vertical }
-
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            sizeDelta = axis == Axis.Horizontal ? new Vector2(size, sizeDelta.y) : new Vector2(sizeDelta.x, size);
-        }
-
-        public void GetWorldCorners(Vector3[] corners)
-        {
-            Rect r = rect;
-            corners[0] = TransformPoint(new Vector3(r.xMin, r.yMin, 0));
-            corners[1] = TransformPoint(new Vector3(r.xMin, r.yMax, 0));
-            corners[2] = TransformPoint(new Vector3(r.xMax, r.yMax, 0));
-            corners[3] = TransformPoint(new Vector3(r.xMax, r.yMin, 0));
-        }
     }
 
     public class UnityException : Exception
@@ -665,7 +557,6 @@ namespace UnityEngine
         private static readonly List<MonoBehaviour> _behaviours = new List<MonoBehaviour>();
         private static readonly List<Action> _systems = new List<Action>();
         private static readonly List<Coroutine> _coroutines = new List<Coroutine>();
-        private static readonly List<InvokeEntry> _invokes = new List<InvokeEntry>();
         private static readonly List<Object> _pendingDestroys = new List<Object>();
         private static readonly List<KeyValuePair<float, Object>> _timedDestroys = new List<KeyValuePair<float, Object>>();
         private static List<Component> _batch;
@@ -784,7 +675,6 @@ namespace UnityEngine
             _roots.Clear();
             _behaviours.Clear();
             _coroutines.Clear();
-            _invokes.Clear();
             _pendingDestroys.Clear();
             _timedDestroys.Clear();
             foreach (Action reset in _resets) reset();
@@ -819,15 +709,6 @@ namespace UnityEngine
             foreach (MonoBehaviour mb in _behaviours.ToArray())
                 if (mb._started && !mb._destroyed && mb._enabled && mb.gameObject.activeInHierarchy)
                     Messages.Send(mb, "LateUpdate", false);
-
-            foreach (InvokeEntry e in _invokes.ToArray())
-            {
-                if (e.Owner._destroyed) { _invokes.Remove(e); continue; }
-                if (Time.time < e.Due) continue;
-                if (e.Repeat >= 0f) e.Due += Mathf.Max(e.Repeat, 0.0001f);
-                else _invokes.Remove(e);
-                Messages.Call(e.Owner, e.Method, null);
-            }
 
             foreach (Action tick in _systems.ToArray())
             {
@@ -946,30 +827,6 @@ namespace UnityEngine
             foreach (Coroutine c in _coroutines)
                 if (c._owner == owner) c._done = true;
         }
-
-        // ---- invokes
-        private class InvokeEntry
-        {
-            public MonoBehaviour Owner;
-            public string Method;
-            public float Due;
-            public float Repeat;
-        }
-
-        internal static void Invoke(MonoBehaviour owner, string method, float time, float repeat)
-        {
-            _invokes.Add(new InvokeEntry { Owner = owner, Method = method, Due = Time.time + time, Repeat = repeat });
-        }
-
-        internal static void CancelInvoke(MonoBehaviour owner, string method)
-        {
-            _invokes.RemoveAll(e => e.Owner == owner && (method == null || e.Method == method));
-        }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-        {
-            return _invokes.Any(e => e.Owner == owner && e.Method == method);
-        }
     }
 
     public class YieldInstruction { }
@@ -1018,8 +875,6 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { _seconds = seconds; }
     }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 
     public abstract class CustomYieldInstruction : IEnumerator
     {
@@ -1037,19 +892,7 @@ namespace UnityEngine
         public override bool keepWaiting { get { return Time.realtimeSinceStartup < _until; } }
     }
 
-    public class WaitUntil : CustomYieldInstruction
-    {
-        private readonly Func<bool> _predicate;
-        public WaitUntil(Func<bool> predicate) { _predicate = predicate; }
-        public override bool keepWaiting { get { return !_predicate(); } }
-    }
 
-    public class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> _predicate;
-        public WaitWhile(Func<bool> predicate) { _predicate = predicate; }
-        public override bool keepWaiting { get { return _predicate(); } }
-    }
 
     /// <summary>Finds and calls the scripts' messages by name, private ones too, as Unity does.</summary>
     internal static class Messages
@@ -1342,7 +1185,6 @@ namespace UnityEngine
         public float sqrMagnitude { get { return x * x + y * y; } }
         public Vector2 normalized { get { float m = magnitude; return m > 1e-5f ? new Vector2(x / m, y / m) : zero; } }
 
-        public void Normalize() { this = normalized; }
         public void Set(float nx, float ny) { x = nx; y = ny; }
 
         public static float Distance(Vector2 a, Vector2 b) { return (a - b).magnitude; }
@@ -1353,14 +1195,7 @@ namespace UnityEngine
             return d < 1e-15f ? 0f : (float)Math.Acos(Mathf.Clamp(Dot(from, to) / d, -1f, 1f)) * Mathf.Rad2Deg;
         }
         public static Vector2 Lerp(Vector2 a, Vector2 b, float t) { t = Mathf.Clamp01(t); return a + (b - a) * t; }
-        public static Vector2 MoveTowards(Vector2 current, Vector2 target, float maxDelta)
-        {
-            Vector2 d = target - current;
-            float m = d.magnitude;
-            return m <= maxDelta || m == 0f ? target : current + d / m * maxDelta;
-        }
         public static Vector2 Scale(Vector2 a, Vector2 b) { return new Vector2(a.x * b.x, a.y * b.y); }
-        public static Vector2 Reflect(Vector2 dir, Vector2 normal) { return dir - 2f * Dot(dir, normal) * normal; }
 
         public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
         public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
@@ -1405,7 +1240,6 @@ namespace UnityEngine
         public float sqrMagnitude { get { return x * x + y * y + z * z; } }
         public Vector3 normalized { get { float m = magnitude; return m > 1e-5f ? this / m : zero; } }
 
-        public void Normalize() { this = normalized; }
         public void Set(float nx, float ny, float nz) { x = nx; y = ny; z = nz; }
 
         public static float Distance(Vector3 a, Vector3 b) { return (a - b).magnitude; }
@@ -1417,16 +1251,7 @@ namespace UnityEngine
             return d < 1e-15f ? 0f : (float)Math.Acos(Mathf.Clamp(Dot(from, to) / d, -1f, 1f)) * Mathf.Rad2Deg;
         }
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t) { t = Mathf.Clamp01(t); return a + (b - a) * t; }
-        public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t) { return a + (b - a) * t; }
-        public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDelta)
-        {
-            Vector3 d = target - current;
-            float m = d.magnitude;
-            return m <= maxDelta || m == 0f ? target : current + d / m * maxDelta;
-        }
         public static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
-        public static Vector3 Normalize(Vector3 v) { return v.normalized; }
-        public static Vector3 Reflect(Vector3 dir, Vector3 normal) { return dir - 2f * Dot(dir, normal) * normal; }
         public static Vector3 Min(Vector3 a, Vector3 b) { return new Vector3(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z)); }
         public static Vector3 Max(Vector3 a, Vector3 b) { return new Vector3(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z)); }
 
@@ -1445,11 +1270,6 @@ namespace UnityEngine
         public override string ToString() { return string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1})", x, y, z); }
     }
 
-    public struct Vector4
-    {
-        public float x, y, z, w;
-        public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
-    }
 
     public struct Quaternion : IEquatable<Quaternion>
     {
@@ -1490,7 +1310,6 @@ namespace UnityEngine
             return Normalize(new Quaternion(c.x, c.y, c.z, 1f + d));
         }
 
-        public static Quaternion LookRotation(Vector3 forward) { return FromToRotation(Vector3.forward, forward); }
 
         private static Quaternion Normalize(Quaternion q)
         {
@@ -1507,7 +1326,6 @@ namespace UnityEngine
             return Normalize(new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t));
         }
 
-        public static Quaternion Slerp(Quaternion a, Quaternion b, float t) { return Lerp(a, b, t); }
 
         public static float Angle(Quaternion a, Quaternion b)
         {
@@ -1565,9 +1383,6 @@ namespace UnityEngine
         public const float PI = (float)Math.PI;
         public const float Deg2Rad = PI / 180f;
         public const float Rad2Deg = 180f / PI;
-        public const float Infinity = float.PositiveInfinity;
-        public const float NegativeInfinity = float.NegativeInfinity;
-        public static readonly float Epsilon = float.Epsilon;
 
         public static float Abs(float f) { return Math.Abs(f); }
         public static int Abs(int v) { return Math.Abs(v); }
@@ -1581,45 +1396,16 @@ namespace UnityEngine
         public static int Max(params int[] values) { return values.Max(); }
         public static float Sin(float f) { return (float)Math.Sin(f); }
         public static float Cos(float f) { return (float)Math.Cos(f); }
-        public static float Tan(float f) { return (float)Math.Tan(f); }
-        public static float Asin(float f) { return (float)Math.Asin(f); }
-        public static float Acos(float f) { return (float)Math.Acos(f); }
-        public static float Atan(float f) { return (float)Math.Atan(f); }
         public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
         public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
         public static float Pow(float f, float p) { return (float)Math.Pow(f, p); }
-        public static float Exp(float p) { return (float)Math.Exp(p); }
         public static float Log(float f) { return (float)Math.Log(f); }
-        public static float Log10(float f) { return (float)Math.Log10(f); }
-        public static float Sign(float f) { return f >= 0f ? 1f : -1f; }
         public static float Floor(float f) { return (float)Math.Floor(f); }
-        public static float Ceil(float f) { return (float)Math.Ceiling(f); }
         public static float Round(float f) { return (float)Math.Round(f); }
-        public static int FloorToInt(float f) { return (int)Math.Floor(f); }
-        public static int CeilToInt(float f) { return (int)Math.Ceiling(f); }
-        public static int RoundToInt(float f) { return (int)Math.Round(f); }
         public static float Clamp(float v, float min, float max) { return v < min ? min : v > max ? max : v; }
         public static int Clamp(int v, int min, int max) { return v < min ? min : v > max ? max : v; }
         public static float Clamp01(float v) { return Clamp(v, 0f, 1f); }
         public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
-        public static float LerpUnclamped(float a, float b, float t) { return a + (b - a) * t; }
-        public static float InverseLerp(float a, float b, float v) { return a != b ? Clamp01((v - a) / (b - a)) : 0f; }
-        public static float MoveTowards(float current, float target, float maxDelta)
-        {
-            return Math.Abs(target - current) <= maxDelta ? target : current + Math.Sign(target - current) * maxDelta;
-        }
-        public static float Repeat(float t, float length) { return Clamp(t - Floor(t / length) * length, 0f, length); }
-        public static float PingPong(float t, float length) { t = Repeat(t, length * 2f); return length - Abs(t - length); }
-        public static bool Approximately(float a, float b)
-        {
-            return Math.Abs(b - a) < Math.Max(1E-06f * Math.Max(Math.Abs(a), Math.Abs(b)), float.Epsilon * 8f);
-        }
-        public static float SmoothStep(float from, float to, float t)
-        {
-            t = Clamp01(t);
-            t = -2f * t * t * t + 3f * t * t;
-            return to * t + from * (1f - t);
-        }
     }
 
     public struct Color : IEquatable<Color>
@@ -1634,11 +1420,8 @@ namespace UnityEngine
         public static Color red { get { return new Color(1f, 0f, 0f, 1f); } }
         public static Color green { get { return new Color(0f, 1f, 0f, 1f); } }
         public static Color blue { get { return new Color(0f, 0f, 1f, 1f); } }
-        public static Color yellow { get { return new Color(1f, 0.92156863f, 0.015686275f, 1f); } }
         public static Color gray { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
-        public static Color grey { get { return gray; } }
         public static Color magenta { get { return new Color(1f, 0f, 1f, 1f); } }
-        public static Color cyan { get { return new Color(0f, 1f, 1f, 1f); } }
         public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
 
         public static Color Lerp(Color x, Color y, float t)
@@ -1652,23 +1435,12 @@ namespace UnityEngine
         public static Color operator +(Color x, Color y) { return new Color(x.r + y.r, x.g + y.g, x.b + y.b, x.a + y.a); }
         public static bool operator ==(Color x, Color y) { return x.Equals(y); }
         public static bool operator !=(Color x, Color y) { return !x.Equals(y); }
-        public static implicit operator Color(Color32 c) { return new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f); }
         public bool Equals(Color o) { return r == o.r && g == o.g && b == o.b && a == o.a; }
         public override bool Equals(object o) { return o is Color c && Equals(c); }
         public override int GetHashCode() { return r.GetHashCode() ^ g.GetHashCode() << 2 ^ b.GetHashCode() >> 2 ^ a.GetHashCode() >> 1; }
         public override string ToString() { return string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a); }
     }
 
-    public struct Color32
-    {
-        public byte r, g, b, a;
-        public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
-        public static implicit operator Color32(Color c)
-        {
-            return new Color32((byte)Mathf.RoundToInt(Mathf.Clamp01(c.r) * 255f), (byte)Mathf.RoundToInt(Mathf.Clamp01(c.g) * 255f),
-                               (byte)Mathf.RoundToInt(Mathf.Clamp01(c.b) * 255f), (byte)Mathf.RoundToInt(Mathf.Clamp01(c.a) * 255f));
-        }
-    }
 
     public struct Rect
     {
@@ -1689,14 +1461,6 @@ namespace UnityEngine
         public override string ToString() { return string.Format(CultureInfo.InvariantCulture, "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height); }
     }
 
-    public struct Bounds
-    {
-        public Vector3 center, extents;
-        public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
-        public Vector3 size { get { return extents * 2f; } }
-        public Vector3 min { get { return center - extents; } }
-        public Vector3 max { get { return center + extents; } }
-    }
 
     public static class Random
     {
@@ -1733,9 +1497,7 @@ namespace UnityEngine
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         public static float realtimeSinceStartup { get; private set; }
-        public static float timeSinceLevelLoad { get { return time; } }
         public static float timeScale { get; set; } = 1f;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static int frameCount { get; private set; }
 
@@ -1763,25 +1525,15 @@ namespace UnityEngine
     {
         /// <summary>Not Unity API: where log lines go (the host prints them; tests may read them).</summary>
         public static Action<LogType, string> Sink = (type, text) => Console.WriteLine(type == LogType.Log ? text : type + ": " + text);
-        public static bool isDebugBuild { get { return true; } }
 
         public static void Log(object message) { Sink(LogType.Log, message?.ToString() ?? "Null"); }
         public static void Log(object message, Object context) { Log(message); }
-        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
         public static void LogWarning(object message) { Sink(LogType.Warning, message?.ToString() ?? "Null"); }
         public static void LogWarning(object message, Object context) { LogWarning(message); }
         public static void LogError(object message) { Sink(LogType.Error, message?.ToString() ?? "Null"); }
         public static void LogError(object message, Object context) { LogError(message); }
-        public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
         public static void LogException(Exception exception) { Sink(LogType.Exception, exception.ToString()); }
         public static void LogException(Exception exception, Object context) { LogException(exception); }
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
-        public static void Break() { }
     }
 
     public enum RuntimePlatform
@@ -1810,7 +1562,6 @@ namespace UnityEngine
         public string ipAddress { get { return "127.0.0.1"; } }
     }
 
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 
     public static class Application
     {
@@ -1818,18 +1569,10 @@ namespace UnityEngine
 
         public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
-        public static bool isEditor { get { return false; } }
-        public static bool isMobilePlatform { get { return true; } }
         public static bool isPlaying { get { return true; } }
         public static string version { get { return "1.0.0"; } }
         public static string identifier { get { return "com.example.app"; } }
-        public static string productName { get { return "Game"; } }
         public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
-        public static NetworkReachability internetReachability
-        {
-            get { return Environment.GetEnvironmentVariable(WWW.ServerSetting) != null ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable; }
-        }
 
         /// <summary>A folder of this machine; the environment variable GAME_DATA_PATH points it elsewhere.</summary>
         public static string persistentDataPath
@@ -1846,7 +1589,6 @@ namespace UnityEngine
 
         public static string dataPath { get { return AppContext.BaseDirectory.TrimEnd('/', '\\'); } }
         public static string streamingAssetsPath { get { return System.IO.Path.Combine(dataPath, "StreamingAssets"); } }
-        public static string temporaryCachePath { get { return System.IO.Path.GetTempPath(); } }
 
         /// <summary>Not Unity API: the addresses OpenURL was asked to open.</summary>
         public static readonly List<string> OpenedURLs = new List<string>();
@@ -1870,19 +1612,13 @@ namespace UnityEngine
     {
         public static int width { get; set; } = 750;
         public static int height { get; set; } = 1334;
-        public static float dpi { get { return 326f; } }
-        public static bool fullScreen { get; set; } = true;
-        public static int sleepTimeout { get; set; }
-        public static void SetResolution(int w, int h, bool full) { width = w; height = h; }
     }
 
-    public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
 
     public static class SystemInfo
     {
         public static string deviceModel { get { return "Stand-in Device"; } }
         public static string deviceName { get { return "stand-in"; } }
-        public static string deviceUniqueIdentifier { get { return "00000000000000000000000000000000"; } }
         public static string operatingSystem { get { return "Android OS 9 / API-28"; } }
     }
 
@@ -1933,12 +1669,9 @@ namespace UnityEngine
         }
 
         public static void SetInt(string key, int value) { Values[key] = value; }
-        public static void SetFloat(string key, float value) { Values[key] = value; }
         public static void SetString(string key, string value) { Values[key] = value ?? ""; }
         public static int GetInt(string key) { return GetInt(key, 0); }
         public static int GetInt(string key, int defaultValue) { return Values.TryGetValue(key, out object v) && v is int i ? i : defaultValue; }
-        public static float GetFloat(string key) { return GetFloat(key, 0f); }
-        public static float GetFloat(string key, float defaultValue) { return Values.TryGetValue(key, out object v) && v is float f ? f : defaultValue; }
         public static string GetString(string key) { return GetString(key, ""); }
         public static string GetString(string key, string defaultValue) { return Values.TryGetValue(key, out object v) && v is string s ? s : defaultValue; }
         public static bool HasKey(string key) { return Values.ContainsKey(key); }
@@ -1976,12 +1709,8 @@ namespace UnityEngine
     {
         public virtual int width { get; set; } = 2;
         public virtual int height { get; set; } = 2;
-        public FilterMode filterMode { get; set; }
-        public TextureWrapMode wrapMode { get; set; }
     }
 
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp }
     public enum TextureFormat { ARGB32 = 5, RGB24 = 3, RGBA32 = 4 }
 
     public class Texture2D : Texture
@@ -1990,10 +1719,6 @@ namespace UnityEngine
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
         public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height) { }
         public bool LoadImage(byte[] data) { return data != null && data.Length > 0; }
-        public void Apply() { }
-        public byte[] EncodeToPNG() { return new byte[0]; }
-        public void SetPixel(int x, int y, Color c) { }
-        public Color GetPixel(int x, int y) { return Color.clear; }
     }
 
     public class Sprite : Object
@@ -2001,7 +1726,6 @@ namespace UnityEngine
         public Texture2D texture { get; private set; } = new Texture2D();
         public Rect rect { get; private set; }
         public Vector2 pivot { get; private set; }
-        public Bounds bounds { get { return new Bounds(Vector3.zero, new Vector3(rect.width / 100f, rect.height / 100f, 0f)); } }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
@@ -2011,28 +1735,10 @@ namespace UnityEngine
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) { return Create(texture, rect, pivot); }
     }
 
-    public class Material : Object
-    {
-        public Color color { get; set; } = Color.white;
-        public Texture mainTexture { get; set; }
-        public Material() { }
-        public Material(Material source) { color = source.color; mainTexture = source.mainTexture; }
-        public void SetColor(string prop, Color c) { color = c; }
-        public Color GetColor(string prop) { return color; }
-        public void SetFloat(string prop, float v) { }
-    }
-
     public class Font : Object { }
-    public class Mesh : Object { }
     public class AudioClip : Object
     {
         public float length { get { return 1f; } }
-    }
-    public class RuntimeAnimatorController : Object { }
-    public class PhysicsMaterial2D : Object { }
-    public class AnimationClip : Object
-    {
-        public float length { get; set; } = 1f;
     }
 
     public static class Resources
@@ -2072,7 +1778,6 @@ namespace UnityEngine
 
         public static T[] LoadAll<T>(string path) where T : Object { return new T[0]; }
         public static T GetBuiltinResource<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
-        public static void UnloadUnusedAssets() { }
     }
 
     // ------------------------------------------------------------------ input, camera, physics
@@ -2120,15 +1825,11 @@ namespace UnityEngine
 
         public static Vector3 mousePosition { get { return _mouse; } }
         public static Vector3 acceleration { get { return Vector3.zero; } }
-        public static int touchCount { get { return _button ? 1 : 0; } }
-        public static bool multiTouchEnabled { get; set; }
-        public static bool anyKeyDown { get { return _pressed.Count > 0 || (_button && !_lastButton); } }
 
         public static bool GetMouseButton(int button) { return button == 0 && _button; }
         public static bool GetMouseButtonDown(int button) { return button == 0 && _button && !_lastButton; }
         public static bool GetMouseButtonUp(int button) { return button == 0 && !_button && _lastButton; }
 
-        public static bool GetButton(string name) { return name == "Fire1" && GetMouseButton(0); }
         public static bool GetButtonDown(string name) { return name == "Fire1" && GetMouseButtonDown(0); }
         public static bool GetButtonUp(string name) { return name == "Fire1" && GetMouseButtonUp(0); }
 
@@ -2141,11 +1842,8 @@ namespace UnityEngine
         }
 
         public static bool GetKeyDown(KeyCode key) { return _pressed.Contains(key); }
-        public static bool GetKey(KeyCode key) { return _pressed.Contains(key); }
-        public static bool GetKeyUp(KeyCode key) { return false; }
     }
 
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
 
     /// <summary>An orthographic camera looking down +z, showing the whole Screen.</summary>
     public class Camera : Behaviour
@@ -2154,16 +1852,8 @@ namespace UnityEngine
 
         public float orthographicSize { get; set; } = 5f;
         public bool orthographic { get; set; } = true;
-        public float fieldOfView { get; set; } = 60f;
-        public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
         public float depth { get; set; }
-        public Color backgroundColor { get; set; }
-        public CameraClearFlags clearFlags { get; set; }
-        public int cullingMask { get; set; } = -1;
         public float aspect { get { return (float)Screen.width / Screen.height; } }
-        public int pixelWidth { get { return Screen.width; } }
-        public int pixelHeight { get { return Screen.height; } }
 
         /// <summary>The scene's camera; a scene without one gets a camera at (0, 0, -10).</summary>
         public static Camera main
@@ -2199,13 +1889,10 @@ namespace UnityEngine
             return new Vector3(((p.x - c.x) / w + 1f) * 0.5f * Screen.width, ((p.y - c.y) / h + 1f) * 0.5f * Screen.height, p.z - c.z);
         }
 
-        public Vector3 ScreenToViewportPoint(Vector3 p) { return new Vector3(p.x / Screen.width, p.y / Screen.height, p.z); }
-        public Vector3 WorldToViewportPoint(Vector3 p) { return ScreenToViewportPoint(WorldToScreenPoint(p)); }
     }
 
     public class Collider2D : Behaviour
     {
-        public bool isTrigger { get; set; }
         public Vector2 offset { get; set; }
         internal virtual bool Hit(Vector2 origin, Vector2 dir, out float distance, out Vector2 normal) { distance = 0f; normal = Vector2.zero; return false; }
     }
@@ -2234,25 +1921,11 @@ namespace UnityEngine
         }
     }
 
-    public class BoxCollider2D : Collider2D
-    {
-        public Vector2 size { get; set; } = Vector2.one;
-    }
 
-    public enum RigidbodyType2D { Dynamic, Kinematic, Static }
-    public enum ForceMode2D { Force, Impulse }
 
     public class Rigidbody2D : Component
     {
         public float gravityScale { get; set; } = 1f;
-        public Vector2 velocity { get; set; }
-        public float angularVelocity { get; set; }
-        public float mass { get; set; } = 1f;
-        public bool isKinematic { get; set; }
-        public bool simulated { get; set; } = true;
-        public RigidbodyType2D bodyType { get; set; }
-        public void AddForce(Vector2 force) { }
-        public void AddForce(Vector2 force, ForceMode2D mode) { }
     }
 
     public struct RaycastHit2D
@@ -2263,7 +1936,6 @@ namespace UnityEngine
         public float distance { get; internal set; }
         public float fraction { get; internal set; }
         public Transform transform { get { return collider == null ? null : collider.transform; } }
-        public Rigidbody2D rigidbody { get { return collider == null ? null : collider.GetComponent<Rigidbody2D>(); } }
         public static implicit operator bool(RaycastHit2D hit) { return hit.collider != null; }
     }
 
@@ -2297,14 +1969,6 @@ namespace UnityEngine
             return hits.OrderBy(h => h.distance).ToArray();
         }
 
-        public static Collider2D OverlapPoint(Vector2 point)
-        {
-            foreach (Component c in Engine.LiveComponents())
-                if (c is CircleCollider2D col && col.enabled && col.gameObject.activeInHierarchy
-                    && Vector2.Distance(point, (Vector2)col.transform.TransformPoint(col.offset)) <= col.radius * Math.Abs(col.transform.lossyScale.x))
-                    return col;
-            return null;
-        }
     }
 
     // ------------------------------------------------------------------ components that draw or sound
@@ -2313,35 +1977,16 @@ namespace UnityEngine
         private bool _enabledValue = true;
         public bool enabled { get { return _enabledValue; } set { _enabledValue = value; } }
         public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public int sortingLayerID { get; set; }
-        public bool isVisible { get { return _enabledValue && gameObject.activeInHierarchy; } }
-        public Material material { get; set; } = new Material();
-        public Material sharedMaterial { get { return material; } set { material = value; } }
-        public Material[] materials { get { return new[] { material }; } set { if (value.Length > 0) material = value[0]; } }
-        public Bounds bounds { get { return new Bounds(transform.position, Vector3.one); } }
     }
-
-    public enum SpriteDrawMode { Simple, Sliced, Tiled }
 
     public class SpriteRenderer : Renderer
     {
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
-        public bool flipX { get; set; }
-        public bool flipY { get; set; }
         public Vector2 size { get; set; } = Vector2.one;
-        public SpriteDrawMode drawMode { get; set; }
     }
 
     public class MeshRenderer : Renderer { }
-    public class MeshFilter : Component { public Mesh mesh { get; set; } }
-    public class LineRenderer : Renderer
-    {
-        public int positionCount { get; set; }
-        public void SetPosition(int index, Vector3 position) { }
-    }
-    public class TrailRenderer : Renderer { public float time { get; set; } }
 
     public class ParticleSystemRenderer : Renderer { }
 
@@ -2350,7 +1995,6 @@ namespace UnityEngine
         private bool _playing = true;
 
         public bool isPlaying { get { return _playing; } }
-        public bool isStopped { get { return !_playing; } }
         public bool loop { get; set; }
         public float duration { get; set; } = 1f;
         public MainModule main { get { return new MainModule(this); } }
@@ -2363,8 +2007,6 @@ namespace UnityEngine
         public void Stop(bool withChildren) { _playing = false; }
         public void Pause() { _playing = false; }
         public void Clear() { }
-        public void Emit(int count) { }
-        public void Simulate(float t) { }
 
         public struct Burst
         {
@@ -2382,8 +2024,6 @@ namespace UnityEngine
             internal MainModule(ParticleSystem ps) { _ps = ps; }
             public bool loop { get { return _ps.loop; } set { _ps.loop = value; } }
             public float duration { get { return _ps.duration; } set { _ps.duration = value; } }
-            public Color startColor { get; set; }
-            public float simulationSpeed { get; set; }
         }
 
         public struct EmissionModule
@@ -2391,63 +2031,22 @@ namespace UnityEngine
             private readonly ParticleSystem _ps;
             internal EmissionModule(ParticleSystem ps) { _ps = ps; }
             public bool enabled { get; set; }
-            public int burstCount { get { return _ps._bursts.Count; } }
             public void SetBurst(int index, Burst burst) { _ps._bursts[index] = burst; }
-            public Burst GetBurst(int index) { return _ps._bursts.TryGetValue(index, out Burst b) ? b : default(Burst); }
-            public void SetBursts(Burst[] bursts) { for (int i = 0; i < bursts.Length; ++i) _ps._bursts[i] = bursts[i]; }
         }
     }
 
-    public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
-    public enum QueueMode { CompleteOthers = 0, PlayNow = 2 }
-    public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8 }
 
     /// <summary>The legacy Animation: Play records the clip's name and answers true.</summary>
-    public class Animation : Behaviour, IEnumerable
+    public class Animation : Behaviour
     {
-        public AnimationClip clip { get; set; }
-        public bool playAutomatically { get; set; } = true;
-        public WrapMode wrapMode { get; set; }
         /// <summary>Not Unity API: the clips played so far, in order.</summary>
         public readonly List<string> Played = new List<string>();
-        public bool isPlaying { get; private set; }
 
-        public bool Play() { return Play(clip != null ? clip.name : ""); }
-        public bool Play(PlayMode mode) { return Play(); }
-        public bool Play(string animation) { Played.Add(animation); isPlaying = true; return true; }
-        public bool Play(string animation, PlayMode mode) { return Play(animation); }
+        public bool Play(string animation) { Played.Add(animation); return true; }
         public AnimationState PlayQueued(string animation) { Played.Add(animation); return new AnimationState(); }
-        public AnimationState PlayQueued(string animation, QueueMode queue) { return PlayQueued(animation); }
-        public AnimationState PlayQueued(string animation, QueueMode queue, PlayMode mode) { return PlayQueued(animation); }
-        public void CrossFade(string animation) { Play(animation); }
-        public void Stop() { isPlaying = false; }
-        public void Stop(string name) { isPlaying = false; }
-        public bool IsPlaying(string name) { return isPlaying && Played.Count > 0 && Played[Played.Count - 1] == name; }
-        public AnimationState this[string name] { get { return new AnimationState { name = name }; } }
-        public int GetClipCount() { return 0; }
-        public IEnumerator GetEnumerator() { return new AnimationState[0].GetEnumerator(); }
     }
 
-    public class AnimationState
-    {
-        public string name { get; set; }
-        public float speed { get; set; } = 1f;
-        public float time { get; set; }
-        public float length { get; set; } = 1f;
-        public float normalizedTime { get; set; }
-        public WrapMode wrapMode { get; set; }
-    }
-
-    public class Animator : Behaviour
-    {
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
-        public float speed { get; set; } = 1f;
-        public void Play(string stateName) { }
-        public void SetTrigger(string name) { }
-        public void SetBool(string name, bool value) { }
-        public void SetInteger(string name, int value) { }
-        public void SetFloat(string name, float value) { }
-    }
+    public class AnimationState { }
 
     public enum AudioRolloffMode { Logarithmic, Linear, Custom }
 
@@ -2458,7 +2057,6 @@ namespace UnityEngine
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
         public bool mute { get; set; }
-        public bool playOnAwake { get; set; } = true;
         public float spatialBlend { get; set; }
         public float dopplerLevel { get; set; } = 1f;
         public float time { get; set; }
@@ -2472,12 +2070,10 @@ namespace UnityEngine
 
         public void Play() { isPlaying = clip != null; }
         public void Play(ulong delay) { Play(); }
-        public void PlayDelayed(float delay) { Play(); }
         public void PlayOneShot(AudioClip c) { }
         public void PlayOneShot(AudioClip c, float volumeScale) { }
         public void Stop() { isPlaying = false; }
         public void Pause() { isPlaying = false; }
-        public void UnPause() { isPlaying = clip != null; }
     }
 
     public class AudioListener : Behaviour
@@ -2486,25 +2082,12 @@ namespace UnityEngine
         public static bool pause { get; set; }
     }
 
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
 
     public class Canvas : Behaviour
     {
         public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public bool overrideSorting { get; set; }
-        public RenderMode renderMode { get; set; }
-        public Camera worldCamera { get; set; }
-        public float planeDistance { get; set; } = 100f;
-        public float scaleFactor { get; set; } = 1f;
     }
 
-    public class CanvasGroup : Behaviour
-    {
-        public float alpha { get; set; } = 1f;
-        public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
-    }
 
     public enum FullScreenMovieControlMode { Full, Minimal, CancelOnInput, Hidden }
 
@@ -2517,21 +2100,18 @@ namespace UnityEngine
             return true;
         }
 
-        public static void Vibrate() { }
     }
 
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+
 
     public class GUIStyleState { public Color textColor { get; set; } }
 
     public class GUIStyle
     {
         public int fontSize { get; set; }
-        public FontStyle fontStyle { get; set; }
         public TextAnchor alignment { get; set; }
-        public GUIStyleState normal { get; set; } = new GUIStyleState();
-        public bool wordWrap { get; set; }
+        public GUIStyleState normal { get; } = new GUIStyleState();
     }
 
     public static class GUI
