@@ -1,10 +1,9 @@
 // Stand-in for Unity IAP (namespace UnityEngine.Purchasing): a store that initializes with the
-// configured products and answers every purchase unpaid, as a declined payment. Only a test may
-// switch it to answer paid (StandInStore.AnswersPaid). It reports itself as Google Play.
+// configured products and answers every purchase unpaid, as a declined payment. It reports itself
+// as Google Play.
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Text.Json;
 using UnityEngine;
 
 namespace UnityEngine.Purchasing
@@ -212,13 +211,10 @@ namespace UnityEngine.Purchasing
     }
 
     /// <summary>
-    /// The stand-in store. Every purchase is declined unless a test sets AnswersPaid; no runtime
-    /// code sets it.
+    /// The stand-in store. Every purchase is declined.
     /// </summary>
     public class StandInStore : IStoreController, IExtensionProvider, IAppleExtensions
     {
-        public static bool AnswersPaid = false;
-
         private readonly IStoreListener _listener;
         private readonly ProductCollection _products;
 
@@ -243,24 +239,7 @@ namespace UnityEngine.Purchasing
                 return;
             }
 
-            if (!AnswersPaid)
-            {
-                LaterFrame.Run(() => _listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined));
-                return;
-            }
-
-            // A Google Play style unified receipt; the stand-in's keyless validator refuses it.
-            product.transactionID = Guid.NewGuid().ToString("N");
-            string json = JsonSerializer.Serialize(new Dictionary<string, string> {
-                { "orderId", product.transactionID },
-                { "productId", product.definition.storeSpecificId },
-                { "purchaseToken", product.transactionID } });
-            string payload = JsonSerializer.Serialize(new Dictionary<string, string> { { "json", json }, { "signature", string.Empty } });
-            product.receipt = JsonSerializer.Serialize(new Dictionary<string, string> {
-                { "Store", GooglePlay.Name },
-                { "TransactionID", product.transactionID },
-                { "Payload", payload } });
-            LaterFrame.Run(() => _listener.ProcessPurchase(new PurchaseEventArgs(product)));
+            LaterFrame.Run(() => _listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined));
         }
 
         public T GetExtension<T>()

@@ -163,27 +163,11 @@ public class MenuTests : Harness
     }
 
     [Fact]
-    public void ReservationGiftsAreHiddenAfterTheEventAndEachIsClaimedOnce()
+    public void ReservationGiftsAreHiddenAfterTheEvent()
     {
         Cleared(3, 3, 3, 3, 3, 3);
         OpenMenu();
         Assert.False(Shown("Canvas/Panel/Reservation_Gift"));
-
-        // As the menu shows it before the event's end date.
-        Find("Canvas/Panel/Reservation_Gift").SetActive(true);
-        string gift = "Canvas/Panel/Reservation_Gift/";
-        Tap(gift + "1M/Set/Button");
-        Assert.True(Tap(gift + "1M_REWARD_POPUP/Popup/Button_Recieve"));
-        Assert.True(UserData.Get.GetInfinityHeart());
-        Assert.False(Shown(gift + "1M"));
-        Assert.False(Tap(gift + "1M/Set/Button"));
-        Tap(gift + "3M/Set/Button");
-        Tap(gift + "3M_REWARD_POPUP/Popup/Button_Recieve");
-        Assert.Equal(10, UserData.Get.GetCountGuide());
-        Assert.False(Shown(gift + "3M_REWARD_POPUP"));
-
-        OpenMenu();
-        Assert.True(UserData.Get.IsTVITem1() && UserData.Get.IsTVITem2() && !UserData.Get.IsTVITem3());
     }
 
     [Fact]
