@@ -209,7 +209,7 @@ public static class Scenes
                 Root<AnimationController>("Animation");
                 break;
             case SceneType.SCENE_TITLE:
-                Root<TitleSceneController>("Canvas");
+                Title();
                 break;
             case SceneType.SCENE_MENU:
                 Menu();
@@ -237,6 +237,13 @@ public static class Scenes
         return Engine.SceneObject(name);
     }
 
+    private static void Title()
+    {
+        TitleSceneController title = Root<TitleSceneController>("Canvas");
+        // The second start button waits hidden; DelayButton shows it.
+        Hidden(title, "Panel/Button_Gameplay_Google");
+    }
+
     private static void Menu()
     {
         MenuSceneController menu = Root<MenuSceneController>("Canvas");
@@ -244,6 +251,8 @@ public static class Scenes
         // The scene holds these hidden; the code shows them when due (the back key reads them).
         GameObject tvEvent = panel.Find("TV_EVENT_POPUP").gameObject;
         tvEvent.SetActive(false);
+        // Its "don't show again today" box, unticked, shown with the popup.
+        tvEvent.transform.Find("Popup/Toggle").gameObject.AddComponent<Toggle>().isOn = false;
         tvEvent.AddComponent<ImagePopupManager>();
         panel.Find("POPUP_BANNER").gameObject.SetActive(false);
         panel.Find("Panel_Top/STAR/INFO").gameObject.SetActive(false);

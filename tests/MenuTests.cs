@@ -55,6 +55,7 @@ public class MenuTests : Harness
 
         UserData.Get.ClearStageInfo(1, 3);
         Load(SceneType.SCENE_TITLE);
+        Run(1.2f);
         Assert.True(Tap("Canvas/Panel/Button_Gameplay_Google"));
         Assert.True(RunUntil(() => Engine.ActiveScene == (int)SceneType.SCENE_MENU, 5f));
     }
