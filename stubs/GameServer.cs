@@ -1,7 +1,8 @@
 // Stand-in for the game's servers: the game backend (user, game, ad and billing API), the map
 // server (mapio.php), the GM files (IGMNB.json, review.json), the banner feed, and the page the
-// reachability check asks for. One small HTTP server on 127.0.0.1 that keeps its users in memory;
-// the engine's WWW maps the code's fixed hosts onto it (GAME_SERVER).
+// reachability check asks for. One small HTTP server on 127.0.0.1 that keeps its users (keys, status
+// and stages) in a file beside its map save folder, read at start and written on each change; the
+// engine's WWW maps the code's fixed hosts onto it (GAME_SERVER).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -37,12 +38,14 @@ public static class GameServer
     private static string _baseUrl;
     private static string _mapSaveFolder;
     private static string _shippedMapFolder;
+    private static string _usersFile;
     private static Dictionary<string, User> _users;
 
     /// <summary>
     /// Starts the server (or returns the running one's URL) and returns its base URL, e.g.
     /// http://127.0.0.1:5123. Maps are saved into mapSaveFolder; shippedMapFolder (the game's
-    /// Resources/Map, may be null) answers loads of maps never saved. Port 0 picks a free one.
+    /// Resources/Map, may be null) answers loads of maps never saved. The users are kept in
+    /// gameserver-users.json beside mapSaveFolder. Port 0 picks a free one.
     /// </summary>
     public static string Start(string mapSaveFolder, string shippedMapFolder = null, int port = 0)
     {
@@ -63,7 +66,8 @@ public static class GameServer
 
             _mapSaveFolder = mapSaveFolder;
             _shippedMapFolder = shippedMapFolder;
-            _users = new Dictionary<string, User>();
+            _usersFile = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(mapSaveFolder)), "gameserver-users.json");
+            _users = LoadUsers(_usersFile);
             _baseUrl = "http://127.0.0.1:" + port;
 
             _listener = new HttpListener();
@@ -202,6 +206,7 @@ public static class GameServer
                 }
 
                 user.ApiKey = NewApiKey();
+                SaveUsers();
                 return UserReply(userId, user);
             }
             case "/user/v1/login":
@@ -213,6 +218,7 @@ public static class GameServer
                 }
 
                 user.ApiKey = NewApiKey();
+                SaveUsers();
                 return UserReply((string)request["user_id"], user);
             }
             case "/user/v1/heart-beat":
@@ -235,6 +241,7 @@ public static class GameServer
                 }
 
                 user.Items = request["items"].AsObject().DeepClone().AsObject();
+                SaveUsers();
                 return Ok(new JsonObject());
             }
             case "/game/v1/get-user-status":
@@ -263,6 +270,7 @@ public static class GameServer
                 }
 
                 StoreStage(user, request);
+                SaveUsers();
                 return Ok(new JsonObject());
             }
             case "/game/v1/set-user-stages":
@@ -277,6 +285,7 @@ public static class GameServer
                 {
                     StoreStage(user, stage.AsObject());
                 }
+                SaveUsers();
                 return Ok(new JsonObject());
             }
             case "/game/v1/get-user-stage":
@@ -335,6 +344,52 @@ public static class GameServer
         stage["score"] = (int)request["score"];
         stage["stars"] = (int)request["stars"];
         user.Stages[(int)request["stage"]] = stage;
+    }
+
+    // The users' file: {"<user_id>":{"api_key":...,"items":{...} or null,"stages":[{"stage":1,...},...]},...}
+    private static Dictionary<string, User> LoadUsers(string file)
+    {
+        Dictionary<string, User> users = new Dictionary<string, User>();
+        if (!File.Exists(file))
+        {
+            return users;
+        }
+
+        foreach (KeyValuePair<string, JsonNode> pair in JsonNode.Parse(File.ReadAllText(file)).AsObject())
+        {
+            User user = new User();
+            user.ApiKey = (string)pair.Value["api_key"];
+            user.Items = pair.Value["items"]?.DeepClone().AsObject();
+            foreach (JsonNode stage in pair.Value["stages"].AsArray())
+            {
+                user.Stages[(int)stage["stage"]] = stage.DeepClone().AsObject();
+            }
+            users[pair.Key] = user;
+        }
+
+        return users;
+    }
+
+    private static void SaveUsers()
+    {
+        JsonObject json = new JsonObject();
+        foreach (KeyValuePair<string, User> pair in _users)
+        {
+            JsonArray stages = new JsonArray();
+            foreach (JsonObject stage in pair.Value.Stages.Values)
+            {
+                stages.Add(stage.DeepClone());
+            }
+
+            JsonObject user = new JsonObject();
+            user["api_key"] = pair.Value.ApiKey;
+            user["items"] = pair.Value.Items?.DeepClone();
+            user["stages"] = stages;
+            json[pair.Key] = user;
+        }
+
+        Directory.CreateDirectory(Path.GetDirectoryName(_usersFile));
+        File.WriteAllText(_usersFile, json.ToJsonString());
     }
 
     private static JsonObject UserReply(string userId, User user)

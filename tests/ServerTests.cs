@@ -54,8 +54,13 @@ public class ServerTests : Harness
         UserData.Get.ClearStageInfo(1, 2, 900);
         RunUntilReal(() => false, 1f);
 
+        // The game and its server end; the local progress is wiped, the user id and api key kept.
         UserData.Get.SetPlayerStage(new System.Collections.Generic.List<bool>(new bool[300]), new System.Collections.Generic.List<int>(new int[300]), new System.Collections.Generic.List<int>(new int[300]));
-        MemoryKPIManager.GetSharedInstance().SetIsAuthorized(false);
+        GameServer.Stop();
+        Engine.Reset();
+        PlayerPrefs.Reload();
+
+        StartServer(Path.Combine(DataPath, "maps"));
         Assert.True(LeaveTitleWithSecondButton());
         Assert.True(UserData.Get.GetPlayerData().ClearStageList[0]);
         Assert.Equal(900, UserData.Get.GetPlayerData().ClearScoreList[0]);
