@@ -109,7 +109,7 @@ public class LobbyTests : Harness
         Assert.Equal(0f, AudioListener.volume);
 
         string[] buttons = { "kor", "jpn", "chi_td", "esp", "rus", "eng" };
-        string[] names = { "Korean", "Japanese", "Traditional Chinese", "Spanish", "Russian", "English" };
+        string[] names = { "한국어", "日本語", "中文（繁體）", "Spanish", "Russian", "English" };
         for (int i = 0; i < buttons.Length; ++i)
         {
             Assert.True(Tap(Setting + "Popup/LANGUAGE_CHANGE/Button"));
