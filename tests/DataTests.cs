@@ -1,4 +1,7 @@
+using System;
+using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using System.Xml;
 using UnityEngine;
 using Xunit;
@@ -6,10 +9,8 @@ using Xunit;
 public class DataTests : Harness
 {
     [Fact]
-    public void TheShippedTablesLoadForEveryStageAndEachLanguageHasItsOwnTexts()
+    public void EachLanguageHasEveryEnglishKeyWithItsMarksInItsOwnWordsAndTheSameCats()
     {
-        Assert.Equal(Constants.MAX_STAGE_COUNT * Constants.MAX_MAP_PAGE_COUNT, UserData.Get.GetStageData().Count);
-        Assert.True(UserData.Get.GetStageData(299).GetShotCount() > 0);
         XmlDocument english = new XmlDocument();
         english.LoadXml(((TextAsset)Resources.Load("LocalizationText/Mit_eng")).text);
         SystemData.Get.ChangeLanguage(LANGUAGE.ENGLISH);
@@ -28,6 +29,22 @@ public class DataTests : Harness
             CharacterInfo[] cats = UserData.Get.GetCharacterInfo().ToArray();
             Assert.Equal(englishCats.Select(c => (c.GetItemType(), c.GetAmount(), c.GetTime())), cats.Select(c => (c.GetItemType(), c.GetAmount(), c.GetTime())));
             Assert.NotEqual(englishCats[0].GetSubscript(), cats[0].GetSubscript());
+        }
+    }
+
+    [Fact]
+    public void EveryStageTheMenuShowsLoadsABoardWithTheShotsAndMissionOfItsTableEntry()
+    {
+        JsonArray table = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Map", "mission.json"))).AsArray();
+        for (int stage = 1; stage <= Constants.MAX_STAGE_COUNT * Constants.MAX_MAP_PAGE_COUNT; ++stage)
+        {
+            Map map = null;
+            MapIOManager.GetSharedInstance().Load(stage, m => map = m);
+            StageData entry = UserData.Get.GetStageData(stage - 1);
+
+            Assert.True(map != null && map.bubblesData.size() > 0, "stage " + stage);
+            Assert.Equal((stage, entry.GetShotCount(), entry.GetType()), (map.stageIndex, map.shotCount, map.mission.missionType));
+            Assert.Equal(table[stage - 1]["missionCounts"].AsArray().Select(n => (int)n), map.mission.missionCount);
         }
     }
 }
