@@ -61,7 +61,12 @@ public class ServerTests : Harness
         PlayerPrefs.Reload();
 
         StartServer(Path.Combine(DataPath, "maps"));
-        Assert.True(LeaveTitleWithSecondButton());
+        System.Collections.Generic.List<string> requests = new System.Collections.Generic.List<string>();
+        Action<LogType, string> sink = Debug.Sink;
+        Debug.Sink = (type, text) => requests.Add(text);
+        try { Assert.True(LeaveTitleWithSecondButton()); } finally { Debug.Sink = sink; }
+        Assert.Contains(requests, r => r.EndsWith("/user/v1/login"));
+        Assert.DoesNotContain(requests, r => r.EndsWith("/user/v1/join"));
         Assert.True(UserData.Get.GetPlayerData().ClearStageList[0]);
         Assert.Equal(900, UserData.Get.GetPlayerData().ClearScoreList[0]);
     }
