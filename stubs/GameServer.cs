@@ -10,6 +10,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading;
 
@@ -39,6 +40,7 @@ public static class GameServer
     private static string _mapSaveFolder;
     private static string _shippedMapFolder;
     private static string _usersFile;
+    private static readonly JsonSerializerOptions UsersFile = new JsonSerializerOptions { IncludeFields = true };
     private static Dictionary<string, User> _users;
 
     /// <summary>
@@ -67,7 +69,9 @@ public static class GameServer
             _mapSaveFolder = mapSaveFolder;
             _shippedMapFolder = shippedMapFolder;
             _usersFile = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(mapSaveFolder)), "gameserver-users.json");
-            _users = LoadUsers(_usersFile);
+            _users = File.Exists(_usersFile)
+                ? JsonSerializer.Deserialize<Dictionary<string, User>>(File.ReadAllText(_usersFile), UsersFile)
+                : new Dictionary<string, User>();
             _baseUrl = "http://127.0.0.1:" + port;
 
             _listener = new HttpListener();
@@ -346,50 +350,10 @@ public static class GameServer
         user.Stages[(int)request["stage"]] = stage;
     }
 
-    // The users' file: {"<user_id>":{"api_key":...,"items":{...} or null,"stages":[{"stage":1,...},...]},...}
-    private static Dictionary<string, User> LoadUsers(string file)
-    {
-        Dictionary<string, User> users = new Dictionary<string, User>();
-        if (!File.Exists(file))
-        {
-            return users;
-        }
-
-        foreach (KeyValuePair<string, JsonNode> pair in JsonNode.Parse(File.ReadAllText(file)).AsObject())
-        {
-            User user = new User();
-            user.ApiKey = (string)pair.Value["api_key"];
-            user.Items = pair.Value["items"]?.DeepClone().AsObject();
-            foreach (JsonNode stage in pair.Value["stages"].AsArray())
-            {
-                user.Stages[(int)stage["stage"]] = stage.DeepClone().AsObject();
-            }
-            users[pair.Key] = user;
-        }
-
-        return users;
-    }
-
     private static void SaveUsers()
     {
-        JsonObject json = new JsonObject();
-        foreach (KeyValuePair<string, User> pair in _users)
-        {
-            JsonArray stages = new JsonArray();
-            foreach (JsonObject stage in pair.Value.Stages.Values)
-            {
-                stages.Add(stage.DeepClone());
-            }
-
-            JsonObject user = new JsonObject();
-            user["api_key"] = pair.Value.ApiKey;
-            user["items"] = pair.Value.Items?.DeepClone();
-            user["stages"] = stages;
-            json[pair.Key] = user;
-        }
-
         Directory.CreateDirectory(Path.GetDirectoryName(_usersFile));
-        File.WriteAllText(_usersFile, json.ToJsonString());
+        File.WriteAllText(_usersFile, JsonSerializer.Serialize(_users, UsersFile));
     }
 
     private static JsonObject UserReply(string userId, User user)
