@@ -139,8 +139,9 @@ namespace UnityEngine.Purchasing
         public ProductDefinition definition { get; private set; }
         public ProductMetadata metadata { get; private set; }
         public bool availableToPurchase { get { return true; } }
-        public string transactionID { get; internal set; }
-        public string receipt { get; internal set; }
+        // Nothing is ever paid here, so no product carries a transaction or a receipt.
+        public string transactionID { get; }
+        public string receipt { get; }
 
         internal Product(ProductDefinition definition)
         {
@@ -166,14 +167,10 @@ namespace UnityEngine.Purchasing
         }
     }
 
+    // The store never hands on a purchase (every one is declined), so none is made.
     public class PurchaseEventArgs
     {
-        public Product purchasedProduct { get; private set; }
-
-        internal PurchaseEventArgs(Product purchasedProduct)
-        {
-            this.purchasedProduct = purchasedProduct;
-        }
+        public Product purchasedProduct { get; }
     }
 
     public interface IStoreListener
