@@ -300,6 +300,9 @@ public static class Scenes
         ui._maptoolBackButton = Hidden(ui, "_maptoolBackButton").AddComponent<Button>();
         ui._cheatSubBubbleButton = Hidden(ui, "_cheatSubBubbleButton").AddComponent<Button>();
         ui._clearCheatButton = Hidden(ui, "_clearCheatButton").AddComponent<Button>();
+        // Each item button's only label is its count under Amount/Text.
+        ui._itemButton = Fields<Button>(ui.transform.Find("_itemButton"), 3);
+        foreach (Button item in ui._itemButton) item.transform.Find("Amount/Text").gameObject.AddComponent<Text>();
         Root<InputController>("InputController");
         BoardController board = Root<BoardController>("BoardController");
         Launcher(board);
