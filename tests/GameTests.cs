@@ -202,8 +202,7 @@ public class GameTests : StageHarness
     [Fact]
     public void TheFreeBombsOfTheFirstPlayAfterStage25ShowInTheButtonsOneCount()
     {
-        UserData.Get.SetPlayerStage(Enumerable.Range(0, 300).Select(i => i < 25).ToList(),
-            Enumerable.Range(0, 300).Select(i => i < 25 ? 3 : 0).ToList(), Enumerable.Repeat(0, 300).ToList());
+        Stars(25 * 3);
         Open(26);
         Assert.Equal(new[] { "3" }, Find("Canvas/_itemButton/0").GetComponentsInChildren<UnityEngine.UI.Text>().Select(t => t.text));
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -22,6 +23,22 @@ public abstract class Harness : IDisposable
         PlayerPrefs.Reload();
         Engine.Reset();
         Engine.SceneLoader = Scenes.Build;
+    }
+
+    /// <summary>Stars won on the first stages, three a stage and the rest on the last one, as the server sync stores them.</summary>
+    protected static void Stars(int total)
+    {
+        List<bool> clear = new List<bool>();
+        List<int> star = new List<int>();
+        List<int> score = new List<int>();
+        for (int i = 0; i < Constants.MAX_STAGE_COUNT * Constants.MAX_MAP_PAGE_COUNT; ++i)
+        {
+            int won = Math.Min(3, Math.Max(0, total - i * 3));
+            clear.Add(won > 0);
+            star.Add(won);
+            score.Add(0);
+        }
+        UserData.Get.SetPlayerStage(clear, star, score);
     }
 
     /// <summary>Loads a scene as the player does, with the host's scene-placed scripts.</summary>

@@ -13,22 +13,6 @@ public class LobbyTests : Harness
     private const string Neko = "Canvas/Popup_Neko(Clone)/";
     private const string Setting = "Canvas/Setting(Clone)/";
 
-    /// <summary>Stars won on the first stages, three a stage and the rest on the last one, as the server sync stores them.</summary>
-    private static void Stars(int total)
-    {
-        List<bool> clear = new List<bool>();
-        List<int> star = new List<int>();
-        List<int> score = new List<int>();
-        for (int i = 0; i < Constants.MAX_STAGE_COUNT * Constants.MAX_MAP_PAGE_COUNT; ++i)
-        {
-            int won = Math.Min(3, Math.Max(0, total - i * 3));
-            clear.Add(won > 0);
-            star.Add(won);
-            score.Add(0);
-        }
-        UserData.Get.SetPlayerStage(clear, star, score);
-    }
-
     /// <summary>The stages before it won with three stars, then this one won now: back in the menu.</summary>
     private static void JustCleared(int stage)
     {
