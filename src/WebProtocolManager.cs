@@ -182,11 +182,21 @@ public class WebProtocolManager : MonoBehaviour
             serializedPacketData = Encoder.AES_decrypt(serializedPacketData);
         }
 
-        JsonObject packet = JsonObject.readFrom(serializedPacketData);
+        // A body that is not a JSON object, such as an error page, is left null here.
+        JsonObject packet = null;
+
+        try
+        {
+            packet = JsonObject.readFrom(serializedPacketData);
+        }
+        catch (System.Exception)
+        {
+        }
 
         Debug.Log("[[ProcessResponse]] ( " + response.ToString() + " ) received!");
 
-        // A body lacking "code" or "data" returns -1 before any cookie processing.
+        // A body that is not a JSON object, or one lacking "code" or "data", returns -1 before any
+        // cookie processing.
         if (packet == null || packet["code"] == null || packet["data"] == null)
         {
             response.code = -1;

@@ -72,6 +72,17 @@ public class ServerTests : Harness
     }
 
     [Fact]
+    public void AnErrorPageForAnAnswerIsReportedAsAFailedRequest()
+    {
+        StartServer(Path.Combine(DataPath, "maps"));
+        WebProtocol.Response got = null;
+        // The stand-in server's root answers with an HTML page.
+        WebProtocolManager.Instance().SendRequest("https://api.game-backend.example/", new WebProtocol.Memory.ToServer.GetUserStatus(), r => got = r);
+        Assert.True(RunUntilReal(() => got != null, 10f));
+        Assert.Equal(-1, got.code);
+    }
+
+    [Fact]
     public void OfflineTheSecondStartButtonFailsAndTheGameStaysPlayable()
     {
         Assert.True(LeaveTitleWithSecondButton());
