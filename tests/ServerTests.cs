@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using UnityEngine;
 using Xunit;
 using ToClient = WebProtocol.Memory.ToClient;
@@ -80,6 +82,36 @@ public class ServerTests : Harness
         WebProtocolManager.Instance().SendRequest("https://api.game-backend.example/", new WebProtocol.Memory.ToServer.GetUserStatus(), r => got = r);
         Assert.True(RunUntilReal(() => got != null, 10f));
         Assert.Equal(-1, got.code);
+    }
+
+    [Fact]
+    public void ALongAuthCookieIsKeptWhole()
+    {
+        string cookie = "auth=" + new string('a', 150);
+        TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+        probe.Stop();
+        using (HttpListener listener = new HttpListener())
+        {
+            // A server of the test's own that sets the session cookie with an ordinary answer.
+            listener.Prefixes.Add(url);
+            listener.Start();
+            listener.BeginGetContext(result =>
+            {
+                HttpListenerContext context = listener.EndGetContext(result);
+                byte[] body = System.Text.Encoding.UTF8.GetBytes("{\"code\":0,\"data\":{}}");
+                context.Response.AddHeader("Set-Cookie", cookie + "; Path=/; HttpOnly");
+                context.Response.OutputStream.Write(body, 0, body.Length);
+                context.Response.Close();
+            }, null);
+            Environment.SetEnvironmentVariable(WWW.ServerSetting, url);
+
+            WebProtocol.Response got = null;
+            WebProtocolManager.Instance().SendRequest("https://api.game-backend.example/authorize", new WebProtocol.ToServer.Authorize(), r => got = r);
+            Assert.True(RunUntilReal(() => got != null, 10f));
+            Assert.Equal(cookie, Cookie.GetSharedInstance().GetCookie()["Cookie"]);
+        }
     }
 
     [Fact]

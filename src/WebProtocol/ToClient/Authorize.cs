@@ -47,9 +47,8 @@ namespace WebProtocol.ToClient
                     // at the very start of its segment is found.
                     if (it.Length >= 4 && it.Substring(0, 4).ToLower().Equals(_cookieIdentifier))
                     {
-                        // Stores at most 100 characters, so a 140-character entry keeps its first
-                        // 100. The loop stops at the first match.
-                        string cookie = it.Substring(0, (it.Length > 100) ? 100 : it.Length);
+                        // The whole entry is stored. The loop stops at the first match.
+                        string cookie = it;
 
                         Cookie.GetSharedInstance().SetCookie(cookie);
                         break;
