@@ -160,9 +160,12 @@ public class ImageBannerManager : MonoBehaviour
 
         yield return www;
 
-        File.WriteAllBytes(publisherDir + "/" + imageBanner.GetId(), www.bytes);
-        PlayerPrefs.SetInt(imageBanner.GetId().ToString(), 1);
-        PlayerPrefs.Save();
+        if (www.error == null)
+        {
+            File.WriteAllBytes(publisherDir + "/" + imageBanner.GetId(), www.bytes);
+            PlayerPrefs.SetInt(imageBanner.GetId().ToString(), 1);
+            PlayerPrefs.Save();
+        }
 
         imageBanner.SetImageTexture(www.texture);
 

@@ -115,6 +115,19 @@ public class ServerTests : Harness
     }
 
     [Fact]
+    public void ABannerImageThatFailsToDownloadIsNotKeptAsLoaded()
+    {
+        StartServer(Path.Combine(DataPath, "maps"));
+        ImageBannerManager.GetSharedInstance();
+        Run(0.05f);
+        // The banner list is on its way; then the network drops, so the image request fails.
+        Environment.SetEnvironmentVariable(WWW.ServerSetting, null);
+        Assert.True(RunUntilReal(() => ImageBannerManager.GetSharedInstance().IsOpenDate(), 10f));
+        Run(0.1f);
+        Assert.False(PlayerPrefs.HasKey("1"));
+    }
+
+    [Fact]
     public void OfflineTheSecondStartButtonFailsAndTheGameStaysPlayable()
     {
         Assert.True(LeaveTitleWithSecondButton());
