@@ -372,17 +372,15 @@ public class AppLovinNativeADS : MonoBehaviour
 
     public IEnumerator LoadIconImage(string Url , System.Action<bool> Callback)
     {
-        // The 4x4 size is only a starting size; LoadImageIntoTexture resizes the texture to the
-        // downloaded image.
+        // The 4x4 size is only a starting size; LoadImage resizes the texture to the downloaded
+        // image, and fails on a failed download or bytes that are no image.
         Texture2D Texture = new Texture2D(4, 4, TextureFormat.ARGB32, false);
 
         WWW www = new WWW(Url);
 
         yield return www;
 
-        www.LoadImageIntoTexture(Texture);
-
-        if (Texture)
+        if (www.error == null && Texture.LoadImage(www.bytes))
         {
             AdsImg.sprite = Sprite.Create(Texture,new Rect(0,0,Texture.width,Texture.height),new Vector2(0.5f,0.5f));
             
@@ -391,6 +389,10 @@ public class AppLovinNativeADS : MonoBehaviour
                 Callback(true);
                 Callback = null;
             }
+        }
+        else if (Callback != null)
+        {
+            Callback(false);
         }
     }
 

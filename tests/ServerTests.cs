@@ -128,6 +128,16 @@ public class ServerTests : Harness
     }
 
     [Fact]
+    public void AnAdIconThatFailsToDownloadIsReportedAsNotLoaded()
+    {
+        AppLovinNativeADS ads = new GameObject("NativeAd").AddComponent<AppLovinNativeADS>();
+        bool? loaded = null;
+        ads.StartCoroutine(ads.LoadIconImage("https://a.applovin.com/icon.png", r => loaded = r));
+        Run(0.1f);
+        Assert.False(loaded);
+    }
+
+    [Fact]
     public void OfflineTheSecondStartButtonFailsAndTheGameStaysPlayable()
     {
         Assert.True(LeaveTitleWithSecondButton());
