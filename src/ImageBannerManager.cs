@@ -41,7 +41,14 @@ public class ImageBannerManager : MonoBehaviour
         yield return www;
         _list = new List<ImageBanner>();
 
+        if (www.error != null)
+        {
+            www.Dispose();
+            yield break;
+        }
+
         var array = JsonArray.readFrom(www.text.Trim());
+        www.Dispose();
 
         foreach (JsonObject item in array)
         {
