@@ -49,6 +49,8 @@ public class InternetChecker : MonoBehaviour {
             connect = true;
         }
 
+        www.Dispose();
+
         // Logs only on a change of state, not on every poll.
         if (_isConnected != connect)
         {
