@@ -27,6 +27,7 @@ public class AppLovinNativeADS : MonoBehaviour
     protected string BaseURL = "https://a.applovin.com/ad?sdk_key=YOUR_APPLOVIN_SDK_KEY&package_name=com.example.nativeapp&format=nast&";
     protected string Cookie = string.Empty;
     protected string ClickCallUrl = string.Empty;
+    protected Sprite IconSprite; // the last icon sprite made here; the next one destroys it and its texture
 
     public GameObject[] _enableObj;
     public GameObject[] _disableObj;
@@ -284,6 +285,7 @@ public class AppLovinNativeADS : MonoBehaviour
                 }
             }
 
+            Getwww.Dispose();
         }
         else
         {
@@ -361,10 +363,10 @@ public class AppLovinNativeADS : MonoBehaviour
     //TableRow Get
     public IEnumerable<XElement> GetTargetTagTableDataList(XElement ParentTag, string TableTag)
     {
-        // Returns null, not an empty sequence, when the parent tag is missing.
+        // An empty sequence when the parent tag is missing.
         if (ParentTag == null)
         {
-            return null;
+            return new XElement[0];
         }
 
         return ParentTag.Elements(TableTag);
@@ -382,7 +384,13 @@ public class AppLovinNativeADS : MonoBehaviour
 
         if (www.error == null && Texture.LoadImage(www.bytes))
         {
-            AdsImg.sprite = Sprite.Create(Texture,new Rect(0,0,Texture.width,Texture.height),new Vector2(0.5f,0.5f));
+            if (IconSprite != null)
+            {
+                Destroy(IconSprite.texture);
+                Destroy(IconSprite);
+            }
+
+            AdsImg.sprite = IconSprite = Sprite.Create(Texture,new Rect(0,0,Texture.width,Texture.height),new Vector2(0.5f,0.5f));
             
             if( Callback != null )
             {
@@ -390,10 +398,17 @@ public class AppLovinNativeADS : MonoBehaviour
                 Callback = null;
             }
         }
-        else if (Callback != null)
+        else
         {
-            Callback(false);
+            Destroy(Texture);
+
+            if (Callback != null)
+            {
+                Callback(false);
+            }
         }
+
+        www.Dispose();
     }
 
 }
