@@ -27,6 +27,7 @@ public class AppLovinNativeADS : MonoBehaviour
     protected string BaseURL = "https://a.applovin.com/ad?sdk_key=YOUR_APPLOVIN_SDK_KEY&package_name=com.example.nativeapp&format=nast&";
     protected string Cookie = string.Empty;
     protected string ClickCallUrl = string.Empty;
+    protected Sprite IconSprite; // the last icon sprite made here; the next one destroys it and its texture
 
     public GameObject[] _enableObj;
     public GameObject[] _disableObj;
@@ -284,6 +285,7 @@ public class AppLovinNativeADS : MonoBehaviour
                 }
             }
 
+            Getwww.Dispose();
         }
         else
         {
@@ -361,10 +363,10 @@ public class AppLovinNativeADS : MonoBehaviour
     //TableRow Get
     public IEnumerable<XElement> GetTargetTagTableDataList(XElement ParentTag, string TableTag)
     {
-        // Returns null, not an empty sequence, when the parent tag is missing.
+        // An empty sequence when the parent tag is missing.
         if (ParentTag == null)
         {
-            return null;
+            return new XElement[0];
         }
 
         return ParentTag.Elements(TableTag);
@@ -372,19 +374,23 @@ public class AppLovinNativeADS : MonoBehaviour
 
     public IEnumerator LoadIconImage(string Url , System.Action<bool> Callback)
     {
-        // The 4x4 size is only a starting size; LoadImageIntoTexture resizes the texture to the
-        // downloaded image.
+        // The 4x4 size is only a starting size; LoadImage resizes the texture to the downloaded
+        // image, and fails on a failed download or bytes that are no image.
         Texture2D Texture = new Texture2D(4, 4, TextureFormat.ARGB32, false);
 
         WWW www = new WWW(Url);
 
         yield return www;
 
-        www.LoadImageIntoTexture(Texture);
-
-        if (Texture)
+        if (www.error == null && Texture.LoadImage(www.bytes))
         {
-            AdsImg.sprite = Sprite.Create(Texture,new Rect(0,0,Texture.width,Texture.height),new Vector2(0.5f,0.5f));
+            if (IconSprite != null)
+            {
+                Destroy(IconSprite.texture);
+                Destroy(IconSprite);
+            }
+
+            AdsImg.sprite = IconSprite = Sprite.Create(Texture,new Rect(0,0,Texture.width,Texture.height),new Vector2(0.5f,0.5f));
             
             if( Callback != null )
             {
@@ -392,6 +398,17 @@ public class AppLovinNativeADS : MonoBehaviour
                 Callback = null;
             }
         }
+        else
+        {
+            Destroy(Texture);
+
+            if (Callback != null)
+            {
+                Callback(false);
+            }
+        }
+
+        www.Dispose();
     }
 
 }

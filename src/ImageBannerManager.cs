@@ -41,7 +41,14 @@ public class ImageBannerManager : MonoBehaviour
         yield return www;
         _list = new List<ImageBanner>();
 
+        if (www.error != null)
+        {
+            www.Dispose();
+            yield break;
+        }
+
         var array = JsonArray.readFrom(www.text.Trim());
+        www.Dispose();
 
         foreach (JsonObject item in array)
         {
@@ -160,9 +167,12 @@ public class ImageBannerManager : MonoBehaviour
 
         yield return www;
 
-        File.WriteAllBytes(publisherDir + "/" + imageBanner.GetId(), www.bytes);
-        PlayerPrefs.SetInt(imageBanner.GetId().ToString(), 1);
-        PlayerPrefs.Save();
+        if (www.error == null)
+        {
+            File.WriteAllBytes(publisherDir + "/" + imageBanner.GetId(), www.bytes);
+            PlayerPrefs.SetInt(imageBanner.GetId().ToString(), 1);
+            PlayerPrefs.Save();
+        }
 
         imageBanner.SetImageTexture(www.texture);
 
