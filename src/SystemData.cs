@@ -110,7 +110,7 @@ public class SystemData : MonoBehaviour
 		if (_languageDictionary.Count == 0 || _language != language) 
 		{
 
-			string name = "jpn";
+			string name = "Mit_jpn";
 			//jpn
 			if (language == LANGUAGE.JAPANES) {
 				name = "Mit_jpn";
