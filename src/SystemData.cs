@@ -174,27 +174,27 @@ public class SystemData : MonoBehaviour
 	}
 	public string GetLanguage(LANGUAGE lang)
 	{
-		if (_language == LANGUAGE.KOREAN) 
+		if (lang == LANGUAGE.KOREAN) 
 		{
 			return GetLanguageString("Language_Kor");
 		} 
-		else if (_language == LANGUAGE.ENGLISH) 
+		else if (lang == LANGUAGE.ENGLISH) 
 		{
 			return GetLanguageString("Language_Eng");
 		} 
-		else if (_language == LANGUAGE.JAPANES) 
+		else if (lang == LANGUAGE.JAPANES) 
 		{
 			return GetLanguageString("Language_Jpn");
 		} 
-		else if (_language == LANGUAGE.CHINES_TRADITINAL) 
+		else if (lang == LANGUAGE.CHINES_TRADITINAL) 
 		{
 			return GetLanguageString("Language_Chi_Td");
 		} 
-		else if (_language == LANGUAGE.SPANISH) 
+		else if (lang == LANGUAGE.SPANISH) 
 		{
 			return GetLanguageString("Language_Esp");
 		} 
-		else if (_language == LANGUAGE.RUSIAN) 
+		else if (lang == LANGUAGE.RUSIAN) 
 		{
 			return GetLanguageString("Language_Rus");
 		} 

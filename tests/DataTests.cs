@@ -33,6 +33,13 @@ public class DataTests : Harness
     }
 
     [Fact]
+    public void ALanguageIsNamedInTheCurrentLanguage()
+    {
+        SystemData.Get.ChangeLanguage(LANGUAGE.ENGLISH);
+        Assert.Equal("Korean", SystemData.Get.GetLanguage(LANGUAGE.KOREAN));
+    }
+
+    [Fact]
     public void EveryStageTheMenuShowsLoadsABoardWithTheShotsAndMissionOfItsTableEntry()
     {
         JsonArray table = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Map", "mission.json"))).AsArray();
