@@ -154,6 +154,7 @@ public class SystemData : MonoBehaviour
 			{
 				_languageDictionary.Add (v.LocalName, v.InnerText);
 			}
+			_languageString = GetLanguage (language);
 
 			if (_language != language) {
 				_language = language;
