@@ -1878,7 +1878,7 @@ public class UserData : MonoBehaviour {
     // local data
     private bool _isLocalUser = false;
 
-    private string _userId = "null";
+    private string _userId = "Null";
 
     private bool isPlusBall = false;
     private bool isGuide = false;

@@ -25,4 +25,10 @@ public class StartTests : Harness
             Application.systemLanguage = SystemLanguage.English;
         }
     }
+
+    [Fact]
+    public void AFreshInstallHasNoUserId()
+    {
+        Assert.False(UserData.Get.IsUserId());
+    }
 }
