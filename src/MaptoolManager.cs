@@ -160,6 +160,20 @@ public class MaptoolManager : MonoBehaviour
                 GetUIController().SetMission(map.mission.missionType);
                 GetUIController().SetMissionCounts(map.mission.missionCount);
 
+                // What an earlier load or the brushes placed goes first, so the tool shows and
+                // saves only this stage.
+                while (_korockeIndexes.Count > 0)
+                {
+                    DeleteKorocke(_korockeIndexes[0]);
+                }
+                foreach (BoardUnit unit in GetBoardController().GetBoardArray())
+                {
+                    while (unit.bubble != null)
+                    {
+                        GetBoardController().DeleteBubble(unit);
+                    }
+                }
+
                 for (int i = 0; i < map.korockeIndexes.Count; i++)
                 {
                     AddKorocke(map.korockeIndexes[i]);

@@ -145,6 +145,23 @@ public class MaptoolTests : MapServerHarness
     }
 
     [Fact]
+    public void ALoadReplacesWhatAnEarlierLoadPlaced()
+    {
+        Type("_stageIndexInput", "6");
+        Assert.True(Tap("Canvas/_loadButton"));
+        Type("_stageIndexInput", "9");
+        Assert.True(Tap("Canvas/_loadButton"));
+        Assert.Equal(0, Find("Korocke/2").transform.childCount);
+
+        Type("_stageIndexInput", "12");
+        Assert.True(Tap("Canvas/_saveButton"));
+
+        Map shipped = LoadShipped(9), saved = Saved(12);
+        Assert.Equal(shipped.korockeIndexes, saved.korockeIndexes);
+        Assert.Equal(Cells(shipped), Cells(saved));
+    }
+
+    [Fact]
     public void PlayOpensTheGameOnTheTypedStage()
     {
         Assert.True(Tap("Canvas/_playButton"));
