@@ -63,6 +63,7 @@ public class AudioManager : MonoBehaviour {
 		gameObject.GetComponent<AudioSource> ().clip = audioClip;
 		gameObject.GetComponent<AudioSource> ().loop = isLoop;
 		gameObject.name = key;
+		gameObject.GetComponent<AudioSource> ().volume = volume;
 		gameObject.GetComponent<AudioSource> ().spatialBlend = 0.0f;
 		gameObject.transform.SetParent (transform);
 		// Dictionary.Add throws ArgumentException on a key already present, so each key can be
@@ -189,6 +190,8 @@ public class AudioManager : MonoBehaviour {
 		gameObject.AddComponent<AudioSource> ();
 		gameObject.GetComponent<AudioSource> ().clip = audioClip;
 		gameObject.GetComponent<AudioSource> ().loop = isLoop;
+		gameObject.GetComponent<AudioSource> ().volume = volume;
+		gameObject.GetComponent<AudioSource> ().spatialBlend = 1.0f;	// 0 ... Play 2d, 1 ... 3d sound
 		gameObject.name = key;
 		gameObject.transform.SetParent (transform);
 		gameObject.transform.position = position;
@@ -206,6 +209,8 @@ public class AudioManager : MonoBehaviour {
 		gameObject.AddComponent<AudioSource> ();
 		gameObject.GetComponent<AudioSource> ().clip = audioClip;
 		gameObject.GetComponent<AudioSource> ().loop = isLoop;
+		gameObject.GetComponent<AudioSource> ().volume = volume;
+		gameObject.GetComponent<AudioSource> ().spatialBlend = 1.0f;	// 0 ... Play 2d, 1 ... 3d sound
 		gameObject.GetComponent<AudioSource> ().dopplerLevel = 0f;
 		gameObject.name = key;
 		gameObject.GetComponent<AudioSource> ().minDistance = 5f;
@@ -243,6 +248,7 @@ public class AudioManager : MonoBehaviour {
 		go.AddComponent<AudioSource> ();
 		go.GetComponent<AudioSource> ().clip = audioClip;
 		go.GetComponent<AudioSource> ().loop = false;
+		go.GetComponent<AudioSource> ().spatialBlend = 1.0f;	// 0 ... Play 2d, 1 ... 3d sound
 		go.transform.position = pos;
 		go.GetComponent<AudioSource> ().Play ();
 		// Removes the temporary object one second after the clip ends. If the path does not load,
