@@ -99,7 +99,7 @@ public class MapIOManager : MonoBehaviour
         form.AddField("action", "load");
         form.AddField("filename", filename);
 
-        WWW www = new WWW(url, form);
+        using WWW www = new WWW(url, form);
 
         yield return www;
 
@@ -357,7 +357,7 @@ public class MapIOManager : MonoBehaviour
         form.AddField("filename", filename);
         form.AddField("data", data);
 
-        WWW www = new WWW(url, form);
+        using WWW www = new WWW(url, form);
 
         yield return www;
     }
