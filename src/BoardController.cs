@@ -365,8 +365,8 @@ public class BoardController : MonoBehaviour {
 			}
 
 			// Drawing the current colour repeats the draw for the same bubble, so each bubble ends
-			// on a different colour.
-			if (type == list [i].GetBubbleType ()) {
+			// on a different colour, unless the map weights that one colour alone.
+			if (type == list [i].GetBubbleType () && System.Array.FindAll (ratio, (int r) => r != 0).Length != 1) {
 				i--;
 				continue;
 			}
@@ -2693,9 +2693,9 @@ public class BoardController : MonoBehaviour {
 
 				int randomCnt = Random.Range (0, 5);
 				// Redraws until it hits a colour with non-zero map weight, then offsets
-				// CAMELEON_BLUE by it.
+				// CAMELEON_BLUE by it. With no weight at all, the first draw stands.
 				while (true) {
-					if (ratio [randomCnt] == 0) {
+					if (ratio [randomCnt] == 0 && System.Array.Exists (ratio, (int r) => r != 0)) {
 						randomCnt = Random.Range (0, 5);
 					} else {
 						GenerateBubble (new Point (ob.get ("x").asInt (), ob.get ("y").asInt ()), (BUBBLE_TYPE)((int)m_type + randomCnt));

@@ -324,6 +324,23 @@ public class GameTests : StageHarness
     }
 
     [Fact]
+    public void ChameleonsKeepTheOnlyColourTheMapWeightsAndTakeAnyWhenItWeightsNone()
+    {
+        Open(7);
+        Lay(BUBBLE_TYPE.BLUE, (8, 8, BUBBLE_TYPE.CAMELEON_RED), (10, 8, BUBBLE_TYPE.GREEN));
+        Play.GetMapData().mapRandomRatio = new[] { 0, 0, 0, 1, 0 };
+        Shoot(Cell(16, 8));
+        Assert.True(Play.IsPlayable());
+        Assert.Equal(BUBBLE_TYPE.CAMELEON_RED, At(8, 8));
+
+        Lay(null);
+        Play.GetMapData().mapRandomRatio = new int[5];
+        Play.GetMapData().bubblesData = MinimalJson.JsonArray.readFrom("[{\"x\": 8, \"y\": 8, \"type\": 24}]");
+        Board.InitMap(Play.GetMapData());
+        Assert.Single(Board.GetBubbleList(), b => b.GetBubbleType() >= BUBBLE_TYPE.CAMELEON_BLUE && b.GetBubbleType() <= BUBBLE_TYPE.CAMELEON_YELLOW);
+    }
+
+    [Fact]
     public void TheShippedStagesFiveToTenLayTheirSpecialBubblesAndPlayATurn()
     {
         var specials = new (int stage, BUBBLE_TYPE[] types)[] {
