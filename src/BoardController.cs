@@ -474,8 +474,18 @@ public class BoardController : MonoBehaviour {
 
 			for (int i = 0; i < collist.Count; i++) {
 				collist[i].SetPositionIndex (collist[i].GetPositionIndex ().x, collist[i].GetPositionIndex ().y + y);
+				if (collist[i].GetCloud () != null) {
+					collist[i].GetCloud ().SetPositionIndex (collist[i].GetPositionIndex ().x, collist[i].GetPositionIndex ().y);
+				}
+				if (collist[i].GetIce () != null) {
+					collist[i].GetIce ().SetPositionIndex (collist[i].GetPositionIndex ().x, collist[i].GetPositionIndex ().y);
+				}
 
 				collist[i].transform.position = collist[i].transform.position + new Vector3 (0, y * BUBBLE_Y_INTERVAL);
+			}
+
+			for (int i = 0; i < GetKorockeList ().Count; i++) {
+				GetKorockeList () [i].transform.position += new Vector3 (0, y * BUBBLE_Y_INTERVAL);
 			}
 
 			GetRoofGameobject ().transform.position = GetRoofGameobject ().transform.position + new Vector3 (0, y * BUBBLE_Y_INTERVAL);

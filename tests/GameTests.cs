@@ -341,6 +341,22 @@ public class GameTests : StageHarness
     }
 
     [Fact]
+    public void AnImmediateBoardMoveTakesTheKorockeCloudsAndIceAlong()
+    {
+        Open(6);
+        Bubble[] held = Board.GetBubbleList().Take(2).ToArray();
+        Board.GenerateBubble(held[0].GetPositionIndex(), BUBBLE_TYPE.CLOUD);
+        Board.GenerateBubble(held[1].GetPositionIndex(), BUBBLE_TYPE.ICE);
+        Transform korocke = Board.GetKorockeList()[0].transform;
+        float gap = korocke.position.y - Board._shelf.transform.position.y;
+
+        Board.MoveBoard(2, true);
+        Assert.Equal(gap, korocke.position.y - Board._shelf.transform.position.y, 3);
+        Assert.Equal(held[0].GetPositionIndex(), held[0].GetCloud().GetPositionIndex());
+        Assert.Equal(held[1].GetPositionIndex(), held[1].GetIce().GetPositionIndex());
+    }
+
+    [Fact]
     public void TheShippedStagesFiveToTenLayTheirSpecialBubblesAndPlayATurn()
     {
         var specials = new (int stage, BUBBLE_TYPE[] types)[] {
