@@ -285,6 +285,13 @@ public class AimController : MonoBehaviour
                     else if(GetBubbleBreakList()[i].activeSelf) GetBubbleBreakList()[i].SetActive(false);
                 }
             }
+            else
+            {
+                for(var i = 0; i < BUBBLE_BREAK_MAX_COUNT; i++)
+                {
+                    if(GetBubbleBreakList()[i].activeSelf) GetBubbleBreakList()[i].SetActive(false);
+                }
+            }
         }        
     }
 

@@ -114,6 +114,21 @@ public class GameTests : StageHarness
     }
 
     [Fact]
+    public void TheSkillBombsMarkersGoWhenTheAimTurnsToBounceOffBothWalls()
+    {
+        Open(7);
+        Lay(BUBBLE_TYPE.SKILL_BOMB, (8, 8, BUBBLE_TYPE.BLUE), (10, 8, BUBBLE_TYPE.GREEN), (12, 8, BUBBLE_TYPE.RED));
+        Transform pool = Play.GetAimController()._waterLaserGuide.transform.parent;
+        int Markers() { return Enumerable.Range(0, pool.childCount).Select(pool.GetChild).Count(t => t.name.EndsWith("(Clone)") && t.gameObject.activeSelf); }
+
+        Aim(new Vector3(375f, 900f), Cell(10, 8));
+        Assert.True(Markers() > 0);
+        Input.QueueMouse(new Vector3(0f, 400f), true);
+        Run(0.05f);
+        Assert.Equal(0, Markers());
+    }
+
+    [Fact]
     public void AShotFliesToTheBoardAttachesAndSpendsAShot()
     {
         Open(7);
