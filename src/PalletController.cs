@@ -77,7 +77,7 @@ public class PalletController : MonoBehaviour
         float minimum = 1000f;
 
         int index = 0;
-        Vector3 mousePoint = Camera.main.WorldToScreenPoint(point);
+        Vector3 mousePoint = point;
 
         List<Bubble> items = GetPalletItems();
 

@@ -60,6 +60,12 @@ public class MaptoolTests : MapServerHarness
     }
 
     [Fact]
+    public void ThePalletItemNearestAWorldPointIsTheOneThere()
+    {
+        Assert.Equal(PALLET_TYPE.CLOUD, Tool.GetPalletController().GetCloseTouchPalletItem(Find("PalletController/CLOUD").transform.position));
+    }
+
+    [Fact]
     public void BrushesPaintAndRemoveErasesBubblesLayersKorockeAndSeeds()
     {
         Brush(PALLET_TYPE.BLUE);
