@@ -2856,6 +2856,7 @@ public class BoardController : MonoBehaviour {
 				Bubble bubble = obj.GetComponent<Bubble> ();
 				bubble.SetRandomType ();
 				GetBubbleList ().Add (bubble);
+				AddBubbleTypeDictionary (bubble.GetBubbleType (), 1);
 				int x = j % 2 == 1 ? k * 2 + 1 : k * 2;
 				GetBoardArray ()[x, j].bubble = bubble;
 				bubble.SetPositionIndex (x, j);
