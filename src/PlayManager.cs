@@ -162,7 +162,7 @@ public class PlayManager : MonoBehaviour {
 					}
 
 					// The pause view can be reached only from this point; ProcessResult removes it
-					// again.
+					// again, and a retry after a failure adds it back.
 					BackButtonManager.GetSharedInstance().AddEvent( GetUIController().PauseView );
 				} else {
 					// During the tutorial, the tutorial advances instead. SetIsPlayable also
@@ -458,6 +458,7 @@ public class PlayManager : MonoBehaviour {
 							});
 
 							SetIsSwapAble( true );
+							BackButtonManager.GetSharedInstance().AddEvent( GetUIController().PauseView );
 						} );
 					}, () => {
 						SetIsBeginResultProcess( false );
@@ -477,6 +478,7 @@ public class PlayManager : MonoBehaviour {
 							});
 
 							SetIsSwapAble( true );
+							BackButtonManager.GetSharedInstance().AddEvent( GetUIController().PauseView );
 						} );
 					}, () => {
 						SceneManager.Get.LoadScene( SceneType.SCENE_MENU );
