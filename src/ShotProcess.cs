@@ -104,6 +104,12 @@ public class ShotProcess : MonoBehaviour
 			this.SetFreezeTouch(point);
 			NLOG.Nlog("ShotProcess", "OnTouchBegin", "[FREEZE] begin : " + this.GetFreezeTouch());
 		}
+		else
+		{
+			// A touch begun above the zone keeps nothing from the one before it.
+			this.SetValidTouch(false);
+			this.SetFreezeState(ShotProcess.FREEZZE_STATE.NONE);
+		}
 		this.SetBeginTouchTime(DateTime.Now);
 		this.SetBeginTouch(point);
 	}
