@@ -24,14 +24,14 @@ public class InputController : MonoBehaviour
 
 	void InputProcess()
 	{
-		// Press is checked first, so a press and release in the same frame fires only begin and
-		// leaves the touch marked as held.
+		// Press is checked first, so a press and release in the same frame fires begin and then
+		// end.
 		if (Input.GetButtonDown(INPUT_BUTTON_NAME))
 		{
 			SetIsTouchBegin(true);
 			BroadcastTouchBegin(Input.mousePosition);
 		}
-		else if (Input.GetButtonUp(INPUT_BUTTON_NAME))
+		if (Input.GetButtonUp(INPUT_BUTTON_NAME))
 		{
 			SetIsTouchBegin(false);
 			BroadcastTouchEnd(Input.mousePosition);
