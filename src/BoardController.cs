@@ -365,8 +365,8 @@ public class BoardController : MonoBehaviour {
 			}
 
 			// Drawing the current colour repeats the draw for the same bubble, so each bubble ends
-			// on a different colour.
-			if (type == list [i].GetBubbleType ()) {
+			// on a different colour, unless the map weights that one colour alone.
+			if (type == list [i].GetBubbleType () && System.Array.FindAll (ratio, (int r) => r != 0).Length != 1) {
 				i--;
 				continue;
 			}
@@ -474,8 +474,18 @@ public class BoardController : MonoBehaviour {
 
 			for (int i = 0; i < collist.Count; i++) {
 				collist[i].SetPositionIndex (collist[i].GetPositionIndex ().x, collist[i].GetPositionIndex ().y + y);
+				if (collist[i].GetCloud () != null) {
+					collist[i].GetCloud ().SetPositionIndex (collist[i].GetPositionIndex ().x, collist[i].GetPositionIndex ().y);
+				}
+				if (collist[i].GetIce () != null) {
+					collist[i].GetIce ().SetPositionIndex (collist[i].GetPositionIndex ().x, collist[i].GetPositionIndex ().y);
+				}
 
 				collist[i].transform.position = collist[i].transform.position + new Vector3 (0, y * BUBBLE_Y_INTERVAL);
+			}
+
+			for (int i = 0; i < GetKorockeList ().Count; i++) {
+				GetKorockeList () [i].transform.position += new Vector3 (0, y * BUBBLE_Y_INTERVAL);
 			}
 
 			GetRoofGameobject ().transform.position = GetRoofGameobject ().transform.position + new Vector3 (0, y * BUBBLE_Y_INTERVAL);
@@ -2693,9 +2703,9 @@ public class BoardController : MonoBehaviour {
 
 				int randomCnt = Random.Range (0, 5);
 				// Redraws until it hits a colour with non-zero map weight, then offsets
-				// CAMELEON_BLUE by it.
+				// CAMELEON_BLUE by it. With no weight at all, the first draw stands.
 				while (true) {
-					if (ratio [randomCnt] == 0) {
+					if (ratio [randomCnt] == 0 && System.Array.Exists (ratio, (int r) => r != 0)) {
 						randomCnt = Random.Range (0, 5);
 					} else {
 						GenerateBubble (new Point (ob.get ("x").asInt (), ob.get ("y").asInt ()), (BUBBLE_TYPE)((int)m_type + randomCnt));
@@ -2846,6 +2856,7 @@ public class BoardController : MonoBehaviour {
 				Bubble bubble = obj.GetComponent<Bubble> ();
 				bubble.SetRandomType ();
 				GetBubbleList ().Add (bubble);
+				AddBubbleTypeDictionary (bubble.GetBubbleType (), 1);
 				int x = j % 2 == 1 ? k * 2 + 1 : k * 2;
 				GetBoardArray ()[x, j].bubble = bubble;
 				bubble.SetPositionIndex (x, j);

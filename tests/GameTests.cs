@@ -114,6 +114,21 @@ public class GameTests : StageHarness
     }
 
     [Fact]
+    public void TheSkillBombsMarkersGoWhenTheAimTurnsToBounceOffBothWalls()
+    {
+        Open(7);
+        Lay(BUBBLE_TYPE.SKILL_BOMB, (8, 8, BUBBLE_TYPE.BLUE), (10, 8, BUBBLE_TYPE.GREEN), (12, 8, BUBBLE_TYPE.RED));
+        Transform pool = Play.GetAimController()._waterLaserGuide.transform.parent;
+        int Markers() { return Enumerable.Range(0, pool.childCount).Select(pool.GetChild).Count(t => t.name.EndsWith("(Clone)") && t.gameObject.activeSelf); }
+
+        Aim(new Vector3(375f, 900f), Cell(10, 8));
+        Assert.True(Markers() > 0);
+        Input.QueueMouse(new Vector3(0f, 400f), true);
+        Run(0.05f);
+        Assert.Equal(0, Markers());
+    }
+
+    [Fact]
     public void AShotFliesToTheBoardAttachesAndSpendsAShot()
     {
         Open(7);
@@ -321,6 +336,39 @@ public class GameTests : StageHarness
         Tap("Canvas/_gameoverView/Popup/Button_RETRY");
         Assert.Equal((int)SceneType.SCENE_MENU, Engine.ActiveScene);
         Assert.True(UserData.Get.GetRetry() && UserData.Get.GetRetryStageIndex() == 7);
+    }
+
+    [Fact]
+    public void ChameleonsKeepTheOnlyColourTheMapWeightsAndTakeAnyWhenItWeightsNone()
+    {
+        Open(7);
+        Lay(BUBBLE_TYPE.BLUE, (8, 8, BUBBLE_TYPE.CAMELEON_RED), (10, 8, BUBBLE_TYPE.GREEN));
+        Play.GetMapData().mapRandomRatio = new[] { 0, 0, 0, 1, 0 };
+        Shoot(Cell(16, 8));
+        Assert.True(Play.IsPlayable());
+        Assert.Equal(BUBBLE_TYPE.CAMELEON_RED, At(8, 8));
+
+        Lay(null);
+        Play.GetMapData().mapRandomRatio = new int[5];
+        Play.GetMapData().bubblesData = MinimalJson.JsonArray.readFrom("[{\"x\": 8, \"y\": 8, \"type\": 24}]");
+        Board.InitMap(Play.GetMapData());
+        Assert.Single(Board.GetBubbleList(), b => b.GetBubbleType() >= BUBBLE_TYPE.CAMELEON_BLUE && b.GetBubbleType() <= BUBBLE_TYPE.CAMELEON_YELLOW);
+    }
+
+    [Fact]
+    public void AnImmediateBoardMoveTakesTheKorockeCloudsAndIceAlong()
+    {
+        Open(6);
+        Bubble[] held = Board.GetBubbleList().Take(2).ToArray();
+        Board.GenerateBubble(held[0].GetPositionIndex(), BUBBLE_TYPE.CLOUD);
+        Board.GenerateBubble(held[1].GetPositionIndex(), BUBBLE_TYPE.ICE);
+        Transform korocke = Board.GetKorockeList()[0].transform;
+        float gap = korocke.position.y - Board._shelf.transform.position.y;
+
+        Board.MoveBoard(2, true);
+        Assert.Equal(gap, korocke.position.y - Board._shelf.transform.position.y, 3);
+        Assert.Equal(held[0].GetPositionIndex(), held[0].GetCloud().GetPositionIndex());
+        Assert.Equal(held[1].GetPositionIndex(), held[1].GetIce().GetPositionIndex());
     }
 
     [Fact]
