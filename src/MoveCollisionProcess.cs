@@ -791,6 +791,8 @@ public class MoveCollisionProcess : MonoBehaviour {
                                 dropPoints.Add(dropList[i].GetPositionIndex());
                             }
                         }
+                        PlayManager.GetSharedInstance().GetMissionScoreProcess().CountingBubble(null, dropList, this.GetWithCombo());
+                        PlayManager.GetSharedInstance().GetMissionScoreProcess().DropBubble(dropList);
                         PlayManager.GetSharedInstance().GetBoardController().DropBubblesAtPoint(dropPoints.ToArray());
 
                         PlayManager.GetSharedInstance().GetFallingNeko().BeginFalling(dropList);
@@ -866,6 +868,8 @@ public class MoveCollisionProcess : MonoBehaviour {
                                 dropPoints.Add(dropList[i].GetPositionIndex());
                             }
                         }
+                        PlayManager.GetSharedInstance().GetMissionScoreProcess().CountingBubble(null, dropList, this.GetWithCombo());
+                        PlayManager.GetSharedInstance().GetMissionScoreProcess().DropBubble(dropList);
                         PlayManager.GetSharedInstance().GetBoardController().DropBubblesAtPoint(dropPoints.ToArray());
                         PlayManager.GetSharedInstance().GetFallingNeko().BeginFalling(dropList);
                     PlayManager.GetSharedInstance().GetBoardController().PushBubble();

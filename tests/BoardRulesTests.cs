@@ -176,4 +176,18 @@ public class BoardRulesTests : StageHarness
         Engine.Reset();
         Assert.Equal((2, 450), (UserData.Get.GetClearStageStar(6), UserData.Get.GetPlayerData().ClearScoreList[6]));
     }
+
+    [Fact]
+    public void BubblesThatFallWhenANinjaOrABulletHitsNothingScoreAndCountForTheMission()
+    {
+        Open(7);
+        Lay(BUBBLE_TYPE.BLUE, (8, 8, BUBBLE_TYPE.GREEN), (10, 8, BUBBLE_TYPE.GREEN), (9, 7, BUBBLE_TYPE.NINJA_BAMBOO));
+        Shoot(Cell(8, 6));
+        Assert.Equal(("200", "1/5", "19"), (Text("Canvas/_score"), Text("Canvas/_missions/0"), Text("Canvas/_playCountText")));
+
+        Lay(BUBBLE_TYPE.BLUE, (8, 8, BUBBLE_TYPE.GREEN), (10, 8, BUBBLE_TYPE.GREEN), (9, 7, BUBBLE_TYPE.BULLET_LEFT));
+        Board.GetBubbleList().First(b => b.GetBubbleType() == BUBBLE_TYPE.BULLET_LEFT).SetBulletDirection(BULLET_DIRECTION.NINE);
+        Shoot(Cell(10, 6));
+        Assert.Equal(("400", "2/5", "18"), (Text("Canvas/_score"), Text("Canvas/_missions/0"), Text("Canvas/_playCountText")));
+    }
 }
