@@ -1245,7 +1245,7 @@ public class MoveCollisionProcess : MonoBehaviour {
                                 {
                                     extraDropList.Clear();
                                 }
-                                PlayManager.GetSharedInstance().GetMissionScoreProcess().CountingBubble(matchingList, extraDropList, this.GetWithCombo());
+                                PlayManager.GetSharedInstance().GetMissionScoreProcess().CountingBubble(null, extraDropList, this.GetWithCombo());
                                 PlayManager.GetSharedInstance().GetMissionScoreProcess().DropBubble(extraDropList);
                                 List<Point> extraFallPts = new List<Point>();
                                 if (extraDropList != null)

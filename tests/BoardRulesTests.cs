@@ -190,4 +190,16 @@ public class BoardRulesTests : StageHarness
         Shoot(Cell(10, 6));
         Assert.Equal(("400", "2/5", "18"), (Text("Canvas/_score"), Text("Canvas/_missions/0"), Text("Canvas/_playCountText")));
     }
+
+    [Fact]
+    public void ABulletHitByANinjaFiresAfterTheNinjasTargetsWhichCountOnce()
+    {
+        Open(7);
+        Lay(BUBBLE_TYPE.BLUE, (8, 8, BUBBLE_TYPE.GREEN), (10, 8, BUBBLE_TYPE.GREEN), (9, 7, BUBBLE_TYPE.NINJA_BAMBOO), (5, 7, BUBBLE_TYPE.YELLOW),
+            (13, 7, BUBBLE_TYPE.BULLET_LEFT), (14, 8, BUBBLE_TYPE.GREEN));
+        Board.GetBubbleList().First(b => b.GetBubbleType() == BUBBLE_TYPE.BULLET_LEFT).SetBulletDirection(BULLET_DIRECTION.NINE);
+        Shoot(Cell(8, 6));
+        Assert.Equal(new[] { BUBBLE_TYPE.GREEN, BUBBLE_TYPE.GREEN, BUBBLE_TYPE.GREEN }, Left());
+        Assert.Equal("1/4", Text("Canvas/_missions/1"));
+    }
 }
