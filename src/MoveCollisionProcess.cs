@@ -428,6 +428,7 @@ public class MoveCollisionProcess : MonoBehaviour {
                                 list.Add(bundleBubble);
                                 list.AddRange(plus.ToArray());
                                 this.ProcessMatching(list);
+                                _bundle = null;
                             }else{
                                 // Clouds next to the landed bubble clear first. The
                                 // nothing-happened path still calls CountingBubble with nulls
@@ -440,8 +441,8 @@ public class MoveCollisionProcess : MonoBehaviour {
                                     if(nearDustList.Count > 0)
                                     {
                                         this.SetWithCombo(false);
-                                        this.ProcessMatching(nearDustList);
                                         nearDustList.AddRange(plus.ToArray());
+                                        this.ProcessMatching(nearDustList);
                                     }else if(plus.Count > 0){
                                         this.ProcessMatching(plus);
                                     }else{

@@ -202,4 +202,19 @@ public class BoardRulesTests : StageHarness
         Assert.Equal(new[] { BUBBLE_TYPE.GREEN, BUBBLE_TYPE.GREEN, BUBBLE_TYPE.GREEN }, Left());
         Assert.Equal("1/4", Text("Canvas/_missions/1"));
     }
+
+    [Fact]
+    public void IceOnABundleTakesTheLandingAloneAndPlusPiecesGoWithTheDustALandingTouches()
+    {
+        Open(7);
+        Lay(BUBBLE_TYPE.BLUE, (8, 8, BUBBLE_TYPE.GREEN), (10, 8, BUBBLE_TYPE.BUNDLE), (10, 8, BUBBLE_TYPE.ICE));
+        Shoot(Cell(9, 7));
+        Assert.Equal(new[] { BUBBLE_TYPE.BLUE, BUBBLE_TYPE.GREEN, BUBBLE_TYPE.BUNDLE }, Left());
+        Assert.Equal("100", Text("Canvas/_score"));
+        Assert.Empty(Board.GetIceList());
+
+        Lay(BUBBLE_TYPE.BLUE, (8, 8, BUBBLE_TYPE.GREEN), (10, 8, BUBBLE_TYPE.DUST), (7, 7, BUBBLE_TYPE.PLUS_2));
+        Shoot(Cell(9, 7));
+        Assert.Equal(new[] { BUBBLE_TYPE.BLUE, BUBBLE_TYPE.GREEN }, Left());
+    }
 }
