@@ -27,7 +27,8 @@ public class MoveCollisionProcess : MonoBehaviour {
     private bool _isMoving = false;
 
     /// <summary>
-    /// The bubble that last landed. Neighbour scans in later chain rounds still use it.
+    /// The bubble that last landed, or null after a water bomb. Neighbour scans in later chain
+    /// rounds still use it.
     /// </summary>
     private Bubble _seedBubble = null;
     private List<ShotRayResult> _shotRayResults = null;
@@ -74,6 +75,8 @@ public class MoveCollisionProcess : MonoBehaviour {
     /// </summary>
     public void WaterBomb(List<Bubble> results)
     {
+        // No bubble lands, so the last shot's bubble is no seed for this match.
+        this.SetSeedBubble(null);
         // BUCHAIKU and question box pieces are removed in place from the caller's list.
         for (var i = results.Count - 1; i >= 0; i--)
         {

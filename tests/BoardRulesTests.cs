@@ -217,4 +217,18 @@ public class BoardRulesTests : StageHarness
         Shoot(Cell(9, 7));
         Assert.Equal(new[] { BUBBLE_TYPE.BLUE, BUBBLE_TYPE.GREEN }, Left());
     }
+
+    [Fact]
+    public void AWaterBombLeavesAloneTheDustNextToTheLastShotsBubble()
+    {
+        UserData.Get.AddReciveItem(ITEM_TYPE.WATER_CANNON, 1);
+        Open(7);
+        Lay(BUBBLE_TYPE.BLUE, (8, 8, BUBBLE_TYPE.GREEN), (6, 8, BUBBLE_TYPE.GREEN), (7, 7, BUBBLE_TYPE.BUCHAIKU), (9, 7, BUBBLE_TYPE.NINJA_BAMBOO),
+            (14, 8, BUBBLE_TYPE.YELLOW));
+        Shoot(Cell(8, 6));
+        Board.GenerateBubble(new Point(9, 5), BUBBLE_TYPE.DUST);
+        Tap("Canvas/_itemButton/1");
+        Shoot(Cell(14, 8));
+        Assert.Equal(new[] { BUBBLE_TYPE.BLUE, BUBBLE_TYPE.GREEN, BUBBLE_TYPE.GREEN, BUBBLE_TYPE.BUCHAIKU, BUBBLE_TYPE.DUST }, Left());
+    }
 }
