@@ -299,8 +299,8 @@ public class MoveCollisionProcess : MonoBehaviour {
                 }
             }
 
-            // Hit bubbles above PURPLE are also added themselves.
-            if (colBubble.GetBubbleType() > BUBBLE_TYPE.PURPLE)
+            // Hit bubbles above PURPLE are also added themselves, unless the scan already took them.
+            if (colBubble.GetBubbleType() > BUBBLE_TYPE.PURPLE && !dropList.Exists(bb => bb == colBubble))
             {
                 dropList.Add(colBubble);
             }
