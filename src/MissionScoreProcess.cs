@@ -227,13 +227,14 @@ public class MissionScoreProcess : MonoBehaviour
 		if (type == BUBBLE_TYPE.KOROCKE) 
 		{
 			// Reported only once per device, on Android, when signed in. The PlayerPrefs key
-			// records that the report was made.
+			// records that the report succeeded, so a failed one is made again.
 			if (Application.platform == RuntimePlatform.Android &&
 			    Social.localUser.authenticated &&
 			    !PlayerPrefs.HasKey (Constants.ACHIEVEMENTS_5)) {
 				Social.ReportProgress (Constants.ACHIEVEMENTS_5, 100, (bool success) => {
+					if (success)
+						PlayerPrefs.SetInt (Constants.ACHIEVEMENTS_5, 1);
 				});
-				PlayerPrefs.SetInt (Constants.ACHIEVEMENTS_5, 1);
 			}
 		}
 		else if (type == BUBBLE_TYPE.BUCHAIKU) 
