@@ -27,7 +27,8 @@ public class MoveCollisionProcess : MonoBehaviour {
     private bool _isMoving = false;
 
     /// <summary>
-    /// The bubble that last landed. Neighbour scans in later chain rounds still use it.
+    /// The bubble that last landed, or null after a water bomb. Neighbour scans in later chain
+    /// rounds still use it.
     /// </summary>
     private Bubble _seedBubble = null;
     private List<ShotRayResult> _shotRayResults = null;
@@ -74,6 +75,8 @@ public class MoveCollisionProcess : MonoBehaviour {
     /// </summary>
     public void WaterBomb(List<Bubble> results)
     {
+        // No bubble lands, so the last shot's bubble is no seed for this match.
+        this.SetSeedBubble(null);
         // BUCHAIKU and question box pieces are removed in place from the caller's list.
         for (var i = results.Count - 1; i >= 0; i--)
         {
@@ -296,8 +299,8 @@ public class MoveCollisionProcess : MonoBehaviour {
                 }
             }
 
-            // Hit bubbles above PURPLE are also added themselves.
-            if (colBubble.GetBubbleType() > BUBBLE_TYPE.PURPLE)
+            // Hit bubbles above PURPLE are also added themselves, unless the scan already took them.
+            if (colBubble.GetBubbleType() > BUBBLE_TYPE.PURPLE && !dropList.Exists(bb => bb == colBubble))
             {
                 dropList.Add(colBubble);
             }
@@ -428,6 +431,7 @@ public class MoveCollisionProcess : MonoBehaviour {
                                 list.Add(bundleBubble);
                                 list.AddRange(plus.ToArray());
                                 this.ProcessMatching(list);
+                                _bundle = null;
                             }else{
                                 // Clouds next to the landed bubble clear first. The
                                 // nothing-happened path still calls CountingBubble with nulls
@@ -440,8 +444,8 @@ public class MoveCollisionProcess : MonoBehaviour {
                                     if(nearDustList.Count > 0)
                                     {
                                         this.SetWithCombo(false);
-                                        this.ProcessMatching(nearDustList);
                                         nearDustList.AddRange(plus.ToArray());
+                                        this.ProcessMatching(nearDustList);
                                     }else if(plus.Count > 0){
                                         this.ProcessMatching(plus);
                                     }else{
@@ -791,6 +795,8 @@ public class MoveCollisionProcess : MonoBehaviour {
                                 dropPoints.Add(dropList[i].GetPositionIndex());
                             }
                         }
+                        PlayManager.GetSharedInstance().GetMissionScoreProcess().CountingBubble(null, dropList, this.GetWithCombo());
+                        PlayManager.GetSharedInstance().GetMissionScoreProcess().DropBubble(dropList);
                         PlayManager.GetSharedInstance().GetBoardController().DropBubblesAtPoint(dropPoints.ToArray());
 
                         PlayManager.GetSharedInstance().GetFallingNeko().BeginFalling(dropList);
@@ -866,6 +872,8 @@ public class MoveCollisionProcess : MonoBehaviour {
                                 dropPoints.Add(dropList[i].GetPositionIndex());
                             }
                         }
+                        PlayManager.GetSharedInstance().GetMissionScoreProcess().CountingBubble(null, dropList, this.GetWithCombo());
+                        PlayManager.GetSharedInstance().GetMissionScoreProcess().DropBubble(dropList);
                         PlayManager.GetSharedInstance().GetBoardController().DropBubblesAtPoint(dropPoints.ToArray());
                         PlayManager.GetSharedInstance().GetFallingNeko().BeginFalling(dropList);
                     PlayManager.GetSharedInstance().GetBoardController().PushBubble();
@@ -1241,7 +1249,7 @@ public class MoveCollisionProcess : MonoBehaviour {
                                 {
                                     extraDropList.Clear();
                                 }
-                                PlayManager.GetSharedInstance().GetMissionScoreProcess().CountingBubble(matchingList, extraDropList, this.GetWithCombo());
+                                PlayManager.GetSharedInstance().GetMissionScoreProcess().CountingBubble(null, extraDropList, this.GetWithCombo());
                                 PlayManager.GetSharedInstance().GetMissionScoreProcess().DropBubble(extraDropList);
                                 List<Point> extraFallPts = new List<Point>();
                                 if (extraDropList != null)

@@ -176,4 +176,59 @@ public class BoardRulesTests : StageHarness
         Engine.Reset();
         Assert.Equal((2, 450), (UserData.Get.GetClearStageStar(6), UserData.Get.GetPlayerData().ClearScoreList[6]));
     }
+
+    [Fact]
+    public void BubblesThatFallWhenANinjaOrABulletHitsNothingScoreAndCountForTheMission()
+    {
+        Open(7);
+        Lay(BUBBLE_TYPE.BLUE, (8, 8, BUBBLE_TYPE.GREEN), (10, 8, BUBBLE_TYPE.GREEN), (9, 7, BUBBLE_TYPE.NINJA_BAMBOO));
+        Shoot(Cell(8, 6));
+        Assert.Equal(("200", "1/5", "19"), (Text("Canvas/_score"), Text("Canvas/_missions/0"), Text("Canvas/_playCountText")));
+
+        Lay(BUBBLE_TYPE.BLUE, (8, 8, BUBBLE_TYPE.GREEN), (10, 8, BUBBLE_TYPE.GREEN), (9, 7, BUBBLE_TYPE.BULLET_LEFT));
+        Board.GetBubbleList().First(b => b.GetBubbleType() == BUBBLE_TYPE.BULLET_LEFT).SetBulletDirection(BULLET_DIRECTION.NINE);
+        Shoot(Cell(10, 6));
+        Assert.Equal(("400", "2/5", "18"), (Text("Canvas/_score"), Text("Canvas/_missions/0"), Text("Canvas/_playCountText")));
+    }
+
+    [Fact]
+    public void ABulletHitByANinjaFiresAfterTheNinjasTargetsWhichCountOnce()
+    {
+        Open(7);
+        Lay(BUBBLE_TYPE.BLUE, (8, 8, BUBBLE_TYPE.GREEN), (10, 8, BUBBLE_TYPE.GREEN), (9, 7, BUBBLE_TYPE.NINJA_BAMBOO), (5, 7, BUBBLE_TYPE.YELLOW),
+            (13, 7, BUBBLE_TYPE.BULLET_LEFT), (14, 8, BUBBLE_TYPE.GREEN));
+        Board.GetBubbleList().First(b => b.GetBubbleType() == BUBBLE_TYPE.BULLET_LEFT).SetBulletDirection(BULLET_DIRECTION.NINE);
+        Shoot(Cell(8, 6));
+        Assert.Equal(new[] { BUBBLE_TYPE.GREEN, BUBBLE_TYPE.GREEN, BUBBLE_TYPE.GREEN }, Left());
+        Assert.Equal("1/4", Text("Canvas/_missions/1"));
+    }
+
+    [Fact]
+    public void IceOnABundleTakesTheLandingAloneAndPlusPiecesGoWithTheDustALandingTouches()
+    {
+        Open(7);
+        Lay(BUBBLE_TYPE.BLUE, (8, 8, BUBBLE_TYPE.GREEN), (10, 8, BUBBLE_TYPE.BUNDLE), (10, 8, BUBBLE_TYPE.ICE));
+        Shoot(Cell(9, 7));
+        Assert.Equal(new[] { BUBBLE_TYPE.BLUE, BUBBLE_TYPE.GREEN, BUBBLE_TYPE.BUNDLE }, Left());
+        Assert.Equal("100", Text("Canvas/_score"));
+        Assert.Empty(Board.GetIceList());
+
+        Lay(BUBBLE_TYPE.BLUE, (8, 8, BUBBLE_TYPE.GREEN), (10, 8, BUBBLE_TYPE.DUST), (7, 7, BUBBLE_TYPE.PLUS_2));
+        Shoot(Cell(9, 7));
+        Assert.Equal(new[] { BUBBLE_TYPE.BLUE, BUBBLE_TYPE.GREEN }, Left());
+    }
+
+    [Fact]
+    public void AWaterBombLeavesAloneTheDustNextToTheLastShotsBubble()
+    {
+        UserData.Get.AddReciveItem(ITEM_TYPE.WATER_CANNON, 1);
+        Open(7);
+        Lay(BUBBLE_TYPE.BLUE, (8, 8, BUBBLE_TYPE.GREEN), (6, 8, BUBBLE_TYPE.GREEN), (7, 7, BUBBLE_TYPE.BUCHAIKU), (9, 7, BUBBLE_TYPE.NINJA_BAMBOO),
+            (14, 8, BUBBLE_TYPE.YELLOW));
+        Shoot(Cell(8, 6));
+        Board.GenerateBubble(new Point(9, 5), BUBBLE_TYPE.DUST);
+        Tap("Canvas/_itemButton/1");
+        Shoot(Cell(14, 8));
+        Assert.Equal(new[] { BUBBLE_TYPE.BLUE, BUBBLE_TYPE.GREEN, BUBBLE_TYPE.GREEN, BUBBLE_TYPE.BUCHAIKU, BUBBLE_TYPE.DUST }, Left());
+    }
 }
