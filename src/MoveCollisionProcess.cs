@@ -1391,6 +1391,7 @@ public class MoveCollisionProcess : MonoBehaviour {
         // The aim is clamped by Util.LimitShotDirection and then normalised so SPEED holds.
         result = Util.LimitShotDirection(result).normalized;
         this.SetDirection(result);
+        this.SetShotRayResult(PlayManager.GetSharedInstance().GetShotProcess().GetShotRayResults(point, true));
 
         this.SetIsMoving();
     }

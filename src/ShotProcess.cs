@@ -316,7 +316,7 @@ public class ShotProcess : MonoBehaviour
 	/// Builds a path of up to 5 segments: wall bounces ending at the roof or a bubble. Five bounces
 	/// leave a wall entry last.
 	/// </summary>
-	private List<ShotRayResult> GetShotRayResults(Vector2 point, bool isShot = false)
+	public List<ShotRayResult> GetShotRayResults(Vector2 point, bool isShot = false)
 	{
 		Vector2 origin = PlayManager.GetSharedInstance().GetBoardController().GetShotPoint().position;
 		Vector2 direction = Util.LimitShotDirection(point - (Vector2)Camera.main.WorldToScreenPoint(origin)).normalized;

@@ -231,4 +231,14 @@ public class BoardRulesTests : StageHarness
         Shoot(Cell(14, 8));
         Assert.Equal(new[] { BUBBLE_TYPE.BLUE, BUBBLE_TYPE.GREEN, BUBBLE_TYPE.GREEN, BUBBLE_TYPE.BUCHAIKU, BUBBLE_TYPE.DUST }, Left());
     }
+
+    [Fact]
+    public void AShotAtAPointFliesItsBouncePathAndMatchesWhereItLands()
+    {
+        Open(7);
+        Lay(BUBBLE_TYPE.RED, (8, 8, BUBBLE_TYPE.RED), (10, 8, BUBBLE_TYPE.RED), (14, 8, BUBBLE_TYPE.GREEN));
+        Play.GetMoveCollisionProcess().ShotBubble(Board.GetShotBubble(), Cell(9, 7));
+        Run(3f);
+        Assert.Equal(new[] { BUBBLE_TYPE.GREEN }, Left());
+    }
 }
