@@ -811,6 +811,12 @@ public class IngameUIController : MonoBehaviour
 					plus5popup.localScale = Vector3.zero;
 					LeanTween.scale (plus5popup, Vector3.one, 0.3f);
 
+					// Each opening wires the store's buttons anew, so the listeners of earlier
+					// openings are dropped first.
+					plus5popup.Find ("Button_Close").GetComponent<Button> ().onClick.RemoveAllListeners ();
+					plus5popup.Find ("Button_3_Buy").GetComponent<Button> ().onClick.RemoveAllListeners ();
+					plus5popup.Find ("Button_45_Buy").GetComponent<Button> ().onClick.RemoveAllListeners ();
+
 					plus5popup.Find ("Button_Close").GetComponent<Button> ().onClick.AddListener (() => {
 						ClosePlusBallStore();
 						BackButtonManager.GetSharedInstance().RemoveEvent(ClosePlusBallStore);
@@ -1041,6 +1047,11 @@ public class IngameUIController : MonoBehaviour
 		popup.localScale = Vector3.zero;
 
 		LeanTween.scale (popup, Vector3.one, 0.3f);
+
+		// Listeners of an earlier opening that was closed without a purchase tap are dropped.
+		many.onClick.RemoveAllListeners ();
+		few.onClick.RemoveAllListeners ();
+		popup.Find ("Button_Close").GetComponent<Button> ().onClick.RemoveAllListeners ();
 
 		many.onClick.AddListener (() => {
 

@@ -221,3 +221,43 @@ public class MenuTests : Harness
         Assert.True(Shown("Canvas/Panel/Panel_Top/HEART"));
     }
 }
+
+/// <summary>Stages as the menu's Play opens them: the shops inside a stage.</summary>
+public class MenuStageTests : StageHarness
+{
+    private static int Refusals()
+    {
+        Transform canvas = Find("Canvas").transform;
+        return Enumerable.Range(0, canvas.childCount).Count(i => canvas.GetChild(i).name == "Popup_Default(Clone)");
+    }
+
+    [Fact]
+    public void AShopOpenedAgainAfterItsCloseStartsOnePurchaseForOneTap()
+    {
+        Open(7);
+        const string water = "Canvas/_ingameShopWaterBombView/Popup/";
+        Assert.True(Tap("Canvas/_itemButton/1"));
+        Assert.True(Tap(water + "Button_Close"));
+        Run(0.3f);
+        Assert.True(Tap("Canvas/_itemButton/1"));
+        Assert.True(Tap(water + "Button_3_Buy"));
+        Run(1f);
+        Assert.Equal(1, Refusals());
+        Assert.True(Tap("Canvas/Popup_Default(Clone)/Popup/Button_OnlyOk"));
+        Run(0.5f);
+
+        Lay(null, (8, 8, BUBBLE_TYPE.BLUE));
+        ShootUntil(() => Text("Canvas/_continueView/Popup/Text_Title") == "Continue");
+        const string store = "Canvas/_ingameShopPlusShotView/Popup/";
+        for (int i = 0; i < 2; ++i)
+        {
+            Assert.True(Tap("Canvas/_continueView/Popup/Button_Bubble_5"));
+            Assert.True(Tap(store + "Button_Close"));
+            Run(0.3f);
+        }
+        Assert.True(Tap("Canvas/_continueView/Popup/Button_Bubble_5"));
+        Assert.True(Tap(store + "Button_3_Buy"));
+        Run(1f);
+        Assert.Equal(1, Refusals());
+    }
+}
