@@ -1303,6 +1303,11 @@ public class IngameUIController : MonoBehaviour
 
 	private void CloseItemShopView(RectTransform popup, GameObject shopView){
 
+		// The shop's back-button close is no longer needed once the shop closes another way.
+		BackButtonManager.GetSharedInstance ().RemoveEvent (CloseRainbowPopup);
+		BackButtonManager.GetSharedInstance ().RemoveEvent (CloseWaterPopup);
+		BackButtonManager.GetSharedInstance ().RemoveEvent (CloseSameSamePopup);
+
 		LeanTween.scale (popup, Vector3.zero, 0.15f).setOnComplete (() => {
 
 			PlayManager.GetSharedInstance().SetIsPlayable(true);
