@@ -986,7 +986,7 @@ public class PopupController : MonoBehaviour
 				ProgressController.GetSharedInstance ().Off ();
 			}
 			// The callback must run before Close, because Close sets every static callback to
-			// null.
+			// null unless the callback has opened a newer popup.
 			_successCallback ();
 		}
 		Close ();
@@ -1016,17 +1016,19 @@ public class PopupController : MonoBehaviour
 	public void Close ()
 	{
 		NLOG.Nlog (GetType ().Name, "Close", string.Empty);
-		// Callbacks are static and shared by every popup, so this clears whatever the most
-		// recently opened popup registered, not only this one's.
-		_successCallback = null;
-		_cancelCallback = null;
-		_failedCallBack = null;
+		// Callbacks are static and shared by every popup. They are cleared only while this is the
+		// most recently opened popup, so a follow-up popup opened from a callback keeps its own.
+		if (_instance == this) {
+			_successCallback = null;
+			_cancelCallback = null;
+			_failedCallBack = null;
+		}
 
 		if (_instance != null) {
 			// Prefabs without an Animation component skip the disappear clip but are still
 			// destroyed.
-			if (_instance.GetComponent<Animation> () != null) {
-				_instance.GetComponent<Animation> ().Play ("Popup_Disappear");
+			if (GetComponent<Animation> () != null) {
+				GetComponent<Animation> ().Play ("Popup_Disappear");
 			}
 		}
 		StartCoroutine (DelayDestroy ());

@@ -220,6 +220,26 @@ public class MenuTests : Harness
         Assert.False(UserData.Get.GetInfinityHeart());
         Assert.True(Shown("Canvas/Panel/Panel_Top/HEART"));
     }
+
+    [Fact]
+    public void APopupOpenedFromAPopupsCallbackKeepsItsCallbackAndItsLookWhenTheFirstCloses()
+    {
+        Cleared(3);
+        OpenMenu();
+        Transform canvas = Find("Canvas").transform;
+        bool confirmed = false;
+        PopupController second = null;
+        PopupController first = PopupController.Instance(canvas, PopupType.OPEN_SLOT,
+            () => second = PopupController.Instance(canvas, PopupType.CONFIRM_CHANGE, () => confirmed = true));
+        Animation firstLook = first.GetComponent<Animation>();
+        Assert.True(first.transform.Find("Popup/Button_Positive").GetComponent<Button>().Click());
+        Run(0.5f);
+        Assert.Contains("Popup_Disappear", firstLook.Played);
+        Assert.DoesNotContain("Popup_Disappear", second.GetComponent<Animation>().Played);
+        Assert.Same(second, PopupController.GetInstance());
+        Assert.True(second.transform.Find("Popup/Button_Positive").GetComponent<Button>().Click());
+        Assert.True(confirmed);
+    }
 }
 
 /// <summary>Stages as the menu's Play opens them: the shops inside a stage.</summary>
