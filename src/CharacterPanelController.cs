@@ -184,16 +184,16 @@ public class CharacterPanelController : MonoBehaviour
 							                                   "x" + info.GetAmount().ToString());
 						}
 					}
-					
-					//프로덕트리시브버튼
-					slot.transform.Find("Character/RecieveProductButton").GetComponent<Button>().onClick.AddListener(() => 
-					                {
-						slot.transform.Find("Character/RecieveProductButton").GetComponent<Animation>().Play("Button_Reactor");
-						AudioPlayManager.GetSharedInstance().PlaySFX(SFXType.BUTTON);
-						
-						ProcessReceiveItem(slot.name);
-					});
 				}
+
+				//프로덕트리시브버튼
+				slot.transform.Find("Character/RecieveProductButton").GetComponent<Button>().onClick.AddListener(() => 
+				                {
+					slot.transform.Find("Character/RecieveProductButton").GetComponent<Animation>().Play("Button_Reactor");
+					AudioPlayManager.GetSharedInstance().PlaySFX(SFXType.BUTTON);
+					
+					ProcessReceiveItem(slot.name);
+				});
 			}
 			else
 			{
@@ -422,7 +422,7 @@ public class CharacterPanelController : MonoBehaviour
 					slot.transform.Find("Character/EmptySlotMessage").gameObject.SetActive(false);
 
 					//슬롯에 아이템 이미지 세팅
-					slot.transform.Find("Character/Product/Image_ProductItem").GetComponent<Image>().sprite = MenuSpriteManager.GetSharedInstance().ItemSpriteSuperSamll[(int)info.GetItemType()];
+					slot.transform.Find("Character/Product/Image_ProductItem").GetComponent<Image>().sprite = MenuSpriteManager.GetSharedInstance().ItemSpriteSuperSamll[(int)info.GetItemType() + (info.GetItemType() == ITEM_TYPE.UNLIMITE_15 ? 2 : 0)];
 					slot.transform.Find("Character/Product/Image_ProductItem").GetComponent<Image>().SetNativeSize();
 					if(info.GetItemType() == ITEM_TYPE.UNLIMITE_15)
 					{

@@ -256,4 +256,29 @@ public class LobbyTests : Harness
             GameServer.Stop();
         }
     }
+
+    [Fact]
+    public void ACatPlacedInAnEmptySlotShowsItsItemAndIsCollectedOnTheSameVisit()
+    {
+        Stars(15);
+        UserData.Get.OpenHiddenCharacter(10);
+        Load(SceneType.SCENE_MENU);
+        Assert.True(Tap(Panel + "Panel_Bottom/Button_Neko"));
+        Assert.True(CharacterPanelController.GetInstance()._characterList[10].GetComponent<Button>().Click());
+        Run(0.1f);
+        Assert.Equal("Coco", TextAt(Neko + "Popup_NekoInfo(Clone)/Popup/Text_Title"));
+        Assert.True(Tap(Neko + "Popup_NekoInfo(Clone)/Popup/Button_USE"));
+        Assert.True(Tap(Neko + "Popup_ChangeNeko(Clone)/Popup/Item_ChangeGuide_1"));
+        const string slot = Neko + "Popup/SlotObject/Slot1/Character/";
+        Run(1.1f);
+        // The 15-minute item's icon lies two places further on, as the panel's setup picks it.
+        Assert.Same(MenuSpriteManager.GetSharedInstance().ItemSpriteSuperSamll[(int)ITEM_TYPE.UNLIMITE_15 + 2],
+            Find(slot + "Product/Image_ProductItem").GetComponent<Image>().sprite);
+
+        UserData.Get.SetSlotTimer(0, DateTime.Now.AddSeconds(-1));
+        Run(1.1f);
+        Assert.True(Tap(slot + "RecieveProductButton"));
+        Assert.True(Tap(Neko + "Popup_GetItem(Clone)/Popup/Button_OK"));
+        Assert.True(UserData.Get.GetInfinityHeart());
+    }
 }
