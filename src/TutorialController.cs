@@ -1032,14 +1032,16 @@ public class TutorialController : MonoBehaviour
 
             shotMitanex.transform.Find("CCanvas").GetComponent<Canvas>().sortingOrder -= ADD_DEPTH;
 
-            // Any tap now reaches phase 5, finger or not. This listener stays registered until
-            // CloseStage1 removes it.
+            // Any tap now reaches phase 5, finger or not. Phase 5 removes this listener again.
             playManager.GetInputController().AddTouchListener(null, null, TouchEnd);
         }
         else if(_tutorialPhase == 5)
         {
             _blackout.SetActive(false);
             _textBalloon.SetActive(false);
+
+            // Taps while the panel is open must not run phase 6 again.
+            playManager.GetInputController().RemoveTouchListener(null, null, TouchEnd);
 
             ++_tutorialPhase;
             // Runs phase 6 directly, so the panel opens on the same tap.
@@ -1069,7 +1071,7 @@ public class TutorialController : MonoBehaviour
         // Moves 6 to 7, the value at which IsTutorialProgressing stops reporting stage 1.
         ++_tutorialPhase;
 
-        // Removes the listener added in phase 4, which phases 5 and 6 leave in place.
+        // Removes the listener added in phase 4, if phase 5 has not already removed it.
         PlayManager.GetSharedInstance().GetInputController().RemoveTouchListener(null, null, TouchEnd);
         PlayManager.GetSharedInstance().SetIsPlayable(true);
         AudioPlayManager.GetSharedInstance().PlaySFX(SFXType.BUTTON);

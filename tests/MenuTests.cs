@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -242,9 +243,30 @@ public class MenuTests : Harness
     }
 }
 
-/// <summary>Stages as the menu's Play opens them: the shops inside a stage.</summary>
+/// <summary>Stages as the menu's Play opens them: the first tutorial panel and the shops inside a stage.</summary>
 public class MenuStageTests : StageHarness
 {
+    [Fact]
+    public void TapsOnTheFirstTutorialPanelLeaveOneCloseForNext()
+    {
+        Open(1);
+        TutorialController tutorial = Play.GetTutorialController();
+        for (int step = 0; step < 10 && !tutorial._descriptionUI.activeSelf; ++step)
+        {
+            Transform finger = Enumerable.Range(0, tutorial.transform.childCount).Select(tutorial.transform.GetChild)
+                .LastOrDefault(t => t.name == "_fingerPrefab(Clone)");
+            Touch(finger != null ? Camera.main.WorldToScreenPoint(finger.position) : new Vector3(375f, 900f));
+            Run(4f);
+        }
+        Touch(new Vector3(375f, 700f));
+        Touch(new Vector3(375f, 700f));
+        List<string> sent = new List<string>();
+        Action<LogType, string> sink = Debug.Sink;
+        Debug.Sink = (type, text) => { if (text.StartsWith("MobileInsight: tutorial")) sent.Add(text); };
+        try { Assert.True(Tap("TutorialController/_descriptionUI/Button_NEXT")); } finally { Debug.Sink = sink; }
+        Assert.Equal(new[] { "MobileInsight: tutorial 1 True" }, sent);
+    }
+
     private static int Refusals()
     {
         Transform canvas = Find("Canvas").transform;
