@@ -1090,8 +1090,10 @@ public class MenuSceneController : MonoBehaviour
         }
         else if (_floudTouchObj.gameObject.activeInHierarchy)
         {
-            float ratio = Screen.height / 1334;
-            _floudTouchObj.transform.GetComponent<RectTransform>().anchoredPosition = new Vector2(Input.mousePosition.x * ratio - Screen.width * 0.5f, Input.mousePosition.y * ratio - Screen.height * 0.5f);
+            // The canvas is laid out 1334 high, so a screen offset from the centre is divided by
+            // the screen's height over 1334 to give canvas units.
+            float ratio = Screen.height / 1334f;
+            _floudTouchObj.transform.GetComponent<RectTransform>().anchoredPosition = new Vector2((Input.mousePosition.x - Screen.width * 0.5f) / ratio, (Input.mousePosition.y - Screen.height * 0.5f) / ratio);
         }
     }
 

@@ -223,6 +223,33 @@ public class MenuTests : Harness
     }
 
     [Fact]
+    public void TheTouchObjectFollowsTheFingerOnAScreenOfAnotherSize()
+    {
+        Cleared(3, 3, 3, 3, 3, 3);
+        OpenMenu();
+        Screen.width = 1080;
+        Screen.height = 1920;
+        try
+        {
+            Input.QueueMouse(new Vector3(540f, 960f, 0f), false);
+            Input.QueueMouse(new Vector3(540f, 960f, 0f), true);
+            Input.QueueMouse(new Vector3(1080f, 1920f, 0f), true);
+            Run(0.1f);
+            // The screen's top right corner is the corner of the 1334-high canvas.
+            Vector2 at = Find("Canvas/Panel/NekoShake/TouchObject").GetComponent<RectTransform>().anchoredPosition;
+            Assert.Equal(540f * 1334f / 1920f, at.x, 1);
+            Assert.Equal(667f, at.y, 1);
+        }
+        finally
+        {
+            Input.QueueMouse(new Vector3(1080f, 1920f, 0f), false);
+            Run(0.1f);
+            Screen.width = 750;
+            Screen.height = 1334;
+        }
+    }
+
+    [Fact]
     public void APopupOpenedFromAPopupsCallbackKeepsItsCallbackAndItsLookWhenTheFirstCloses()
     {
         Cleared(3);
