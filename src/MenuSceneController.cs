@@ -625,6 +625,9 @@ public class MenuSceneController : MonoBehaviour
         stage.transform.Find("Text_Play").gameObject.SetActive(false);
         stage.transform.Find("Text_Clear").gameObject.SetActive(true);
         stage.transform.Find("Outline").gameObject.SetActive(false);
+
+        // As at the end of the new-stage animation, the flag is cleared once the stars are shown.
+        UserData.Get.SetClearNewStar(false, 0);
     }
 
     // Next Level Stage Open -> StartCoroutine(CheckClearStageDirection());
