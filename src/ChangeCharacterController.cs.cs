@@ -72,7 +72,7 @@ public class ChangeCharacterController : MonoBehaviour
 				item.SetActive(true);
 				item.GetComponent<Button>().onClick.AddListener(() =>
 				{
-					// Restores the handle if another popup's delayed destroy has cleared it.
+					// Restores the handle if it has been cleared.
 					if (_instance == null)
 					{
 						_instance = GetComponent<ChangeCharacterController>();
@@ -101,7 +101,8 @@ public class ChangeCharacterController : MonoBehaviour
 		// first.
 		if (UserData.Get.GetUsedCharacterList()[_selected] == -1)
 		{
-			_successCallback(_selected);
+			// A tap during the disappear animation finds the callback already cleared by Close.
+			if (_successCallback != null) _successCallback(_selected);
 			Close();
 		}
 		else
@@ -124,15 +125,15 @@ public class ChangeCharacterController : MonoBehaviour
 		// The callback is cleared first, and the popup is destroyed 0.25 s later, after its
 		// disappear animation.
 		_successCallback = null;
-		if (_instance != null && _instance.GetComponent<Animation>() != null)
-			_instance.GetComponent<Animation>().Play("Popup_Disappear");
+		if (_instance != null && GetComponent<Animation>() != null)
+			GetComponent<Animation>().Play("Popup_Disappear");
 		StartCoroutine(DelayDestroy());
 	}
 
 	private IEnumerator DelayDestroy()
 	{
 		yield return new WaitForSeconds(0.25f);
-		_instance = null;
+		if (_instance == this) _instance = null;
 		Destroy(gameObject);
 	}
 }

@@ -450,7 +450,7 @@ public class StagePanelController : MonoBehaviour
 
 	public void Close()
 	{
-		_instance.GetComponent<Animation>().Play("Popup_Disappear");
+		GetComponent<Animation>().Play("Popup_Disappear");
 		StartCoroutine(DelayDestroy());
 	}
 
@@ -458,7 +458,7 @@ public class StagePanelController : MonoBehaviour
 		// This wait lets Popup_Disappear play before the object is removed.
 		yield return new WaitForSeconds(0.25f);
 		// _instance is cleared before Destroy so GetInstance never hands out a destroyed popup.
-		_instance = null;
+		if (_instance == this) _instance = null;
 		Destroy(gameObject);
 	}
 }
