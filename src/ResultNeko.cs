@@ -46,6 +46,7 @@ public class ResultNeko : MonoBehaviour {
 	/// then closes 1 s later.
 	/// </summary>
 	public void Play( ANIMATION_STATE state, Action endListener = null ) {
+		SetAniamtionState( state );
 		if( state == ANIMATION_STATE.CLOSED ) {
 			// loop is left as the previous state set it.
 			GetAnimation().AnimationName = closedAnimationName;
