@@ -13,12 +13,12 @@ public class fxSimpleAlphaToZero:MonoBehaviour
 
 #region MONOBEHAVIOUR
 	void Start(){
-		spr.color = new Color(1, 1, 1, 0.4f);
+		spr.color = new Color(1, 1, 1, startAlpha);
 	}
 
 	void OnEnable(){
 		// This runs on every activation, so a reused object starts visible again.
-		spr.color = new Color(1, 1, 1, 0.4f);
+		spr.color = new Color(1, 1, 1, startAlpha);
 	}
 
 
