@@ -625,6 +625,9 @@ public class MenuSceneController : MonoBehaviour
         stage.transform.Find("Text_Play").gameObject.SetActive(false);
         stage.transform.Find("Text_Clear").gameObject.SetActive(true);
         stage.transform.Find("Outline").gameObject.SetActive(false);
+
+        // As at the end of the new-stage animation, the flag is cleared once the stars are shown.
+        UserData.Get.SetClearNewStar(false, 0);
     }
 
     // Next Level Stage Open -> StartCoroutine(CheckClearStageDirection());
@@ -1090,8 +1093,10 @@ public class MenuSceneController : MonoBehaviour
         }
         else if (_floudTouchObj.gameObject.activeInHierarchy)
         {
-            float ratio = Screen.height / 1334;
-            _floudTouchObj.transform.GetComponent<RectTransform>().anchoredPosition = new Vector2(Input.mousePosition.x * ratio - Screen.width * 0.5f, Input.mousePosition.y * ratio - Screen.height * 0.5f);
+            // The canvas is laid out 1334 high, so a screen offset from the centre is divided by
+            // the screen's height over 1334 to give canvas units.
+            float ratio = Screen.height / 1334f;
+            _floudTouchObj.transform.GetComponent<RectTransform>().anchoredPosition = new Vector2((Input.mousePosition.x - Screen.width * 0.5f) / ratio, (Input.mousePosition.y - Screen.height * 0.5f) / ratio);
         }
     }
 

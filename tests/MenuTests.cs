@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -219,5 +220,113 @@ public class MenuTests : Harness
         Run(1.1f);
         Assert.False(UserData.Get.GetInfinityHeart());
         Assert.True(Shown("Canvas/Panel/Panel_Top/HEART"));
+    }
+
+    [Fact]
+    public void TheTouchObjectFollowsTheFingerOnAScreenOfAnotherSize()
+    {
+        Cleared(3, 3, 3, 3, 3, 3);
+        OpenMenu();
+        Screen.width = 1080;
+        Screen.height = 1920;
+        try
+        {
+            Input.QueueMouse(new Vector3(540f, 960f, 0f), false);
+            Input.QueueMouse(new Vector3(540f, 960f, 0f), true);
+            Input.QueueMouse(new Vector3(1080f, 1920f, 0f), true);
+            Run(0.1f);
+            // The screen's top right corner is the corner of the 1334-high canvas.
+            Vector2 at = Find("Canvas/Panel/NekoShake/TouchObject").GetComponent<RectTransform>().anchoredPosition;
+            Assert.Equal(540f * 1334f / 1920f, at.x, 1);
+            Assert.Equal(667f, at.y, 1);
+        }
+        finally
+        {
+            Input.QueueMouse(new Vector3(1080f, 1920f, 0f), false);
+            Run(0.1f);
+            Screen.width = 750;
+            Screen.height = 1334;
+        }
+    }
+
+    [Fact]
+    public void APopupOpenedFromAPopupsCallbackKeepsItsCallbackAndItsLookWhenTheFirstCloses()
+    {
+        Cleared(3);
+        OpenMenu();
+        Transform canvas = Find("Canvas").transform;
+        bool confirmed = false;
+        PopupController second = null;
+        PopupController first = PopupController.Instance(canvas, PopupType.OPEN_SLOT,
+            () => second = PopupController.Instance(canvas, PopupType.CONFIRM_CHANGE, () => confirmed = true));
+        Animation firstLook = first.GetComponent<Animation>();
+        Assert.True(first.transform.Find("Popup/Button_Positive").GetComponent<Button>().Click());
+        Run(0.5f);
+        Assert.Contains("Popup_Disappear", firstLook.Played);
+        Assert.DoesNotContain("Popup_Disappear", second.GetComponent<Animation>().Played);
+        Assert.Same(second, PopupController.GetInstance());
+        Assert.True(second.transform.Find("Popup/Button_Positive").GetComponent<Button>().Click());
+        Assert.True(confirmed);
+    }
+}
+
+/// <summary>Stages as the menu's Play opens them: the first tutorial panel and the shops inside a stage.</summary>
+public class MenuStageTests : StageHarness
+{
+    [Fact]
+    public void TapsOnTheFirstTutorialPanelLeaveOneCloseForNext()
+    {
+        Open(1);
+        TutorialController tutorial = Play.GetTutorialController();
+        for (int step = 0; step < 10 && !tutorial._descriptionUI.activeSelf; ++step)
+        {
+            Transform finger = Enumerable.Range(0, tutorial.transform.childCount).Select(tutorial.transform.GetChild)
+                .LastOrDefault(t => t.name == "_fingerPrefab(Clone)");
+            Touch(finger != null ? Camera.main.WorldToScreenPoint(finger.position) : new Vector3(375f, 900f));
+            Run(4f);
+        }
+        Touch(new Vector3(375f, 700f));
+        Touch(new Vector3(375f, 700f));
+        List<string> sent = new List<string>();
+        Action<LogType, string> sink = Debug.Sink;
+        Debug.Sink = (type, text) => { if (text.StartsWith("MobileInsight: tutorial")) sent.Add(text); };
+        try { Assert.True(Tap("TutorialController/_descriptionUI/Button_NEXT")); } finally { Debug.Sink = sink; }
+        Assert.Equal(new[] { "MobileInsight: tutorial 1 True" }, sent);
+    }
+
+    private static int Refusals()
+    {
+        Transform canvas = Find("Canvas").transform;
+        return Enumerable.Range(0, canvas.childCount).Count(i => canvas.GetChild(i).name == "Popup_Default(Clone)");
+    }
+
+    [Fact]
+    public void AShopOpenedAgainAfterItsCloseStartsOnePurchaseForOneTap()
+    {
+        Open(7);
+        const string water = "Canvas/_ingameShopWaterBombView/Popup/";
+        Assert.True(Tap("Canvas/_itemButton/1"));
+        Assert.True(Tap(water + "Button_Close"));
+        Run(0.3f);
+        Assert.True(Tap("Canvas/_itemButton/1"));
+        Assert.True(Tap(water + "Button_3_Buy"));
+        Run(1f);
+        Assert.Equal(1, Refusals());
+        Assert.True(Tap("Canvas/Popup_Default(Clone)/Popup/Button_OnlyOk"));
+        Run(0.5f);
+
+        Lay(null, (8, 8, BUBBLE_TYPE.BLUE));
+        ShootUntil(() => Text("Canvas/_continueView/Popup/Text_Title") == "Continue");
+        const string store = "Canvas/_ingameShopPlusShotView/Popup/";
+        for (int i = 0; i < 2; ++i)
+        {
+            Assert.True(Tap("Canvas/_continueView/Popup/Button_Bubble_5"));
+            Assert.True(Tap(store + "Button_Close"));
+            Run(0.3f);
+        }
+        Assert.True(Tap("Canvas/_continueView/Popup/Button_Bubble_5"));
+        Assert.True(Tap(store + "Button_3_Buy"));
+        Run(1f);
+        Assert.Equal(1, Refusals());
     }
 }
