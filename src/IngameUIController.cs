@@ -779,6 +779,9 @@ public class IngameUIController : MonoBehaviour
 				// reassigns it, so the next tap sees the new stock without reopening the popup.
 				if (plus5ItemCount > 0) {
 
+					// Play resumes, so the back key no longer closes the continue offer.
+					BackButtonManager.GetSharedInstance().RemoveEvent(CloseContinueView);
+
 					// The item is consumed only after the popup has finished shrinking. Then the
 					// shot count is set to exactly 5, both in the label and in the mission
 					// process, before play resumes.
@@ -911,6 +914,7 @@ public class IngameUIController : MonoBehaviour
 					// The second restores BGM mute from settings and calls onAds. The third only
 					// hides the progress indicator.
 					AdGenerationManager.Get.ShowDelayedVideoAd (()=>{
+						BackButtonManager.GetSharedInstance().RemoveEvent(CloseContinueView);
 						LeanTween.scale (popup, Vector3.zero, 0.15f).setOnComplete (() => {
 							_continueView.gameObject.SetActive (false);
 							SystemData.Get.SetLanguageByString (_playCountText, "3");

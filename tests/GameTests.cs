@@ -305,7 +305,7 @@ public class GameTests : StageHarness
     }
 
     [Fact]
-    public void OutOfShotsAPlusFiveItemContinuesWithFiveShots()
+    public void OutOfShotsAPlusFiveItemContinuesWithFiveShotsAndTheBackKeyLeavesTheTakenOffer()
     {
         UserData.Get.AddReciveItem(ITEM_TYPE.PLUS_BALL_5, 1);
         Open(7);
@@ -315,6 +315,14 @@ public class GameTests : StageHarness
         Assert.True(RunUntil(() => Play.IsPlayable(), 5f));
         Assert.Equal((0, "5", 5), (UserData.Get.GetPlusBall5(), Text("Canvas/_playCountText"), Score.GetPlayCount()));
         Assert.NotNull(Board.GetShotBubble());
+
+        // The back key during the next failure no longer closes the offer that was taken.
+        Run(3f);
+        for (int i = 0; i < 5; ++i) { Touch(new Vector3(375f, 1200f)); RunUntil(() => Play.IsPlayable() || Score.GetPlayCount() == 0, 15f); }
+        Run(1.5f);
+        Escape();
+        Run(0.5f);
+        Assert.Equal("", Text("Canvas/_gameoverView/Popup/Text_Title"));
     }
 
     [Fact]
