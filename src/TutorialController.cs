@@ -515,6 +515,7 @@ public class TutorialController : MonoBehaviour
 
         // Once the panel closes, the back button goes to the pause view. The same tail ends the
         // tutorial of every stage.
+        BackButtonManager.GetSharedInstance().RemoveEvent(CloseStage);
         BackButtonManager.GetSharedInstance().AddEvent(PlayManager.GetSharedInstance().GetUIController().PauseView);
 
         if (UserData.Get.IsUsedBomb())
@@ -567,6 +568,7 @@ public class TutorialController : MonoBehaviour
         // close.
         MobileInsight.SendTutorialEvent("4", true);
 
+        BackButtonManager.GetSharedInstance().RemoveEvent(CloseStage4);
         BackButtonManager.GetSharedInstance().AddEvent(PlayManager.GetSharedInstance().GetUIController().PauseView);
 
         if (UserData.Get.IsUsedBomb())
@@ -870,6 +872,7 @@ public class TutorialController : MonoBehaviour
         
         AudioPlayManager.GetSharedInstance().PlaySFX(SFXType.BUTTON);
 
+        BackButtonManager.GetSharedInstance().RemoveEvent(CloseStage2);
         BackButtonManager.GetSharedInstance().AddEvent(PlayManager.GetSharedInstance().GetUIController().PauseView);
 
         if (UserData.Get.IsUsedBomb())
@@ -1078,6 +1081,7 @@ public class TutorialController : MonoBehaviour
         MobileInsight.SendTutorialEvent("1", true);
 
 
+        BackButtonManager.GetSharedInstance().RemoveEvent(CloseStage1);
         BackButtonManager.GetSharedInstance().AddEvent(PlayManager.GetSharedInstance().GetUIController().PauseView);
 
         if (UserData.Get.IsUsedBomb())

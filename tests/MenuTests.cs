@@ -292,6 +292,20 @@ public class MenuStageTests : StageHarness
         Debug.Sink = (type, text) => { if (text.StartsWith("MobileInsight: tutorial")) sent.Add(text); };
         try { Assert.True(Tap("TutorialController/_descriptionUI/Button_NEXT")); } finally { Debug.Sink = sink; }
         Assert.Equal(new[] { "MobileInsight: tutorial 1 True" }, sent);
+
+        // Once the shots run out, the back key finds no close of the panel that Next closed.
+        Lay(null, (9, 5, BUBBLE_TYPE.BLUE));
+        for (int i = 0; i < 20 && Score.GetPlayCount() > 0; ++i)
+        {
+            Board.GetShotBubble().SetType(i % 2 == 0 ? BUBBLE_TYPE.RED : BUBBLE_TYPE.GREEN);
+            Touch(new Vector3(375f, 1200f));
+            RunUntil(() => Play.IsPlayable() || Score.GetPlayCount() == 0, 15f);
+        }
+        Run(1.5f);
+        Debug.Sink = (type, text) => { if (text.StartsWith("MobileInsight: tutorial")) sent.Add(text); };
+        try { Escape(); } finally { Debug.Sink = sink; }
+        Assert.Single(sent);
+        Assert.False(Play.IsPlayable());
     }
 
     private static int Refusals()
