@@ -64,6 +64,17 @@ public abstract class StageHarness : Harness
         RunUntil(condition, 10f);
     }
 
+    /// <summary>Fires red and green shots up the screen until none are left; returns as the last one lands, before the result.</summary>
+    protected static void ShootOut()
+    {
+        for (int i = 0; i < 30 && Score.GetPlayCount() > 0; ++i)
+        {
+            Board.GetShotBubble().SetType(i % 2 == 0 ? BUBBLE_TYPE.RED : BUBBLE_TYPE.GREEN);
+            Touch(new Vector3(375f, 1200f));
+            RunUntil(() => Play.IsPlayable() || Score.GetPlayCount() == 0, 15f);
+        }
+    }
+
     protected static string Text(string path)
     {
         return Find(path).GetComponent<UnityEngine.UI.Text>().text;
@@ -318,7 +329,7 @@ public class GameTests : StageHarness
 
         // The back key during the next failure no longer closes the offer that was taken.
         Run(3f);
-        for (int i = 0; i < 5; ++i) { Touch(new Vector3(375f, 1200f)); RunUntil(() => Play.IsPlayable() || Score.GetPlayCount() == 0, 15f); }
+        ShootOut();
         Run(1.5f);
         Escape();
         Run(0.5f);

@@ -295,12 +295,7 @@ public class MenuStageTests : StageHarness
 
         // Once the shots run out, the back key finds no close of the panel that Next closed.
         Lay(null, (9, 5, BUBBLE_TYPE.BLUE));
-        for (int i = 0; i < 20 && Score.GetPlayCount() > 0; ++i)
-        {
-            Board.GetShotBubble().SetType(i % 2 == 0 ? BUBBLE_TYPE.RED : BUBBLE_TYPE.GREEN);
-            Touch(new Vector3(375f, 1200f));
-            RunUntil(() => Play.IsPlayable() || Score.GetPlayCount() == 0, 15f);
-        }
+        ShootOut();
         Run(1.5f);
         Debug.Sink = (type, text) => { if (text.StartsWith("MobileInsight: tutorial")) sent.Add(text); };
         try { Escape(); } finally { Debug.Sink = sink; }
