@@ -28,7 +28,7 @@ public class ShotProcess : MonoBehaviour
 	/// <summary>
 	/// The aim line appears only this long after touch begin, so a swap tap does not flash it.
 	/// </summary>
-	private const int DISPLAY_AIM_DEALY_MILLISECONDS = 100;
+	private const int DISPLAY_AIM_DELAY_MILLISECONDS = 100;
 
 	private bool _isValidTouch;
 
@@ -50,7 +50,7 @@ public class ShotProcess : MonoBehaviour
 
 	private void Start()
 	{
-		PlayManager.GetSharedInstance().GetInputController().AddTouchListener(new UnityEngine.Events.UnityAction<Vector2>(this.OnTouchBegin), new UnityEngine.Events.UnityAction<Vector2>(this.OnTouchMove), new UnityEngine.Events.UnityAction<Vector2>(this.OnTouchEnd));
+		PlayManager.GetSharedInstance().GetInputController().AddTouchListener(this.OnTouchBegin, this.OnTouchMove, this.OnTouchEnd);
 	}
 
 	private void Update()
@@ -71,8 +71,7 @@ public class ShotProcess : MonoBehaviour
 		if (this.GetFreezeState() == ShotProcess.FREEZZE_STATE.ENTER)
 		{
 			this.AddFreezeCursor(Time.deltaTime);
-			// This literal duplicates ENTER_FREEZE_DURATION; change both together.
-			if (this.GetFreezeCursor() >= 0.25f)
+			if (this.GetFreezeCursor() >= ENTER_FREEZE_DURATION)
 			{
 				NLOG.Nlog("ShotProcess", "ProcessFreezing", "[FREEZE] FREEZING");
 				this.SetFreezeState(ShotProcess.FREEZZE_STATE.FREEZING);
@@ -81,7 +80,7 @@ public class ShotProcess : MonoBehaviour
 		else if (this.GetFreezeState() == ShotProcess.FREEZZE_STATE.ESCAPE)
 		{
 			this.AddFreezeCursor(Time.deltaTime);
-			if (this.GetFreezeCursor() >= 0.15f)
+			if (this.GetFreezeCursor() >= ESCAPE_FREEZE_DURATION)
 			{
 				NLOG.Nlog("ShotProcess", "ProcessFreezing", "[FREEZE] NONE");
 				this.SetFreezeState(ShotProcess.FREEZZE_STATE.NONE);
@@ -96,7 +95,7 @@ public class ShotProcess : MonoBehaviour
 			return;
 		}
 		// Both bounds are strict here, while OnTouchEnd also accepts exactly -3.
-		if (Camera.main.ScreenToWorldPoint(point).y < -3f && Camera.main.ScreenToWorldPoint(point).y > -5.3f)
+		if (Camera.main.ScreenToWorldPoint(point).y < TOUCH_AREA_TOP && Camera.main.ScreenToWorldPoint(point).y > TOUCH_AREA_BOTTOM)
 		{
 			this.SetValidTouch(true);
 			this.SetFreezeState(ShotProcess.FREEZZE_STATE.ENTER);
@@ -138,9 +137,9 @@ public class ShotProcess : MonoBehaviour
 			this.SetFreezeState(ShotProcess.FREEZZE_STATE.ESCAPE);
 			this.ResetFreezeCursor();
 		}
-		if (Camera.main.ScreenToWorldPoint(point).y > -3f)
+		if (Camera.main.ScreenToWorldPoint(point).y > TOUCH_AREA_TOP)
 		{
-			if ((DateTime.Now - this.GetBeginTouchTime()).TotalMilliseconds >= 100.0)
+			if ((DateTime.Now - this.GetBeginTouchTime()).TotalMilliseconds >= DISPLAY_AIM_DELAY_MILLISECONDS)
 			{
 				List<ShotRayResult> list = this.GetShotRayResults(point, false);
 				Bubble shotBubble = PlayManager.GetSharedInstance().GetBoardController().GetShotBubble();
@@ -175,7 +174,7 @@ public class ShotProcess : MonoBehaviour
 		this.SetFreezeState(ShotProcess.FREEZZE_STATE.NONE);
 		// A swap needs a release in the zone within 300 ms of touch begin and the valid-touch
 		// flag.
-		if (Camera.main.ScreenToWorldPoint(point).y <= -3f && Camera.main.ScreenToWorldPoint(point).y > -5.3f && this.IsValidTouch() && (DateTime.Now - this.GetBeginTouchTime()).TotalMilliseconds <= 300.0 && PlayManager.GetSharedInstance().IsPlayable() && PlayManager.GetSharedInstance().IsSwapAble())
+		if (Camera.main.ScreenToWorldPoint(point).y <= TOUCH_AREA_TOP && Camera.main.ScreenToWorldPoint(point).y > TOUCH_AREA_BOTTOM && this.IsValidTouch() && (DateTime.Now - this.GetBeginTouchTime()).TotalMilliseconds <= VALID_SWAP_INPUT_INTERVAL_MILLISECONDS && PlayManager.GetSharedInstance().IsPlayable() && PlayManager.GetSharedInstance().IsSwapAble())
 		{
 			// Input stays locked until the swap callback runs.
 			PlayManager.GetSharedInstance().SetIsPlayable(false);
@@ -187,7 +186,7 @@ public class ShotProcess : MonoBehaviour
 			return;
 		}
 		// Any other release in or below the zone cancels the aim without firing.
-		if (Camera.main.ScreenToWorldPoint(point).y <= -3f)
+		if (Camera.main.ScreenToWorldPoint(point).y <= TOUCH_AREA_TOP)
 		{
 			PlayManager.GetSharedInstance().GetAimController().HideAim(false);
 			return;
@@ -300,7 +299,7 @@ public class ShotProcess : MonoBehaviour
 						{
 							// Keeps bubbles whose row index y is at most enableTopIndex, except
 							// three excluded types; the Exists check adds each bubble once.
-							if (bubble.GetPositionIndex().y <= (float)enableTopIndex && bubble.GetBubbleType() != BUBBLE_TYPE.BUCHAIKU && bubble.GetBubbleType() != BUBBLE_TYPE.QUESTION_BOX && bubble.GetBubbleType() != BUBBLE_TYPE.QUESTION_BOX_CHILD)
+							if (bubble.GetPositionIndex().y <= enableTopIndex && bubble.GetBubbleType() != BUBBLE_TYPE.BUCHAIKU && bubble.GetBubbleType() != BUBBLE_TYPE.QUESTION_BOX && bubble.GetBubbleType() != BUBBLE_TYPE.QUESTION_BOX_CHILD)
 							{
 								list.Add(bubble);
 							}
