@@ -102,8 +102,8 @@ public class FallingNeko : MonoBehaviour
         if (bubbles.Count > 0)
         {
             // One sound plays per batch, chosen from three consecutive SFXType values starting at
-            // 17.
-            AudioPlayManager.GetSharedInstance().PlaySFX((SFXType)(17 + Random.Range(0, 3)));
+            // FALLING_01.
+            AudioPlayManager.GetSharedInstance().PlaySFX(SFXType.FALLING_01 + Random.Range(0, 3));
         }
     }
 
