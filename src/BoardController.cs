@@ -330,13 +330,13 @@ public class BoardController : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Recolours every bubble whose type value is 24..28, using a weighted pick over
+	/// Recolours every CAMELEON_BLUE..CAMELEON_PURPLE bubble, using a weighted pick over
 	/// mapRandomRatio. Counts move at once, but the sprite changes 0.3 s later with the effect.
 	/// endListener runs when the last bubble's effect is destroyed, or at once when there is none.
 	/// </summary>
 	public void ProcessCameleonChange (System.Action endListener) {
 		List<Bubble> list = GetBubbleList ().FindAll ((Bubble bb) => {
-			return (int)bb.GetBubbleType () >= 24 && (int)bb.GetBubbleType () <= 28;
+			return bb.GetBubbleType () >= BUBBLE_TYPE.CAMELEON_BLUE && bb.GetBubbleType () <= BUBBLE_TYPE.CAMELEON_PURPLE;
 		});
 
 		for (int i = 0; i < list.Count; i++) {
