@@ -136,7 +136,7 @@ public class BoardController : MonoBehaviour {
 	/// They have no collider. The name is the column index that ProcessExtraDestroy matches.
 	/// </summary>
 	public Bubble GenerateKorocke (int index) {
-		GameObject obj = Instantiate (_bubblePrefab, GetBubbleBoard ()) as GameObject;
+		GameObject obj = Instantiate (_bubblePrefab, GetBubbleBoard ());
 		obj.transform.localPosition = new Vector3 (BEGIN_X + (BUBBLE_X_INTERVAL * (index)) , BEGIN_Y + (BUBBLE_Y_INTERVAL * (GetRoofIndex () + 1)));
 		obj.name = index.ToString ();
 		Destroy (obj.GetComponent<CircleCollider2D> ());
@@ -208,7 +208,7 @@ public class BoardController : MonoBehaviour {
 	/// </summary>
 	public Bubble GenerateBubble (Point pt, BUBBLE_TYPE type) {
 		BoardUnit unit = GetBoardArray () [pt.x, pt.y];
-		GameObject obj = Instantiate (_bubblePrefab, GetBubbleBoard ()) as GameObject;
+		GameObject obj = Instantiate (_bubblePrefab, GetBubbleBoard ());
 		obj.transform.localPosition = unit.position;
 		Bubble bubble = obj.GetComponent<Bubble> ();
 
@@ -236,7 +236,7 @@ public class BoardController : MonoBehaviour {
 				buchaiku.Pause ();
 			}
 
-			GameObject iceIdle = Instantiate (_iceIdleEffect, bubble.transform) as GameObject;
+			GameObject iceIdle = Instantiate (_iceIdleEffect, bubble.transform);
 			FlashingIce (iceIdle);
 		} else {
 			unit.bubble = bubble;
@@ -248,13 +248,13 @@ public class BoardController : MonoBehaviour {
 					// bubble keeps its own sprite.
 					if (PlayManager.GetSharedInstance () != null) {
 						obj.GetComponent<SpriteRenderer> ().enabled = false;
-						GameObject buchaiku = Instantiate (_buchaikuNeko, obj.transform) as GameObject;
+						GameObject buchaiku = Instantiate (_buchaikuNeko, obj.transform);
 						_buchaikuList.Add (buchaiku.GetComponent<FallingBuchaiku> ());
 					}
 				
 			} else if (type == BUBBLE_TYPE.QUESTION_BOX) {
 				obj.GetComponent<SpriteRenderer> ().enabled = false;
-				GameObject question = Instantiate (_questionNeko, obj.transform) as GameObject;
+				GameObject question = Instantiate (_questionNeko, obj.transform);
 				_questionBoxNeko = question.GetComponent<QuestionBoxNeko> ();
 			} else if ((int)type >= (int)BUBBLE_TYPE.SAMESAME_1 && (int)type <= (int)BUBBLE_TYPE.SAMESAME_5) {
 				// Reported once per device. The PlayerPrefs key is set right after the report,
@@ -307,7 +307,7 @@ public class BoardController : MonoBehaviour {
 			if (buchaiku != null) {
 				buchaiku.Resume ();
 			}
-			GameObject effect = Instantiate (_cloudExplosionEffect, cloud.transform.parent) as GameObject;
+			GameObject effect = Instantiate (_cloudExplosionEffect, cloud.transform.parent);
 			GetCloudList ().Remove (cloud);
 			cloud.transform.parent.GetComponent<Bubble> ().DestroyCloud ();
 			LeanTween.delayedCall (0.5f, () => {
@@ -374,7 +374,7 @@ public class BoardController : MonoBehaviour {
 			RemoveBubbleTypeDictionary (list [i].GetBubbleType (), 1);
 			AddBubbleTypeDictionary (type, 1);
 
-			GameObject effect = Instantiate (_cameleonChangeEffect, GetBubbleBoard ()) as GameObject;
+			GameObject effect = Instantiate (_cameleonChangeEffect, GetBubbleBoard ());
 			effect.transform.position = list [i].transform.position;
 
 			if (list.Count - 1 == i) {
@@ -733,7 +733,7 @@ public class BoardController : MonoBehaviour {
 			}
 
 			if (bombType == BUBBLE_TYPE.INGAME_ITEM_RAINBOW) {
-				GameObject bombParticle = Instantiate (_rainbowItemIdleEffect, shot.transform) as GameObject;
+				GameObject bombParticle = Instantiate (_rainbowItemIdleEffect, shot.transform);
 				bombParticle.transform.localPosition = Vector3.zero;
 				shot.GetComponent<SpriteRenderer> ().sprite = null;
 				AudioPlayManager.GetSharedInstance ().PlaySFX (SFXType.ITEM_BOMB_SET);
@@ -741,11 +741,11 @@ public class BoardController : MonoBehaviour {
 			} else if (bombType == BUBBLE_TYPE.INGAME_ITEM_WARTER) {
 				AudioPlayManager.GetSharedInstance ().PlaySFX (SFXType.ITEM_BOMB_SET);
 			} else if (bombType == BUBBLE_TYPE.INGAME_ITEM_SAMESAME) {
-				GameObject bombParticle = Instantiate (_samesameItemIdleEffect, shot.transform) as GameObject;
+				GameObject bombParticle = Instantiate (_samesameItemIdleEffect, shot.transform);
 				bombParticle.transform.localPosition = Vector3.zero;
 				AudioPlayManager.GetSharedInstance ().PlaySFX (SFXType.ITEM_BOMB_SET);
 			} else if (bombType == BUBBLE_TYPE.SKILL_BOMB) {
-				GameObject bombParticle = Instantiate (_skillIdleEffect, shot.transform) as GameObject;
+				GameObject bombParticle = Instantiate (_skillIdleEffect, shot.transform);
 				bombParticle.transform.localPosition = Vector3.zero;
 				shot.GetComponent<SpriteRenderer> ().sprite = null;
 				if (GetSubBubble () != null) {
@@ -777,7 +777,7 @@ public class BoardController : MonoBehaviour {
 
 	private void DelayDestroyParticle (float delay, Bubble bubble) {
 		LeanTween.delayedCall (delay, () => {
-			GameObject effect2 = Instantiate (_itemChainExplosionlEffect, transform) as GameObject;
+			GameObject effect2 = Instantiate (_itemChainExplosionlEffect, transform);
 			effect2.transform.position = GetBoardArray () [bubble.GetPositionIndex ().x, bubble.GetPositionIndex ().y].position;
 			effect2.transform.Find ("Set/New Sprite").GetComponent<SpriteRenderer> ().sprite = null;
 
@@ -789,7 +789,7 @@ public class BoardController : MonoBehaviour {
 	}
 
 	private void ProcessNinjaBambooEffect (Vector3 position, List<Bubble> left, List<Bubble> right) {
-		GameObject effect = Instantiate (_ninjaBambooEffectPrefab, transform) as GameObject;
+		GameObject effect = Instantiate (_ninjaBambooEffectPrefab, transform);
 		effect.transform.position = position;
 		effect.SetActive (false);
 
@@ -862,7 +862,7 @@ public class BoardController : MonoBehaviour {
 		for (int j = 0; j < emptyList.Count; j++) {
 			BUBBLE_TYPE nextType = emptyList [j].GetNextBubbleType ();
 			if ((int)nextType <= 4 && emptyList [j] != null) {
-				GameObject emptyNeko = Instantiate (_emptyEffect [(int)nextType], transform) as GameObject;
+				GameObject emptyNeko = Instantiate (_emptyEffect [(int)nextType], transform);
 				emptyNeko.transform.position = emptyList [j].transform.position;
 				emptyList [j].gameObject.SetActive (false);
 				DelayChangeType (j * 0.1f, emptyNeko.GetComponent<EmptyNeko> (), emptyList [j], nextType, j == emptyList.Count - 1, endListener);
@@ -899,7 +899,7 @@ public class BoardController : MonoBehaviour {
 
 			bcount++;
 
-			GameObject effect = Instantiate (_bulletTrail, transform) as GameObject;
+			GameObject effect = Instantiate (_bulletTrail, transform);
 			LeanTween.alpha (effect, 0f, 0f);
 			effect.SetActive (false);
 			effect.transform.localPosition = bulletList[i].transform.localPosition; 
@@ -1122,7 +1122,7 @@ public class BoardController : MonoBehaviour {
 				}
 			}
 
-			GameObject effect = Instantiate (prefab, transform) as GameObject;
+			GameObject effect = Instantiate (prefab, transform);
 			effect.transform.position = board [ninjaList [i].GetPositionIndex ().x, ninjaList [i].GetPositionIndex ().y].position;
 
 			if (i == ninjaList.Count - 1) {
@@ -1239,7 +1239,7 @@ public class BoardController : MonoBehaviour {
 
 		List<Bubble> addList = new List<Bubble> ();
 		for (int i = 0; i < beePositionList.Count; i++) {
-			GameObject beeCat = Instantiate (_beeCatPrefab, transform) as GameObject;
+			GameObject beeCat = Instantiate (_beeCatPrefab, transform);
 			beeCat.transform.position = beePositionList [i];
 			BeeCat bee = beeCat.GetComponent<BeeCat> ();
 			bee.Play (BeeCat.ANIMATION_STATE.SHOW);
@@ -1739,7 +1739,7 @@ public class BoardController : MonoBehaviour {
 		if (GetShotBubble () != null) {
 			return;
 		}
-		GameObject obj = Instantiate (_bubblePrefab, GetShotPoint ()) as GameObject;
+		GameObject obj = Instantiate (_bubblePrefab, GetShotPoint ());
 		obj.transform.localPosition = Vector3.zero;
 		Destroy (obj.GetComponent<CircleCollider2D> ());
 		Bubble bubble = obj.GetComponent<Bubble> ();
@@ -1770,7 +1770,7 @@ public class BoardController : MonoBehaviour {
 			SetSubBubble (null);
 			return;
 		}
-		GameObject obj = Instantiate (_bubblePrefab, GetSubPoint ()) as GameObject;
+		GameObject obj = Instantiate (_bubblePrefab, GetSubPoint ());
 		obj.transform.localPosition = Vector3.zero;
 		Destroy (obj.GetComponent<CircleCollider2D> ());
 		Bubble bubble = obj.GetComponent<Bubble> ();
@@ -1789,10 +1789,10 @@ public class BoardController : MonoBehaviour {
 		bubble.transform.localPosition = new Vector3 (0, -1);
 		bubble.GetComponent<SpriteRenderer> ().color = new Color (1, 1, 1, 0);
 		Instantiate (_shotSubBubbleBackground, bubble.transform);
-		GameObject wrap = Instantiate(_subBubbleWrap, bubble.transform) as GameObject;
+		GameObject wrap = Instantiate(_subBubbleWrap, bubble.transform);
 		LeanTween.moveY (bubble.gameObject, GetSubPoint ().position.y, 0.75f).setOnComplete (() => {
 			Destroy (wrap);
-			GameObject wrapEffect = Instantiate(_subBubbleExplosionWrap, bubble.transform) as GameObject;
+			GameObject wrapEffect = Instantiate(_subBubbleExplosionWrap, bubble.transform);
 			LeanTween.delayedCall (2f, () => {
 				Destroy (wrapEffect);
 			});
@@ -1996,7 +1996,7 @@ public class BoardController : MonoBehaviour {
 		AttachEffect (bubble);
 
 		if (bubble.GetBubbleType () == BUBBLE_TYPE.INGAME_ITEM_RAINBOW) {
-			GameObject explosionRainbow = Instantiate (_rainbowItemExplosionEffect, transform) as GameObject;
+			GameObject explosionRainbow = Instantiate (_rainbowItemExplosionEffect, transform);
 			explosionRainbow.transform.position = bubble.transform.position;
 			AudioPlayManager.GetSharedInstance ().PlaySFX (SFXType.ITEM_RAINBOW);
 
@@ -2009,7 +2009,7 @@ public class BoardController : MonoBehaviour {
 		} else if (bubble.GetBubbleType () == BUBBLE_TYPE.INGAME_ITEM_SAMESAME) {
 			AudioPlayManager.GetSharedInstance ().PlaySFX (SFXType.ITEM_COLOR);
 		} else if (bubble.GetBubbleType () == BUBBLE_TYPE.SKILL_BOMB) {
-			GameObject explosionSkill = Instantiate (_skillExplosionEffect, transform) as GameObject;
+			GameObject explosionSkill = Instantiate (_skillExplosionEffect, transform);
 			explosionSkill.transform.position = bubble.transform.position;
 			bubble.gameObject.SetActive (false);
 
@@ -2132,7 +2132,7 @@ public class BoardController : MonoBehaviour {
 
 				plusCount += add;
 
-				GameObject plusGo = Instantiate (_plusBubbleMove, GetBubbleBoard ()) as GameObject;
+				GameObject plusGo = Instantiate (_plusBubbleMove, GetBubbleBoard ());
 				plusGo.transform.position = bubbles [i].transform.position;
 				plusGo.transform.GetComponentInChildren<SpriteRenderer> ().sprite = bubbles [i].GetComponent<SpriteRenderer> ().sprite;
 
@@ -2226,13 +2226,13 @@ public class BoardController : MonoBehaviour {
 		}
 
 		for (int i = 0; i < explorerList.Count; i++) {
-			GameObject explosion = Instantiate (_bundleBubbleExplosion, GetBubbleBoard ()) as GameObject;
+			GameObject explosion = Instantiate (_bundleBubbleExplosion, GetBubbleBoard ());
 			explosion.transform.position = board [pt.x, pt.y].position;
 			LeanTween.delayedCall (0.5f, () => {
 				Destroy (explosion);
 			});
 
-			GameObject expand = Instantiate (_bundleBubbleExpand, GetBubbleBoard ()) as GameObject;
+			GameObject expand = Instantiate (_bundleBubbleExpand, GetBubbleBoard ());
 			expand.transform.position = board [pt.x, pt.y].position;
 			DelayExpandBundle (0.2f, expand, explorerList [i]);
 			DelayGenerateRandomBubble (0.35f, explorerList [i]);
@@ -2262,7 +2262,7 @@ public class BoardController : MonoBehaviour {
 	private void DestroyBubblesKorocke (Bubble korocke, float delayTime) {
 		List<Bubble> korockeList = GetKorockeList ();
 		LeanTween.delayedCall (delayTime, () => {
-			GameObject effect = Instantiate (_korockeExplosionEffect, GetBubbleBoard ()) as GameObject;
+			GameObject effect = Instantiate (_korockeExplosionEffect, GetBubbleBoard ());
 			effect.transform.position = korocke.transform.position;
 			korocke.GetComponent<SpriteRenderer> ().sortingOrder = 100;
 			LeanTween.scale (korocke.gameObject, Vector3.one * 1.8f, 0.1f).setOnComplete (() => {
@@ -2296,22 +2296,22 @@ public class BoardController : MonoBehaviour {
 
 			GameObject effect = null;
 			if (bubble.GetBubbleType () == BUBBLE_TYPE.OIL) {
-				GameObject oilExplosion = Instantiate (_oilExplosionEffect, GetBubbleBoard ()) as GameObject;
+				GameObject oilExplosion = Instantiate (_oilExplosionEffect, GetBubbleBoard ());
 				oilExplosion.transform.position = GetBoardArray () [bubble.GetPositionIndex ().x, bubble.GetPositionIndex ().y].position;
 				DelayDestroy (oilExplosion, 0.75f);
 			} else if (bubble.GetBubbleType () == BUBBLE_TYPE.HONEYCOMB) {
-				GameObject honeycomb = Instantiate (_honeycomExplosionEffect, GetBubbleBoard ()) as GameObject;
+				GameObject honeycomb = Instantiate (_honeycomExplosionEffect, GetBubbleBoard ());
 				honeycomb.transform.position = GetBoardArray () [bubble.GetPositionIndex ().x, bubble.GetPositionIndex ().y].position;
 				DelayDestroy (honeycomb, 0.45f);
 			} else if (bubble.GetBubbleType () == BUBBLE_TYPE.ICE) {
-				GameObject ice = Instantiate (_iceDestroyEffect, GetBubbleBoard ()) as GameObject;
+				GameObject ice = Instantiate (_iceDestroyEffect, GetBubbleBoard ());
 				ice.transform.position = bubble.transform.position;
 				DelayDestroy (ice, 0.45f);
 			}
 
 			if ((seed != null && seed.GetBubbleType () == BUBBLE_TYPE.INGAME_ITEM_RAINBOW) || (GetShotBubble () != null && GetShotBubble ().GetBubbleType () == BUBBLE_TYPE.INGAME_ITEM_WARTER)) {
 				effectDuration = 1.0f;
-				effect = Instantiate (_itemChainExplosionlEffect, GetBubbleBoard ()) as GameObject;
+				effect = Instantiate (_itemChainExplosionlEffect, GetBubbleBoard ());
 				effect.transform.position = GetBoardArray () [bubble.GetPositionIndex ().x, bubble.GetPositionIndex ().y].position;
 				effect.GetComponentInChildren<SpriteRenderer> ().sprite = null;
 
@@ -2338,7 +2338,7 @@ public class BoardController : MonoBehaviour {
 					effectDuration = 1.3f;
 					soundDelay = 0.2f;
 					if (bubble != null) {
-						GameObject samesameItemEffect = Instantiate (_samesameItemExplosionEffect, GetBubbleBoard ()) as GameObject;
+						GameObject samesameItemEffect = Instantiate (_samesameItemExplosionEffect, GetBubbleBoard ());
 						samesameItemEffect.transform.position = seed.transform.position;
 						float duration = 0.35f;
 						if (seed.GetBubbleType () == BUBBLE_TYPE.SKILL_BOMB) {
@@ -2353,7 +2353,7 @@ public class BoardController : MonoBehaviour {
 						// effect is set inside this move callback. The Destroy scheduled below
 						// reads the captured variable after 1.3 s, when the 0.35 s or 0.2 s move
 						// has finished.
-						effect = Instantiate (_itemChainExplosionlEffect, GetBubbleBoard ()) as GameObject;
+						effect = Instantiate (_itemChainExplosionlEffect, GetBubbleBoard ());
 						effect.transform.position = GetBoardArray () [bubble.GetPositionIndex ().x, bubble.GetPositionIndex ().y].position;
 						effect.GetComponentInChildren<SpriteRenderer> ().sprite = null;
 
@@ -2372,7 +2372,7 @@ public class BoardController : MonoBehaviour {
 				} else {
 					if (bubble.GetBubbleType () >= BUBBLE_TYPE.CAMELEON_BLUE && bubble.GetBubbleType () <= BUBBLE_TYPE.CAMELEON_PURPLE) {
 						effectDuration = 0.5f;
-						effect = Instantiate (_cameleonExplosionEffect, GetBubbleBoard ()) as GameObject;
+						effect = Instantiate (_cameleonExplosionEffect, GetBubbleBoard ());
 						effect.transform.position = GetBoardArray () [bubble.GetPositionIndex ().x, bubble.GetPositionIndex ().y].position;
 					} else if (bubble.GetBubbleType () == BUBBLE_TYPE.ICE) {
 						effectDuration = 0.5f;
@@ -2383,10 +2383,10 @@ public class BoardController : MonoBehaviour {
 
 
 						if (GetBeeTargetBubble ().Exists ((Bubble bb) => { return bb == bubble; })) {
-							effect = Instantiate (_beeTargetEffect, GetBubbleBoard ()) as GameObject;
+							effect = Instantiate (_beeTargetEffect, GetBubbleBoard ());
 							GetBeeTargetBubble ().Remove (bubble);
 						} else {
-							effect = Instantiate (_bubbleDestroyParticle, GetBubbleBoard ()) as GameObject;
+							effect = Instantiate (_bubbleDestroyParticle, GetBubbleBoard ());
 						}
 						effect.transform.position = GetBoardArray () [bubble.GetPositionIndex ().x, bubble.GetPositionIndex ().y].position;
 					}
@@ -2606,7 +2606,7 @@ public class BoardController : MonoBehaviour {
 				GetBoardArray ()[x, j].position = position;
 
 				if (display) {
-					GameObject obj = Instantiate (_bubblePrefab, _backBoard) as GameObject;
+					GameObject obj = Instantiate (_bubblePrefab, _backBoard);
 					obj.transform.localPosition = position;
 					obj.GetComponent<SpriteRenderer> ().color = new Color (1, 1, 1, 0.25f);
 
@@ -2847,7 +2847,7 @@ public class BoardController : MonoBehaviour {
 					continue;
 				}
 
-				GameObject obj = Instantiate (_bubblePrefab, GetBubbleBoard ()) as GameObject;
+				GameObject obj = Instantiate (_bubblePrefab, GetBubbleBoard ());
 				if (j % 2 == 0) {
 					obj.transform.localPosition = new Vector3 (BEGIN_X + k * BUBBLE_X_INTERVAL, BEGIN_Y + j * BUBBLE_Y_INTERVAL);
 				} else {
