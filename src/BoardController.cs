@@ -271,7 +271,7 @@ public class BoardController : MonoBehaviour {
 				GameObject bundle = Instantiate (_bundleBubbleIdle, bubble.transform);
 				bundle.GetComponentInChildren<Animation> ().Play ("ColorlessBubble_Idle");
 			} else if (type == BUBBLE_TYPE.BULLET_LEFT || type == BUBBLE_TYPE.BULLET_RIGHT) {
-				GameObject bundle = Instantiate (_bulletIdle, bubble.transform);
+				GameObject bullet = Instantiate (_bulletIdle, bubble.transform);
 				bubble.SetRandomBulletDirection ();
 			}
 		}
@@ -433,9 +433,9 @@ public class BoardController : MonoBehaviour {
 	public void MoveBoardFromMaptool (int y) {
 		GetBackBoard ().transform.localPosition = GetBackBoard ().transform.localPosition + new Vector3 (0, y * BUBBLE_Y_INTERVAL);
 
-		List<Bubble> collist = GetBubbleList ();
-		for (int i = 0; i < collist.Count; i++) {
-			collist[i].transform.position = collist[i].transform.position + new Vector3 (0, y * BUBBLE_Y_INTERVAL);
+		List<Bubble> bubList = GetBubbleList ();
+		for (int i = 0; i < bubList.Count; i++) {
+			bubList[i].transform.position = bubList[i].transform.position + new Vector3 (0, y * BUBBLE_Y_INTERVAL);
 		}
 
 		for (int i = 0; i < 100; i++) {
@@ -470,18 +470,18 @@ public class BoardController : MonoBehaviour {
 				}
 			}
 
-			List<Bubble> collist = GetBubbleList ();
+			List<Bubble> bubList = GetBubbleList ();
 
-			for (int i = 0; i < collist.Count; i++) {
-				collist[i].SetPositionIndex (collist[i].GetPositionIndex ().x, collist[i].GetPositionIndex ().y + y);
-				if (collist[i].GetCloud () != null) {
-					collist[i].GetCloud ().SetPositionIndex (collist[i].GetPositionIndex ().x, collist[i].GetPositionIndex ().y);
+			for (int i = 0; i < bubList.Count; i++) {
+				bubList[i].SetPositionIndex (bubList[i].GetPositionIndex ().x, bubList[i].GetPositionIndex ().y + y);
+				if (bubList[i].GetCloud () != null) {
+					bubList[i].GetCloud ().SetPositionIndex (bubList[i].GetPositionIndex ().x, bubList[i].GetPositionIndex ().y);
 				}
-				if (collist[i].GetIce () != null) {
-					collist[i].GetIce ().SetPositionIndex (collist[i].GetPositionIndex ().x, collist[i].GetPositionIndex ().y);
+				if (bubList[i].GetIce () != null) {
+					bubList[i].GetIce ().SetPositionIndex (bubList[i].GetPositionIndex ().x, bubList[i].GetPositionIndex ().y);
 				}
 
-				collist[i].transform.position = collist[i].transform.position + new Vector3 (0, y * BUBBLE_Y_INTERVAL);
+				bubList[i].transform.position = bubList[i].transform.position + new Vector3 (0, y * BUBBLE_Y_INTERVAL);
 			}
 
 			for (int i = 0; i < GetKorockeList ().Count; i++) {
@@ -777,12 +777,12 @@ public class BoardController : MonoBehaviour {
 
 	private void DelayDestroyParticle (float delay, Bubble bubble) {
 		LeanTween.delayedCall (delay, () => {
-			GameObject effect2 = Instantiate (_itemChainExplosionlEffect, transform);
-			effect2.transform.position = GetBoardArray () [bubble.GetPositionIndex ().x, bubble.GetPositionIndex ().y].position;
-			effect2.transform.Find ("Set/New Sprite").GetComponent<SpriteRenderer> ().sprite = null;
+			GameObject effect = Instantiate (_itemChainExplosionlEffect, transform);
+			effect.transform.position = GetBoardArray () [bubble.GetPositionIndex ().x, bubble.GetPositionIndex ().y].position;
+			effect.transform.Find ("Set/New Sprite").GetComponent<SpriteRenderer> ().sprite = null;
 
 			LeanTween.delayedCall (1.0f, () => {
-				Destroy (effect2);
+				Destroy (effect);
 			});
 		});
 
@@ -890,14 +890,14 @@ public class BoardController : MonoBehaviour {
 		int roof = PlayManager.GetSharedInstance ().GetBoardController ().GetRoofIndex ();
 		int topEnableIndex = PlayManager.GetSharedInstance ().GetUIController ().GetEnableTopIndex ();
 
-		int bcount = 0;
+		int bulletCount = 0;
 
 		for (int i = 0; i < bulletList.Count; i++) {
 			if (bulletList[i] == null) {
 				continue;
 			}
 
-			bcount++;
+			bulletCount++;
 
 			GameObject effect = Instantiate (_bulletTrail, transform);
 			LeanTween.alpha (effect, 0f, 0f);
@@ -912,7 +912,7 @@ public class BoardController : MonoBehaviour {
 
 
 			// Trail z rotation in degrees, indexed by the direction's enum value.
-			int[] base2 = new int[] {
+			int[] rotations = new int[] {
 				30,
 				90,
 				150,
@@ -921,7 +921,7 @@ public class BoardController : MonoBehaviour {
 				-150
 			};
 
-			effect.transform.localRotation = Quaternion.Euler (new Vector3 (0, 0, base2 [(int)bulletList [i].GetBulletDirection ()]));
+			effect.transform.localRotation = Quaternion.Euler (new Vector3 (0, 0, rotations [(int)bulletList [i].GetBulletDirection ()]));
 
 			// Walks up to 19 steps in doubled x. Diagonal steps move one x and one row. Sideways
 			// steps move one x, so every other step lands on an off-parity cell with no bubble.
@@ -1002,7 +1002,7 @@ public class BoardController : MonoBehaviour {
 			}
 		}
 
-		LeanTween.delayedCall ((bcount != 0 ? 2 : 0f), () => {
+		LeanTween.delayedCall ((bulletCount != 0 ? 2 : 0f), () => {
 			endListener (addList);
 		});
 	}
@@ -1196,12 +1196,12 @@ public class BoardController : MonoBehaviour {
 			}
 
 			if (dropList != null && dropList.Count > 0) {
-				Bubble find2 = dropList.Find ((Bubble bb) => {
+				Bubble find = dropList.Find ((Bubble bb) => {
 					return bb == bubbles [i];
 				});
 
-				if (find2 != null) {
-					bubbles.Remove (find2);
+				if (find != null) {
+					bubbles.Remove (find);
 					continue;
 				}
 			}
@@ -1271,12 +1271,12 @@ public class BoardController : MonoBehaviour {
 				if (!addList.Exists ((Bubble bb) => {
 					return bb == target;
 				})) {
-					List<Bubble> empl = PlayManager.GetSharedInstance ().GetMoveCollisionProcess ().FindExplosionList (target);
+					List<Bubble> chain = PlayManager.GetSharedInstance ().GetMoveCollisionProcess ().FindExplosionList (target);
 					// A target in a group of three or more brings the whole group, unless the
 					// group's first bubble is already listed.
-					if (empl.Count >= 3) {
-						if (!addList.Exists ((Bubble bb) => {return bb == empl[0];}))  {
-							addList.AddRange (empl);
+					if (chain.Count >= 3) {
+						if (!addList.Exists ((Bubble bb) => {return bb == chain[0];}))  {
+							addList.AddRange (chain);
 						}
 					} else {
 						addList.Add (target);
@@ -1334,16 +1334,16 @@ public class BoardController : MonoBehaviour {
 			explorer.Add (new Point (pt.x + 1, pt.y - 1));
 
 			List<Point> targetList = new List<Point> ();
-			List<Point> al = new List<Point> ();
+			List<Point> exploredList = new List<Point> ();
 
 			// The explored list is shared across the seven starts, so each connected group is
 			// collected once. targetList keeps the last non-empty group found in this order.
 			for (int j = 0; j < explorer.Count; j++) {
-				List<Point> chEx = new List<Point> ();
-				ExploreChainCloudBubbles (al, chEx, explorer [j]);
+				List<Point> chain = new List<Point> ();
+				ExploreChainCloudBubbles (exploredList, chain, explorer [j]);
 
-				if (chEx.Count > 0) {
-					targetList = chEx;
+				if (chain.Count > 0) {
+					targetList = chain;
 				}
 			}
 
@@ -1552,10 +1552,10 @@ public class BoardController : MonoBehaviour {
 
 						AddSubBubble ();
 						// Swapping is allowed again 0.9 s after the turn ends.
-						float f = 0.9f;
+						float swapDelay = 0.9f;
 						PlayManager.GetSharedInstance ().SetIsPlayable (true);
 						BroadcastTurnEnd ();
-						LeanTween.delayedCall (f, () => {
+						LeanTween.delayedCall (swapDelay, () => {
 						PlayManager.GetSharedInstance ().SetIsSwapAble (true);
 						});
 					});
@@ -1619,9 +1619,9 @@ public class BoardController : MonoBehaviour {
 			}
 		}
 
-		Dictionary<BUBBLE_TYPE, int> cDictionary = GetBubbleDictionary ();
+		Dictionary<BUBBLE_TYPE, int> countDictionary = GetBubbleDictionary ();
 		for (int i = 0; i < 5; i++) {
-			if (cDictionary [(BUBBLE_TYPE)i] > 0 || flagDictionary [(BUBBLE_TYPE)i] > 0) {
+			if (countDictionary [(BUBBLE_TYPE)i] > 0 || flagDictionary [(BUBBLE_TYPE)i] > 0) {
 				randomTypeSeed.Add (i);
 			}
 		}
@@ -2169,9 +2169,9 @@ public class BoardController : MonoBehaviour {
 		}
 
 
-		float pdelay = 0.0f;
+		float plusDelay = 0.0f;
 		if (plusCount > 0) {
-			pdelay = 0.8f;
+			plusDelay = 0.8f;
 
 			LeanTween.delayedCall (0.8f, () => {
 				PlayManager.GetSharedInstance ().GetMissionScoreProcess ().SetPlayCount (PlayManager.GetSharedInstance ().GetMissionScoreProcess ().GetPlayCount () +  plusCount);
@@ -2186,14 +2186,14 @@ public class BoardController : MonoBehaviour {
 		if (existBundle) {
 			ExpandBundle (bundle);
 			if (!existKorocke) {
-				LeanTween.delayedCall (1f + pdelay, () => {
+				LeanTween.delayedCall (1f + plusDelay, () => {
 					actionEnd ();
 				});
 			}
 		} 
 
 		if (existKorocke) {
-			LeanTween.delayedCall (0.8f + pdelay, () => {
+			LeanTween.delayedCall (0.8f + plusDelay, () => {
 				actionEnd ();
 			});
 		}
@@ -2570,12 +2570,12 @@ public class BoardController : MonoBehaviour {
 	/// its type. Each draw is written to the history.
 	/// </summary>
 	public void ChangeSubBubble () {
-		BUBBLE_TYPE type1 = GetSubBubble ().GetBubbleType ();
+		BUBBLE_TYPE currentType = GetSubBubble ().GetBubbleType ();
 
 		for (int i = 0; i < 10; i++) {	
-			BUBBLE_TYPE type2 = GetRandomType ();
-			if (type2 != type1) {
-				GetSubBubble ().SetType (type2);
+			BUBBLE_TYPE newType = GetRandomType ();
+			if (newType != currentType) {
+				GetSubBubble ().SetType (newType);
 				break;
 			}
 		}
@@ -2695,10 +2695,10 @@ public class BoardController : MonoBehaviour {
 		});
 
 		foreach (JsonObject ob in tenRandom) {
-			BUBBLE_TYPE m_type = (BUBBLE_TYPE)ob.get ("type").asInt ();
-			if (m_type == BUBBLE_TYPE.RANDOM) {
+			BUBBLE_TYPE type = (BUBBLE_TYPE)ob.get ("type").asInt ();
+			if (type == BUBBLE_TYPE.RANDOM) {
 				GenerateBubble (new Point (ob.get ("x").asInt (), ob.get ("y").asInt ()), GetRandomType (true));
-			} else if (m_type == BUBBLE_TYPE.CAMELEON_BLUE) {
+			} else if (type == BUBBLE_TYPE.CAMELEON_BLUE) {
 				int[] ratio = PlayManager.GetSharedInstance ().GetMapData ().mapRandomRatio;
 
 				int randomCnt = Random.Range (0, 5);
@@ -2708,24 +2708,24 @@ public class BoardController : MonoBehaviour {
 					if (ratio [randomCnt] == 0 && System.Array.Exists (ratio, (int r) => r != 0)) {
 						randomCnt = Random.Range (0, 5);
 					} else {
-						GenerateBubble (new Point (ob.get ("x").asInt (), ob.get ("y").asInt ()), (BUBBLE_TYPE)((int)m_type + randomCnt));
+						GenerateBubble (new Point (ob.get ("x").asInt (), ob.get ("y").asInt ()), (BUBBLE_TYPE)((int)type + randomCnt));
 						break;
 					}
 				}
 			} else {
-				GenerateBubble (new Point (ob.get ("x").asInt (), ob.get ("y").asInt ()), m_type);
+				GenerateBubble (new Point (ob.get ("x").asInt (), ob.get ("y").asInt ()), type);
 
 			}
 		}
 
 		foreach (JsonObject ob in honey) {
-			BUBBLE_TYPE m_type = (BUBBLE_TYPE)ob.get ("type").asInt ();
-			GenerateBubble (new Point (ob.get ("x").asInt (), ob.get ("y").asInt ()), m_type);
+			BUBBLE_TYPE type = (BUBBLE_TYPE)ob.get ("type").asInt ();
+			GenerateBubble (new Point (ob.get ("x").asInt (), ob.get ("y").asInt ()), type);
 		}
 
 		foreach (JsonObject ob in ice) {
-			BUBBLE_TYPE m_type = (BUBBLE_TYPE)ob.get ("type").asInt ();
-			GenerateBubble (new Point (ob.get ("x").asInt (), ob.get ("y").asInt ()), m_type);
+			BUBBLE_TYPE type = (BUBBLE_TYPE)ob.get ("type").asInt ();
+			GenerateBubble (new Point (ob.get ("x").asInt (), ob.get ("y").asInt ()), type);
 		}
 
 		// Floor and roof widen to cover every map row.
