@@ -78,7 +78,7 @@ public class BeeCat : MonoBehaviour
                 StartCoroutine(DelayDestroy());
                 break;
         }
-        SetAniamtionState(state);
+        SetAnimationState(state);
     }
 
     private IEnumerator DelayFly()
@@ -100,6 +100,6 @@ public class BeeCat : MonoBehaviour
     private void SetAnimation(SkeletonAnimation animation) { _animation = animation; }
     public SkeletonAnimation GetAnimation() { return _animation; }
 
-    private void SetAniamtionState(ANIMATION_STATE state) { _animationState = state; }
+    private void SetAnimationState(ANIMATION_STATE state) { _animationState = state; }
     public ANIMATION_STATE GetAnimationState() { return _animationState; }
 }

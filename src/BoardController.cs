@@ -709,7 +709,7 @@ public class BoardController : MonoBehaviour {
 				iTween.MoveTo (subBubble.gameObject, ht);
 			}
 
-			SetSwapEndLitsener (callEnd);
+			SetSwapEndListener (callEnd);
 			PlayManager.GetSharedInstance ().GetAimController ().UpdateTexture (subBubble);
 	}
 
@@ -2551,7 +2551,7 @@ public class BoardController : MonoBehaviour {
 		}
 
 		if (GetShotBubble().GetBubbleType () == BUBBLE_TYPE.SKILL_BOMB) {
-			PlayManager.GetSharedInstance ().GetMissionScoreProcess ().ResetSkillGague ();
+			PlayManager.GetSharedInstance ().GetMissionScoreProcess ().ResetSkillGauge ();
 			ShotMitanex.GetSharedInstance ().SetIsBirdGone (false);
 		} else if (GetShotBubble ().GetBubbleType () == BUBBLE_TYPE.INGAME_ITEM_RAINBOW) {
 			UserData.Get.UseItem (ITEM_TYPE.RAINBOW_BOMB);
@@ -2996,7 +2996,7 @@ public class BoardController : MonoBehaviour {
 		GetBubbleList ().Add (bubble);
 	}
 
-	private void SetSwapEndLitsener (System.Action action) {
+	private void SetSwapEndListener (System.Action action) {
 		_callSwapEnd = action;
 	}
 		
@@ -3006,7 +3006,7 @@ public class BoardController : MonoBehaviour {
 		}
 	}
 
-	public void SetTurnEndLitsener (System.Action action) {
+	public void SetTurnEndListener (System.Action action) {
 		_turnEnd = action;
 	}
 

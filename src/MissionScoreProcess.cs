@@ -367,7 +367,7 @@ public class MissionScoreProcess : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Capped at 100. Only ResetSkillGague lowers the gauge.
+	/// Capped at 100. Only ResetSkillGauge lowers the gauge.
 	/// </summary>
 	int AddSkillGauge(int gauge)
 	{
@@ -386,7 +386,7 @@ public class MissionScoreProcess : MonoBehaviour
 		return _skillGauge;
 	}
 
-	public void ResetSkillGague()
+	public void ResetSkillGauge()
 	{
 		_skillGauge = 0;
 		BroadcastSkillsListener(_skillGauge);

@@ -237,7 +237,7 @@ public class MoveCollisionProcess : MonoBehaviour {
         }
         else
         {
-            List<Point> explosionPts = this.GetExplosionPoinList(dropList);
+            List<Point> explosionPts = this.GetExplosionPointList(dropList);
             List<Bubble> fallDropList = this.CalculateDropBubbles(explosionPts);
 
             if (fallDropList != null && fallDropList.Count > 0)
@@ -1069,7 +1069,7 @@ public class MoveCollisionProcess : MonoBehaviour {
             return;
         }
 
-        List<Point> explosionPointList = this.GetExplosionPoinList(matchingList);
+        List<Point> explosionPointList = this.GetExplosionPointList(matchingList);
 
         // Bee positions are read before DestroyBubbles, so they record where the bees were.
         List<Vector3> beePositionList = this.FindBeePositions(matchingList);
@@ -1364,7 +1364,7 @@ public class MoveCollisionProcess : MonoBehaviour {
     /// <summary>
     /// Grid cells of the given bubbles, in list order. Duplicates are kept.
     /// </summary>
-    private List<Point> GetExplosionPoinList(List<Bubble> matchingList)
+    private List<Point> GetExplosionPointList(List<Bubble> matchingList)
     {
         List<Point> ptList = new List<Point>();
         for(var i = 0; i < matchingList.Count; i++)

@@ -208,7 +208,7 @@ public class PlayManager : MonoBehaviour {
 			);
 
 			GetBoardController().InitMap( map );
-			GetBoardController().SetTurnEndLitsener( () => {
+			GetBoardController().SetTurnEndListener( () => {
 				if( IsChangeSkillGauge() ) {
 					SetIsPlayable( false );
 					ShotMitanex.GetSharedInstance().CallBird( () => {

@@ -46,7 +46,7 @@ public class ResultNeko : MonoBehaviour {
 	/// then closes 1 s later.
 	/// </summary>
 	public void Play( ANIMATION_STATE state, Action endListener = null ) {
-		SetAniamtionState( state );
+		SetAnimationState( state );
 		if( state == ANIMATION_STATE.CLOSED ) {
 			// loop is left as the previous state set it.
 			GetAnimation().AnimationName = closedAnimationName;
@@ -103,7 +103,7 @@ public class ResultNeko : MonoBehaviour {
 		return _animation;
 	}
 
-	private void SetAniamtionState( ANIMATION_STATE state ) {
+	private void SetAnimationState( ANIMATION_STATE state ) {
 		_animationState = state;
 	}
 

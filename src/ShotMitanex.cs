@@ -121,7 +121,7 @@ public class ShotMitanex : MonoBehaviour {
 			StartCoroutine( DelayAfterPlayWaiting( 1f ) );
 		}
 
-		SetAniamtionState( state );
+		SetAnimationState( state );
 	}
 
 	/// <summary>
@@ -145,7 +145,7 @@ public class ShotMitanex : MonoBehaviour {
 		return _animation;
 	}
 	
-	private void SetAniamtionState( ANIMATION_STATE state ) {
+	private void SetAnimationState( ANIMATION_STATE state ) {
 		_animationState = state;
 	}
 	
