@@ -11,7 +11,7 @@ public class ShotProcess : MonoBehaviour
 	/// ENTER while moving, FREEZING after 0.25 s held still, ESCAPE for 0.15 s after the next move,
 	/// then NONE. Releasing in FREEZING or ESCAPE fires at the frozen point.
 	/// </summary>
-	private enum FREEZZE_STATE
+	private enum FREEZE_STATE
 	{
 		NONE,
 		ENTER,
@@ -44,7 +44,7 @@ public class ShotProcess : MonoBehaviour
 
 	private float _freezeCursor;
 
-	private ShotProcess.FREEZZE_STATE _freezeState;
+	private FREEZE_STATE _freezeState;
 
 	private Vector2 _freezeTouch = Vector3.zero;
 
@@ -64,26 +64,26 @@ public class ShotProcess : MonoBehaviour
 		{
 			return;
 		}
-		if (this.GetFreezeState() == ShotProcess.FREEZZE_STATE.NONE)
+		if (this.GetFreezeState() == FREEZE_STATE.NONE)
 		{
 			return;
 		}
-		if (this.GetFreezeState() == ShotProcess.FREEZZE_STATE.ENTER)
+		if (this.GetFreezeState() == FREEZE_STATE.ENTER)
 		{
 			this.AddFreezeCursor(Time.deltaTime);
 			if (this.GetFreezeCursor() >= ENTER_FREEZE_DURATION)
 			{
 				NLOG.Nlog("ShotProcess", "ProcessFreezing", "[FREEZE] FREEZING");
-				this.SetFreezeState(ShotProcess.FREEZZE_STATE.FREEZING);
+				this.SetFreezeState(FREEZE_STATE.FREEZING);
 			}
 		}
-		else if (this.GetFreezeState() == ShotProcess.FREEZZE_STATE.ESCAPE)
+		else if (this.GetFreezeState() == FREEZE_STATE.ESCAPE)
 		{
 			this.AddFreezeCursor(Time.deltaTime);
 			if (this.GetFreezeCursor() >= ESCAPE_FREEZE_DURATION)
 			{
 				NLOG.Nlog("ShotProcess", "ProcessFreezing", "[FREEZE] NONE");
-				this.SetFreezeState(ShotProcess.FREEZZE_STATE.NONE);
+				this.SetFreezeState(FREEZE_STATE.NONE);
 			}
 		}
 	}
@@ -98,7 +98,7 @@ public class ShotProcess : MonoBehaviour
 		if (Camera.main.ScreenToWorldPoint(point).y < TOUCH_AREA_TOP && Camera.main.ScreenToWorldPoint(point).y > TOUCH_AREA_BOTTOM)
 		{
 			this.SetValidTouch(true);
-			this.SetFreezeState(ShotProcess.FREEZZE_STATE.ENTER);
+			this.SetFreezeState(FREEZE_STATE.ENTER);
 			this.ResetFreezeCursor();
 			this.SetFreezeTouch(point);
 			NLOG.Nlog("ShotProcess", "OnTouchBegin", "[FREEZE] begin : " + this.GetFreezeTouch());
@@ -107,7 +107,7 @@ public class ShotProcess : MonoBehaviour
 		{
 			// A touch begun above the zone keeps nothing from the one before it.
 			this.SetValidTouch(false);
-			this.SetFreezeState(ShotProcess.FREEZZE_STATE.NONE);
+			this.SetFreezeState(FREEZE_STATE.NONE);
 		}
 		this.SetBeginTouchTime(DateTime.Now);
 		this.SetBeginTouch(point);
@@ -120,21 +120,21 @@ public class ShotProcess : MonoBehaviour
 			return;
 		}
 		// Each move in ENTER restarts the timer and records the newest point as the freeze point.
-		if (this.GetFreezeState() == ShotProcess.FREEZZE_STATE.ENTER)
+		if (this.GetFreezeState() == FREEZE_STATE.ENTER)
 		{
 			this.ResetFreezeCursor();
 			this.SetFreezeTouch(point);
 		}
-		else if (this.GetFreezeState() == ShotProcess.FREEZZE_STATE.NONE)
+		else if (this.GetFreezeState() == FREEZE_STATE.NONE)
 		{
-			this.SetFreezeState(ShotProcess.FREEZZE_STATE.ENTER);
+			this.SetFreezeState(FREEZE_STATE.ENTER);
 			this.ResetFreezeCursor();
 			this.SetFreezeTouch(point);
 		}
-		else if (this.GetFreezeState() == ShotProcess.FREEZZE_STATE.FREEZING)
+		else if (this.GetFreezeState() == FREEZE_STATE.FREEZING)
 		{
 			// The frozen point is kept, so drift just before release is ignored.
-			this.SetFreezeState(ShotProcess.FREEZZE_STATE.ESCAPE);
+			this.SetFreezeState(FREEZE_STATE.ESCAPE);
 			this.ResetFreezeCursor();
 		}
 		if (Camera.main.ScreenToWorldPoint(point).y > TOUCH_AREA_TOP)
@@ -171,7 +171,7 @@ public class ShotProcess : MonoBehaviour
 		{
 			return;
 		}
-		this.SetFreezeState(ShotProcess.FREEZZE_STATE.NONE);
+		this.SetFreezeState(FREEZE_STATE.NONE);
 		// A swap needs a release in the zone within 300 ms of touch begin and the valid-touch
 		// flag.
 		if (Camera.main.ScreenToWorldPoint(point).y <= TOUCH_AREA_TOP && Camera.main.ScreenToWorldPoint(point).y > TOUCH_AREA_BOTTOM && this.IsValidTouch() && (DateTime.Now - this.GetBeginTouchTime()).TotalMilliseconds <= VALID_SWAP_INPUT_INTERVAL_MILLISECONDS && PlayManager.GetSharedInstance().IsPlayable() && PlayManager.GetSharedInstance().IsSwapAble())
@@ -191,7 +191,7 @@ public class ShotProcess : MonoBehaviour
 			PlayManager.GetSharedInstance().GetAimController().HideAim(false);
 			return;
 		}
-		if (this.GetFreezeState() == ShotProcess.FREEZZE_STATE.FREEZING || this.GetFreezeState() == ShotProcess.FREEZZE_STATE.ESCAPE)
+		if (this.GetFreezeState() == FREEZE_STATE.FREEZING || this.GetFreezeState() == FREEZE_STATE.ESCAPE)
 		{
 			NLOG.Nlog("ShotProcess", "OnTouchEnd", "[FREEZE] shot : " + this.GetFreezeTouch());
 			// Fire at the held-still point, not the release point.
@@ -466,12 +466,12 @@ public class ShotProcess : MonoBehaviour
 		return this._freezeCursor;
 	}
 
-	private void SetFreezeState(ShotProcess.FREEZZE_STATE state)
+	private void SetFreezeState(FREEZE_STATE state)
 	{
 		this._freezeState = state;
 	}
 
-	private ShotProcess.FREEZZE_STATE GetFreezeState()
+	private FREEZE_STATE GetFreezeState()
 	{
 		return this._freezeState;
 	}
