@@ -725,7 +725,7 @@ public class BoardController : MonoBehaviour {
 
 		Bubble shot = GetShotBubble ();
 
-		if ((int)shot.GetBubbleType () < 5 && ((GetSubBubble () != null && GetSubBubble().GetBubbleType () != BUBBLE_TYPE.SKILL_BOMB) || GetSubBubble () == null)) {
+		if (shot.GetBubbleType () < BUBBLE_TYPE.RANDOM && ((GetSubBubble () != null && GetSubBubble().GetBubbleType () != BUBBLE_TYPE.SKILL_BOMB) || GetSubBubble () == null)) {
 			SetOldShotBubbleType (shot.GetBubbleType ());
 			shot.SetType (bombType);
 			if (GetSubBubble () != null) {
@@ -861,7 +861,7 @@ public class BoardController : MonoBehaviour {
 		int i = 0;
 		for (int j = 0; j < emptyList.Count; j++) {
 			BUBBLE_TYPE nextType = emptyList [j].GetNextBubbleType ();
-			if ((int)nextType <= 4 && emptyList [j] != null) {
+			if (nextType <= BUBBLE_TYPE.PURPLE && emptyList [j] != null) {
 				GameObject emptyNeko = Instantiate (_emptyEffect [(int)nextType], transform);
 				emptyNeko.transform.position = emptyList [j].transform.position;
 				emptyList [j].gameObject.SetActive (false);

@@ -135,7 +135,7 @@ public class FallingNeko : MonoBehaviour
     {
         // Only colour types below 5 and the listed special types fall. Any other type returns with
         // no effect.
-        if (((int)bubble.GetBubbleType() >= 5) &&
+        if ((bubble.GetBubbleType() >= BUBBLE_TYPE.RANDOM) &&
             bubble.GetBubbleType() != BUBBLE_TYPE.BUCHAIKU &&
             bubble.GetBubbleType() != BUBBLE_TYPE.HONEYCOMB &&
             bubble.GetBubbleType() != BUBBLE_TYPE.OIL &&
@@ -146,7 +146,7 @@ public class FallingNeko : MonoBehaviour
             return;
         }
         Sprite sprite = null;
-        if ((int)bubble.GetBubbleType() < 5)
+        if (bubble.GetBubbleType() < BUBBLE_TYPE.RANDOM)
         {
             int index = Random.Range(0, 5);
             sprite = GetSpriteList()[(int)bubble.GetBubbleType()][index];
@@ -178,7 +178,7 @@ public class FallingNeko : MonoBehaviour
             Destroy(go);
         }
 
-        if ((int)bubble.GetBubbleType() >= 5)
+        if (bubble.GetBubbleType() >= BUBBLE_TYPE.RANDOM)
         {
             // Special types ignore the given slot and use their grid column plus one, e.g. x = 4
             // gives slot 5 and a landing x of -1.75.

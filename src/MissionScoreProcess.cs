@@ -194,7 +194,7 @@ public class MissionScoreProcess : MonoBehaviour
 		{
 			// Types below 5 score combo * 10 each on a match, so combo 3 gives 30. Other types
 			// score a flat 100.
-			if ((int)type < 5) 
+			if (type < BUBBLE_TYPE.RANDOM) 
 			{
 				AddScore(GetCombo() * 10);
 				BroadcastScoreListener(GetScore());
@@ -208,7 +208,7 @@ public class MissionScoreProcess : MonoBehaviour
 		else if(countingType == BUBBLE_COUNTING_TYPE.DROP)
 		{
 			// 낙하
-			if ((int)type < 5)
+			if (type < BUBBLE_TYPE.RANDOM)
 			{
 				AddScore(100);
 				BroadcastScoreListener(GetScore());
