@@ -402,9 +402,9 @@ public class MoveCollisionProcess : MonoBehaviour {
                 else
                 {
                     List<Bubble> exploredList = this.FindExplosionList(bubble);
-                    List<Bubble> tempList = new List<Bubble>();
-                    tempList.Add(bubble);
-                    List<Bubble> cloudList = this.FindHasCloud(tempList);
+                    List<Bubble> seedList = new List<Bubble>();
+                    seedList.Add(bubble);
+                    List<Bubble> cloudList = this.FindHasCloud(seedList);
      
                     
                     Bubble bundleBubble = this.FindBundleBubble(bubble);
@@ -915,12 +915,12 @@ public class MoveCollisionProcess : MonoBehaviour {
             for (var i = 0; i < emptyList.Count; i++)
             {
 
-                List<Bubble> cursor = this.FindExplosionList(emptyList[i]);
+                List<Bubble> group = this.FindExplosionList(emptyList[i]);
                 // A refilled cell is kept only in a group of three or more. The first-member check
                 // stops the same group being added again from another of its cells.
-                if (cursor.Count >= 3 && !emptyNextList.Exists(bb => bb == cursor[0]))
+                if (group.Count >= 3 && !emptyNextList.Exists(bb => bb == group[0]))
                 {                    
-                    emptyNextList.AddRange(cursor);
+                    emptyNextList.AddRange(group);
                 }
             }
 
@@ -1107,9 +1107,9 @@ public class MoveCollisionProcess : MonoBehaviour {
         // Their cells are queued as extra drop seeds.
         if (!matchingList.Exists(bb => bb.GetBubbleType() == BUBBLE_TYPE.DUST))
         {
-            List<Bubble> tempList = new List<Bubble>();
-            tempList.Add(this.GetSeedBubble());
-            List<Bubble> nearDustList = this.FindNearDust(tempList);
+            List<Bubble> seedList = new List<Bubble>();
+            seedList.Add(this.GetSeedBubble());
+            List<Bubble> nearDustList = this.FindNearDust(seedList);
             if (nearDustList.Count > 0)
             {
                 NLOG.Nlog("MoveCollisionProcess", "ProcessMatching", nearDustList.Count.ToString());
@@ -1481,18 +1481,18 @@ public class MoveCollisionProcess : MonoBehaviour {
             // then it falls too.
             if(dropListList.Count == 1 && dropListList[0].Count == 7)
             {
-                bool q_box = true;
+                bool allQuestionBox = true;
                 for(var i = 0; i < dropListList[0].Count; i++)
                 {
                     if(board[dropListList[0][i].x, dropListList[0][i].y].bubble.GetBubbleType() != BUBBLE_TYPE.QUESTION_BOX)
                     {
                         if(board[dropListList[0][i].x, dropListList[0][i].y].bubble.GetBubbleType() != BUBBLE_TYPE.QUESTION_BOX_CHILD)
                         {
-                            q_box = false;
+                            allQuestionBox = false;
                         }
                     }
                 }
-                if(q_box == true)
+                if(allQuestionBox == true)
                 {
                     for(var i = 0; i < dropListList[0].Count; i++)
                     {
