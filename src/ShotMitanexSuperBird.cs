@@ -11,7 +11,7 @@ public class ShotMitanexSuperBird : MonoBehaviour
 
 	private void Awake()
 	{
-		this.SetAnimation(base.GetComponent<SkeletonAnimation>());
+		SetAnimation(GetComponent<SkeletonAnimation>());
 	}
 
 	/// <summary>
@@ -20,22 +20,22 @@ public class ShotMitanexSuperBird : MonoBehaviour
 	/// </summary>
 	public void Play()
 	{
-		this.GetAnimation().AnimationName = this.superBirdAnimation;
+		GetAnimation().AnimationName = superBirdAnimation;
 		AudioPlayManager.GetSharedInstance().PlaySFX(SFXType.SKILL_BOMB_SET);
-		LeanTween.delayedCall(1.233f, delegate()
+		LeanTween.delayedCall(1.233f, () =>
 		{
-			this.GetAnimation().AnimationName = string.Empty;
-			base.gameObject.SetActive(false);
+			GetAnimation().AnimationName = string.Empty;
+			gameObject.SetActive(false);
 		});
 	}
 
 	private void SetAnimation(SkeletonAnimation animation)
 	{
-		this._animation = animation;
+		_animation = animation;
 	}
 
 	public SkeletonAnimation GetAnimation()
 	{
-		return this._animation;
+		return _animation;
 	}
 }
