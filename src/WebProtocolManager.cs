@@ -22,7 +22,7 @@ public class WebProtocolManager : MonoBehaviour
 
     private bool _isEncrypt = false;
 
-    private string _hostname = string.Empty;
+    private string _url = string.Empty;
 
 
     public WebProtocolManager()
@@ -48,31 +48,31 @@ public class WebProtocolManager : MonoBehaviour
         Destroy(gameObject);
     }
 
-    public void SetHostname(string hostname)
+    public void SetURL(string url)
     {
-        _hostname = hostname;
+        _url = url;
     }
 
 
     // send request
     public bool SendRequest(Request request, ResponseDelegate responseDelegate)
     {
-        if (string.IsNullOrEmpty(_hostname))
+        if (string.IsNullOrEmpty(_url))
         {
             return false;
         }
 
-        return SendRequest(_hostname, request, responseDelegate);
+        return SendRequest(_url, request, responseDelegate);
     }
 
     /// <summary>
-    /// The hostname here is the full URL posted to, and it replaces the stored one.
+    /// The URL posted to; it replaces the stored one.
     /// </summary>
-    public bool SendRequest(string hostname, Request request, ResponseDelegate responseDelegate)
+    public bool SendRequest(string url, Request request, ResponseDelegate responseDelegate)
     {
-        Debug.Log("SendRequest : " + hostname);
+        Debug.Log("SendRequest : " + url);
 
-        _hostname = hostname;
+        _url = url;
 
         _request = request;
         _responseDelegate = responseDelegate;
@@ -114,7 +114,7 @@ public class WebProtocolManager : MonoBehaviour
         form.AddField("request", serializedPacketData);
 
 
-        StartCoroutine(AsyncProtocol(_hostname, form));
+        StartCoroutine(AsyncProtocol(_url, form));
 
         return true;
     }
