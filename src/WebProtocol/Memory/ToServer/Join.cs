@@ -262,11 +262,11 @@ namespace WebProtocol.Memory.ToServer
 
             inner.add("lastStageIndex", lastStageIndex);
 
-            JsonArray json_sArray = new JsonArray();
-            json_sArray.add(slot_1);
-            json_sArray.add(slot_2);
-            json_sArray.add(slot_3);
-            inner.add("characterSlotIndex", json_sArray);
+            JsonArray slotArray = new JsonArray();
+            slotArray.add(slot_1);
+            slotArray.add(slot_2);
+            slotArray.add(slot_3);
+            inner.add("characterSlotIndex", slotArray);
 
             // These four flags are sent only when true. A false value is expressed by leaving the
             // key out.
