@@ -35,9 +35,9 @@ namespace WebProtocol.ToClient
                 }
 
                 string[] cookieList = www.responseHeaders[_cookieWWWResponseHeaderKey].Split(pivot);
-                foreach (string it in cookieList)
+                foreach (string entry in cookieList)
                 {
-                    if (string.IsNullOrEmpty(it))
+                    if (string.IsNullOrEmpty(entry))
                     {
                         continue;
                     }
@@ -45,12 +45,10 @@ namespace WebProtocol.ToClient
                     // Only entries whose first four characters are "auth", in any case, match.
                     // After a ';' split, entries keep their leading space, so only an "auth" entry
                     // at the very start of its segment is found.
-                    if (it.Length >= 4 && it.Substring(0, 4).ToLower().Equals(_cookieIdentifier))
+                    if (entry.Length >= 4 && entry.Substring(0, 4).ToLower().Equals(_cookieIdentifier))
                     {
                         // The whole entry is stored. The loop stops at the first match.
-                        string cookie = it;
-
-                        Cookie.GetSharedInstance().SetCookie(cookie);
+                        Cookie.GetSharedInstance().SetCookie(entry);
                         break;
                     }
                 }
