@@ -47,10 +47,10 @@ public class ImageBannerManager : MonoBehaviour
             yield break;
         }
 
-        var array = JsonArray.readFrom(www.text.Trim());
+        var banners = JsonArray.readFrom(www.text.Trim());
         www.Dispose();
 
-        foreach (JsonObject item in array)
+        foreach (JsonObject item in banners)
         {
             int id = 0;
             int categoryId = 0;
