@@ -123,15 +123,15 @@ public class AppLovinNativeADS : MonoBehaviour
                     _disableObj[i].SetActive(false);
                 }
 
-                XElement XmlElment = RootLoader.Element("Assets");
+                XElement AssetsElement = RootLoader.Element("Assets");
 
                 // Only the first Image whose type is "icon" is used, and its picture goes into
                 // AdsImg, not IconImg.
-                IEnumerable<XElement> Enumerable = GetTargetTagTableDataList(XmlElment, "Image");
+                IEnumerable<XElement> Elements = GetTargetTagTableDataList(AssetsElement, "Image");
                     
                 string IconURL = string.Empty;
 
-                foreach (XElement Ele in Enumerable)
+                foreach (XElement Ele in Elements)
                 {
                     // 엘리멘트가 타입속성을 가지고 있다면
                     if (Ele.GetString("type").Equals("icon"))
@@ -146,10 +146,10 @@ public class AppLovinNativeADS : MonoBehaviour
                     return;
                 }
 
-                Enumerable = GetTargetTagTableDataList(XmlElment, "Text");
+                Elements = GetTargetTagTableDataList(AssetsElement, "Text");
 
                 // A later headline or cta entry overwrites an earlier one.
-                foreach (XElement Ele in Enumerable)
+                foreach (XElement Ele in Elements)
                 {
                     // Task Text
                     if (Ele.GetString("type").Equals("headline"))
@@ -162,11 +162,11 @@ public class AppLovinNativeADS : MonoBehaviour
                     }
                 }
 
-                XElement Element = RootLoader.Element("Actions");
+                XElement ActionsElement = RootLoader.Element("Actions");
 
-                Enumerable = GetTargetTagTableDataList(Element, "Action");
+                Elements = GetTargetTagTableDataList(ActionsElement, "Action");
 
-                foreach (XElement Ele in Enumerable)
+                foreach (XElement Ele in Elements)
                 {
                     // 엘리멘트가 타입속성을 가지고 있다면
                     if (Ele.GetString("type").Equals("click"))
@@ -178,10 +178,10 @@ public class AppLovinNativeADS : MonoBehaviour
 
                 // Impression URL
                 string ImpURL = string.Empty;
-                XElement Impelement = RootLoader.Element("Trackers");
-                Enumerable = GetTargetTagTableDataList(Impelement, "Tracker");
+                XElement TrackersElement = RootLoader.Element("Trackers");
+                Elements = GetTargetTagTableDataList(TrackersElement, "Tracker");
 
-                foreach (XElement Ele in Enumerable)
+                foreach (XElement Ele in Elements)
                 {
                     // 엘리멘트가 타입속성을 가지고 있다면
                     if (Ele.GetString("type").Equals("impression"))
