@@ -412,11 +412,11 @@ public class UserData : MonoBehaviour {
         if (DefineManager.Instance().IsDefine(DefineType.CLEAR_STAGE))
         {
             NLOG.Nlog("UserData", "Load", "CLEAR_STAGE : " + DefineManager.Instance().GetDefine(DefineType.CLEAR_STAGE).ToString());
-            string[] val = DefineManager.Instance().GetDefine(DefineType.CLEAR_STAGE).ToString().Split(',');
+            string[] entries = DefineManager.Instance().GetDefine(DefineType.CLEAR_STAGE).ToString().Split(',');
             for (int i = 0; i < Constants.MAX_STAGE_COUNT * Constants.MAX_MAP_PAGE_COUNT; ++i)
             {
-                if (i < val.Length)
-                    _playerState.ClearStageList.Add(val[i] == "1" ? true : false);
+                if (i < entries.Length)
+                    _playerState.ClearStageList.Add(entries[i] == "1" ? true : false);
                 else
                     _playerState.ClearStageList.Add(false);
             }
@@ -433,11 +433,11 @@ public class UserData : MonoBehaviour {
         if (DefineManager.Instance().IsDefine(DefineType.CLEAR_STAR))
         {
             NLOG.Nlog("UserData", "Load", "CLEAR_STAR : " + DefineManager.Instance().GetDefine(DefineType.CLEAR_STAR).ToString());
-            string[] val = DefineManager.Instance().GetDefine(DefineType.CLEAR_STAR).ToString().Split(',');
+            string[] entries = DefineManager.Instance().GetDefine(DefineType.CLEAR_STAR).ToString().Split(',');
             for (int i = 0; i < Constants.MAX_STAGE_COUNT * Constants.MAX_MAP_PAGE_COUNT; ++i)
             {
-                if (i < val.Length)
-                    _playerState.ClearStarList.Add(int.Parse(val[i]));
+                if (i < entries.Length)
+                    _playerState.ClearStarList.Add(int.Parse(entries[i]));
                 else
                     _playerState.ClearStarList.Add(0);
             }
@@ -452,11 +452,11 @@ public class UserData : MonoBehaviour {
         if(DefineManager.Instance().IsDefine(DefineType.CLEAR_SCORE))
         {
             NLOG.Nlog("UserData", "Load", "CLEAR_SCORE : " + DefineManager.Instance().GetDefine(DefineType.CLEAR_SCORE).ToString());
-            string[] val = DefineManager.Instance().GetDefine(DefineType.CLEAR_SCORE).ToString().Split(',');
+            string[] entries = DefineManager.Instance().GetDefine(DefineType.CLEAR_SCORE).ToString().Split(',');
             for(int i = 0; i < Constants.MAX_STAGE_COUNT * Constants.MAX_MAP_PAGE_COUNT; ++i)
             {
-                if (i < val.Length)
-                    _playerState.ClearScoreList.Add(int.Parse(val[i]));
+                if (i < entries.Length)
+                    _playerState.ClearScoreList.Add(int.Parse(entries[i]));
                 else
                     _playerState.ClearScoreList.Add(0);
             }
@@ -501,10 +501,10 @@ public class UserData : MonoBehaviour {
         // slot starts at -1.
         if (DefineManager.Instance().IsDefine(DefineType.USED_CHARACTER))
         {
-            string[] val = DefineManager.Instance().GetDefine(DefineType.USED_CHARACTER).ToString().Split(',');
-            for(int i = 0; i < val.Length; ++i)
+            string[] entries = DefineManager.Instance().GetDefine(DefineType.USED_CHARACTER).ToString().Split(',');
+            for(int i = 0; i < entries.Length; ++i)
             {
-                _playerState.UsedCharacterList.Add(int.Parse(val[i]));
+                _playerState.UsedCharacterList.Add(int.Parse(entries[i]));
             }
         }
         else
@@ -518,11 +518,11 @@ public class UserData : MonoBehaviour {
         // list.
         if(DefineManager.Instance().IsDefine(DefineType.UNLOCK_SLOT))
         {
-            string[] val = DefineManager.Instance().GetDefine(DefineType.UNLOCK_SLOT).ToString().Split(',');
+            string[] entries = DefineManager.Instance().GetDefine(DefineType.UNLOCK_SLOT).ToString().Split(',');
            
-            for (int i = 0; i < val.Length; ++i)
+            for (int i = 0; i < entries.Length; ++i)
             {
-                _playerState.UnlockSlotList.Add(val[i] == "1" ? true : false);
+                _playerState.UnlockSlotList.Add(entries[i] == "1" ? true : false);
             }
         }
         else
@@ -589,73 +589,73 @@ public class UserData : MonoBehaviour {
         DefineManager.Instance().SetDefine(DefineType.LAST_STAGE, _playerState.LastStage);
 
         // Clear Stage
-        string val = string.Empty;
+        string clearStage = string.Empty;
         // Written at full length and padded with "0", so Load always finds one entry per stage.
         for(int i = 0; i < Constants.MAX_MAP_PAGE_COUNT * Constants.MAX_STAGE_COUNT; ++i)
         {
             if (i < _playerState.ClearStageList.Count)
-                val += (_playerState.ClearStageList[i] == false ? 0 : 1);
+                clearStage += (_playerState.ClearStageList[i] == false ? 0 : 1);
             else
-                val += "0";
+                clearStage += "0";
 
             if (i < Constants.MAX_MAP_PAGE_COUNT * Constants.MAX_STAGE_COUNT - 1)
-                val += ",";
+                clearStage += ",";
         }
-        DefineManager.Instance().SetDefine(DefineType.CLEAR_STAGE, val);
+        DefineManager.Instance().SetDefine(DefineType.CLEAR_STAGE, clearStage);
 
         // Clear Star
-        string val2 = string.Empty;
+        string clearStar = string.Empty;
         for(int i = 0; i < Constants.MAX_MAP_PAGE_COUNT * Constants.MAX_STAGE_COUNT; ++i)
         {
             if (i < _playerState.ClearStarList.Count)
-                val2 += _playerState.ClearStarList[i];
+                clearStar += _playerState.ClearStarList[i];
             else
-                val2 += "0";
+                clearStar += "0";
 
             if (i < Constants.MAX_MAP_PAGE_COUNT * Constants.MAX_STAGE_COUNT - 1)
-                val2 += ",";
+                clearStar += ",";
         }
-        DefineManager.Instance().SetDefine(DefineType.CLEAR_STAR, val2);
+        DefineManager.Instance().SetDefine(DefineType.CLEAR_STAR, clearStar);
 
         
         // Clear Score
-        string val3 = string.Empty;
+        string clearScore = string.Empty;
         for(int i = 0; i < Constants.MAX_MAP_PAGE_COUNT * Constants.MAX_STAGE_COUNT; ++i)
         {
             if (i < _playerState.ClearScoreList.Count)
-                val3 += _playerState.ClearScoreList[i];
+                clearScore += _playerState.ClearScoreList[i];
             else
-                val3 += "0";
+                clearScore += "0";
 
             if (i < Constants.MAX_MAP_PAGE_COUNT * Constants.MAX_STAGE_COUNT - 1)
-                val3 += ",";
+                clearScore += ",";
         }
-        DefineManager.Instance().SetDefine(DefineType.CLEAR_SCORE, val3);
+        DefineManager.Instance().SetDefine(DefineType.CLEAR_SCORE, clearScore);
 
         // Character
-        string val4 = string.Empty;
+        string character = string.Empty;
         for(int i = 0; i < Constants.MAX_CHARACTER_COUNT; ++i)
         {
             if (i < _playerState.CharacterList.Count)
-                val4 += (_playerState.CharacterList[i] == false ? 0 : 1);
+                character += (_playerState.CharacterList[i] == false ? 0 : 1);
             else
-                val4 += "0";
+                character += "0";
 
             if (i < _playerState.CharacterList.Count - 1)
-                val4 += ",";
+                character += ",";
         }
-        DefineManager.Instance().SetDefine(DefineType.CHARACTER, val4);
+        DefineManager.Instance().SetDefine(DefineType.CHARACTER, character);
 
         // Used Character
-        string val5 = string.Empty;
+        string usedCharacter = string.Empty;
         for(int i = 0; i < _playerState.UsedCharacterList.Count; ++i)
         {
-            val5 += _playerState.UsedCharacterList[i].ToString();
+            usedCharacter += _playerState.UsedCharacterList[i].ToString();
 
             if (i < _playerState.UsedCharacterList.Count - 1)
-                val5 += ",";
+                usedCharacter += ",";
         }
-        DefineManager.Instance().SetDefine(DefineType.USED_CHARACTER, val5);
+        DefineManager.Instance().SetDefine(DefineType.USED_CHARACTER, usedCharacter);
 
         // Unlock Slot
         string unlockSlot = string.Empty;
@@ -814,47 +814,47 @@ public class UserData : MonoBehaviour {
 
     void SaveStageData()
     {
-        string val = string.Empty;
+        string clearStage = string.Empty;
         for (int i = 0; i < Constants.MAX_MAP_PAGE_COUNT * Constants.MAX_STAGE_COUNT; ++i)
         {
             if (i < _playerState.ClearStageList.Count)
-                val += (_playerState.ClearStageList[i] == false ? 0 : 1);
+                clearStage += (_playerState.ClearStageList[i] == false ? 0 : 1);
             else
-                val += "0";
+                clearStage += "0";
 
             if (i < Constants.MAX_MAP_PAGE_COUNT * Constants.MAX_STAGE_COUNT - 1)
-                val += ",";
+                clearStage += ",";
         }
-        DefineManager.Instance().SetDefine(DefineType.CLEAR_STAGE, val);
+        DefineManager.Instance().SetDefine(DefineType.CLEAR_STAGE, clearStage);
 
         // Clear Star
-        string val2 = string.Empty;
+        string clearStar = string.Empty;
         for (int i = 0; i < Constants.MAX_MAP_PAGE_COUNT * Constants.MAX_STAGE_COUNT; ++i)
         {
             if (i < _playerState.ClearStarList.Count)
-                val2 += _playerState.ClearStarList[i];
+                clearStar += _playerState.ClearStarList[i];
             else
-                val2 += "0";
+                clearStar += "0";
 
             if (i < Constants.MAX_MAP_PAGE_COUNT * Constants.MAX_STAGE_COUNT - 1)
-                val2 += ",";
+                clearStar += ",";
         }
-        DefineManager.Instance().SetDefine(DefineType.CLEAR_STAR, val2);
+        DefineManager.Instance().SetDefine(DefineType.CLEAR_STAR, clearStar);
 
 
         // Clear Score
-        string val3 = string.Empty;
+        string clearScore = string.Empty;
         for (int i = 0; i < Constants.MAX_MAP_PAGE_COUNT * Constants.MAX_STAGE_COUNT; ++i)
         {
             if (i < _playerState.ClearScoreList.Count)
-                val3 += _playerState.ClearScoreList[i];
+                clearScore += _playerState.ClearScoreList[i];
             else
-                val3 += "0";
+                clearScore += "0";
 
             if (i < Constants.MAX_MAP_PAGE_COUNT * Constants.MAX_STAGE_COUNT - 1)
-                val3 += ",";
+                clearScore += ",";
         }
-        DefineManager.Instance().SetDefine(DefineType.CLEAR_SCORE, val3);
+        DefineManager.Instance().SetDefine(DefineType.CLEAR_SCORE, clearScore);
     }
 
     /// <summary>
