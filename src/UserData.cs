@@ -239,9 +239,9 @@ public class UserData : MonoBehaviour {
     /// <summary>
     /// Registration is marked only by the key existing. IsRegistUser ignores the stored value.
     /// </summary>
-    public void SetRegistUser(bool isBool = true)
+    public void SetRegistUser(bool isRegist = true)
     {
-        if (isBool)
+        if (isRegist)
             DefineManager.Instance().SetDefine(DefineType.REGIST_USER, 1);
         else
             DefineManager.Instance().RemoveDefine(DefineType.REGIST_USER);
@@ -249,7 +249,7 @@ public class UserData : MonoBehaviour {
 
     public void InitCharacterInfo()
     {
-        int incre = 0;
+        int characterIndex = 0;
         _characterInfoList = new List<CharacterInfo>();
 
         XmlDocument doc = new XmlDocument();
@@ -320,7 +320,7 @@ public class UserData : MonoBehaviour {
             else
                 itemType = ITEM_TYPE.UNLIMITE_60;
 
-            int ItemValue = int.Parse(node.ChildNodes[3].InnerText);
+            int itemValue = int.Parse(node.ChildNodes[3].InnerText);
 
             int grade = int.Parse(node.ChildNodes[4].InnerText);
 
@@ -328,9 +328,9 @@ public class UserData : MonoBehaviour {
 
             string info = node.ChildNodes[6].InnerText;
 
-            CharacterInfo cInfo = new CharacterInfo(incre, name, isKind, itemType, ItemValue, grade, bonus, info);
+            CharacterInfo cInfo = new CharacterInfo(characterIndex, name, isKind, itemType, itemValue, grade, bonus, info);
             _characterInfoList.Add(cInfo);
-            incre++;
+            characterIndex++;
         }
     }
 
@@ -693,9 +693,9 @@ public class UserData : MonoBehaviour {
         return _isClearNewStage;
     }
 
-    public void SetClearNewStage(bool isbool)
+    public void SetClearNewStage(bool isClearNewStage)
     {
-        _isClearNewStage = isbool;
+        _isClearNewStage = isClearNewStage;
 
         // The achievement is reported at most once. The PlayerPrefs marker is written only when
         // the report succeeds, so an unauthenticated or failed attempt is retried on a later
@@ -721,10 +721,10 @@ public class UserData : MonoBehaviour {
     /// <summary>
     /// Keeps the star count from before the improved clear for later display.
     /// </summary>
-    public void SetClearNewStar(bool isbool, int prevStarCount = 0)
+    public void SetClearNewStar(bool isClearNewStar, int prevStarCount = 0)
     {
         _prevStarCount = prevStarCount;
-        _isClearNewStar = isbool;
+        _isClearNewStar = isClearNewStar;
     }
 
     public bool GetClearNewStar()
@@ -744,13 +744,13 @@ public class UserData : MonoBehaviour {
 
     public int GetRetryStageIndex()
     {
-        return _isRetryIndex;
+        return _retryStageIndex;
     }
 
-    public void SetRetry(bool isBool, int stageIndex)
+    public void SetRetry(bool isRetry, int stageIndex)
     {
-        _isRetry = isBool;
-        _isRetryIndex = stageIndex;
+        _isRetry = isRetry;
+        _retryStageIndex = stageIndex;
     }
 
     public PlayerData GetPlayerData()
@@ -915,7 +915,7 @@ public class UserData : MonoBehaviour {
         return _playerState.Heart + _playerState.HeartPay;
     }
 
-    void UserHeart()
+    void UseHeart()
     {
         if (_playerState.Heart + _playerState.HeartPay > 0)
         {
@@ -1174,7 +1174,7 @@ public class UserData : MonoBehaviour {
     public void UseStartItem()
     {
         if (!_playerState.isInfinityHeart)
-            UserHeart();               // 하트 소모
+            UseHeart();               // 하트 소모
 
         // 아이템 소모
         if (isPlusBall)
@@ -1886,7 +1886,7 @@ public class UserData : MonoBehaviour {
 
     private bool _isClearNewStage = false;
     private bool _isRetry = false;
-    private int _isRetryIndex = 0;
+    private int _retryStageIndex = 0;
 
     private bool _isClearNewStar = false;
     private int _prevStarCount = 0;
