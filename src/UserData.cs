@@ -255,32 +255,32 @@ public class UserData : MonoBehaviour {
         XmlDocument doc = new XmlDocument();
 
         // LANGUAGE must be 0, 1, 2, 4, 5 or 7. Only those codes have a character file here.
-        if (int.Parse(DefineManager.Instance().GetDefine(DefineType.LANGUAGE).ToString()) == 1)
+        if (int.Parse(DefineManager.Instance().GetDefine(DefineType.LANGUAGE).ToString()) == (int)LANGUAGE.KOREAN)
         {
             TextAsset charAsset = Resources.Load("NEKO_INFO/Neko_Char_Data_kor") as TextAsset;
             doc.LoadXml(charAsset.text);
         }
-        else if (int.Parse(DefineManager.Instance().GetDefine(DefineType.LANGUAGE).ToString()) == 2)
+        else if (int.Parse(DefineManager.Instance().GetDefine(DefineType.LANGUAGE).ToString()) == (int)LANGUAGE.JAPANES)
         {
             TextAsset charAsset = Resources.Load("NEKO_INFO/Neko_Char_Data_jpn") as TextAsset;
             doc.LoadXml(charAsset.text);
         }
-        else if (int.Parse(DefineManager.Instance().GetDefine(DefineType.LANGUAGE).ToString()) == 4)
+        else if (int.Parse(DefineManager.Instance().GetDefine(DefineType.LANGUAGE).ToString()) == (int)LANGUAGE.CHINES_TRADITINAL)
         {
             TextAsset charAsset = Resources.Load("NEKO_INFO/Neko_Char_Data_chs_td") as TextAsset;
             doc.LoadXml(charAsset.text);
         }
-        else if (int.Parse(DefineManager.Instance().GetDefine(DefineType.LANGUAGE).ToString()) == 0)
+        else if (int.Parse(DefineManager.Instance().GetDefine(DefineType.LANGUAGE).ToString()) == (int)LANGUAGE.ENGLISH)
         {
             TextAsset charAsset = Resources.Load("NEKO_INFO/Neko_Char_Data_eng") as TextAsset;
             doc.LoadXml(charAsset.text);
         }
-        else if (int.Parse(DefineManager.Instance().GetDefine(DefineType.LANGUAGE).ToString()) == 7)
+        else if (int.Parse(DefineManager.Instance().GetDefine(DefineType.LANGUAGE).ToString()) == (int)LANGUAGE.SPANISH)
         {
             TextAsset charAsset = Resources.Load("NEKO_INFO/Neko_Char_Data_esp") as TextAsset;
             doc.LoadXml(charAsset.text);
         }
-        else if (int.Parse(DefineManager.Instance().GetDefine(DefineType.LANGUAGE).ToString()) == 5) //rus
+        else if (int.Parse(DefineManager.Instance().GetDefine(DefineType.LANGUAGE).ToString()) == (int)LANGUAGE.RUSIAN) //rus
         {
             TextAsset charAsset = Resources.Load("NEKO_INFO/Neko_Char_Data_rus") as TextAsset;
             doc.LoadXml(charAsset.text);
@@ -1006,7 +1006,7 @@ public class UserData : MonoBehaviour {
             ServerDataManager.Get.UploadStage(stageIndex);
 
         // 하트 1개 증가
-        if (!_playerState.isInfinityHeart && (_playerState.Heart + _playerState.HeartPay) < 5)
+        if (!_playerState.isInfinityHeart && (_playerState.Heart + _playerState.HeartPay) < Constants.MAX_HEART_COUNT)
             _playerState.Heart++;
         Save();
     }
@@ -1247,17 +1247,17 @@ public class UserData : MonoBehaviour {
             // Timed packs refill free hearts to 5 and set the expiry from now, replacing any
             // expiry that is still running. HEART_EVENT_3 runs for 30 minutes.
             case BUY_TYPE.UNLIMIT_3:
-                _playerState.Heart = 5;
+                _playerState.Heart = Constants.MAX_HEART_COUNT;
                 _playerState.isInfinityHeart = true;
                 _playerState.infinityHeartTime = DateTime.Now.AddHours(3.0f);
                 break;
             case BUY_TYPE.UNLIMIT_24:
-                _playerState.Heart = 5;
+                _playerState.Heart = Constants.MAX_HEART_COUNT;
                 _playerState.isInfinityHeart = true;
                 _playerState.infinityHeartTime = DateTime.Now.AddHours(24f);
                 break;
             case BUY_TYPE.HEART_EVENT_3:
-                _playerState.Heart = 5;
+                _playerState.Heart = Constants.MAX_HEART_COUNT;
                 _playerState.isInfinityHeart = true;
                 _playerState.infinityHeartTime = DateTime.Now.AddMinutes(30f);
                 break;
@@ -1326,17 +1326,17 @@ public class UserData : MonoBehaviour {
                 _playerState.Heart += amount;
                 break;
             case BUY_TYPE.UNLIMIT_3:
-                _playerState.Heart = 5;
+                _playerState.Heart = Constants.MAX_HEART_COUNT;
                 _playerState.isInfinityHeart = true;
                 _playerState.infinityHeartTime = DateTime.Now.AddHours(3.0f);
                 break;
             case BUY_TYPE.UNLIMIT_24:
-                _playerState.Heart = 5;
+                _playerState.Heart = Constants.MAX_HEART_COUNT;
                 _playerState.isInfinityHeart = true;
                 _playerState.infinityHeartTime = DateTime.Now.AddHours(24f);
                 break;
             case BUY_TYPE.HEART_EVENT_3:
-                _playerState.Heart = 5;
+                _playerState.Heart = Constants.MAX_HEART_COUNT;
                 _playerState.isInfinityHeart = true;
                 _playerState.infinityHeartTime = DateTime.Now.AddMinutes(30f);
                 break;
@@ -1395,7 +1395,7 @@ public class UserData : MonoBehaviour {
         if (_playerState.PresentCount == 0)
             DefineManager.Instance().SetDefine(DefineType.PRESENTS_RESET_DATE, DateTime.Today.ToString());
         _playerState.PresentCount++;
-        _playerState.PresentCount = Mathf.Min(_playerState.PresentCount, 5);
+        _playerState.PresentCount = Mathf.Min(_playerState.PresentCount, Constants.MAX_PRESENT_COUNT);
         Save();
     }
 
@@ -1703,17 +1703,17 @@ public class UserData : MonoBehaviour {
         // GetLastStageIndex rescans the clear flags on every call, so a stage cleared moments ago
         // already moves the player into the next band. Unity's int Random.Range excludes its
         // maximum, so Range(0, 486) yields indices 0 to 485.
-        if (GetLastStageIndex() < 25)
+        if (GetLastStageIndex() < Constants.ITEM_READY_STAGE_1)
         {
             // 1 stage
             return _presentItemType[UnityEngine.Random.Range(0, 486)];
         }
-        else if (GetLastStageIndex() < 35)
+        else if (GetLastStageIndex() < Constants.ITEM_READY_STAGE_2)
         {
             // 2 stage
             return _presentItemType[UnityEngine.Random.Range(0, 524)];
         }
-        else if (GetLastStageIndex() < 47)
+        else if (GetLastStageIndex() < Constants.ITEM_READY_STAGE_3)
         {
             // 3 stage
             return _presentItemType[UnityEngine.Random.Range(0, 562)];
