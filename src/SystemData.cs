@@ -110,49 +110,49 @@ public class SystemData : MonoBehaviour
 		if (_languageDictionary.Count == 0 || _language != language) 
 		{
 
-			string name = "Mit_jpn";
+			string fileName = "Mit_jpn";
 			//jpn
 			if (language == LANGUAGE.JAPANES) {
-				name = "Mit_jpn";
+				fileName = "Mit_jpn";
 				_font = Resources.Load<Font>("Font/JP_hanazome");
 
 			} 
 			//kor
 			else if (language == LANGUAGE.KOREAN) {
-				name = "Mit_kor";
+				fileName = "Mit_kor";
 				_font = Resources.Load<Font>("Font/NanumPen");
 			} 
 			//chs_td
 			else if (language == LANGUAGE.CHINES_TRADITINAL) {
-				name = "Mit_chs_td";
+				fileName = "Mit_chs_td";
 				_font = Resources.GetBuiltinResource<Font>("Arial.ttf");
 			} 
 			//eng
 			else if (language == LANGUAGE.ENGLISH) {
-				name = "Mit_eng";
+				fileName = "Mit_eng";
 				_font = Resources.Load<Font>("Font/GochiHand-Regular");
 			} 
 			//esp
 			else if (language == LANGUAGE.SPANISH) {
-				name = "Mit_esp";
+				fileName = "Mit_esp";
 				_font = Resources.Load<Font>("Font/GochiHand-Regular");
 			} 
 			//rus
 			else if (language == LANGUAGE.RUSIAN) {
-				name = "Mit_rus";
+				fileName = "Mit_rus";
 				_font = Resources.Load<Font>("Font/Caveat-Bold");
 			} 
 
-			TextAsset textAssets = Resources.Load("LocalizationText/" + name) as TextAsset;
+			TextAsset textAssets = Resources.Load("LocalizationText/" + fileName) as TextAsset;
 			XmlDocument xmlDoc = new XmlDocument();
 			xmlDoc.XmlResolver = null;
 			xmlDoc.LoadXml(textAssets.text);
 
 			_languageDictionary.Clear();
 			XmlNode node = xmlDoc.SelectSingleNode("text/MITANEX");
-			foreach (XmlNode v in node)
+			foreach (XmlNode entry in node)
 			{
-				_languageDictionary.Add (v.LocalName, v.InnerText);
+				_languageDictionary.Add (entry.LocalName, entry.InnerText);
 			}
 			_languageString = GetLanguage (language);
 
@@ -268,32 +268,32 @@ public class SystemData : MonoBehaviour
 		}
 	}
 
-	public void SetBGM(bool isBool)
+	public void SetBGM(bool isOn)
 	{
-		DefineManager.Instance ().SetDefine (DefineType.SOUND_BGM, isBool ? 0 : 1);
+		DefineManager.Instance ().SetDefine (DefineType.SOUND_BGM, isOn ? 0 : 1);
 	}
 	public bool GetBGM()
 	{
-		int val = int.Parse ( DefineManager.Instance ().GetDefine (DefineType.SOUND_BGM).ToString() );
-		return val == 0 ? true : false;
+		int stored = int.Parse ( DefineManager.Instance ().GetDefine (DefineType.SOUND_BGM).ToString() );
+		return stored == 0 ? true : false;
 	}
-	public void SetSFX(bool isBool)
+	public void SetSFX(bool isOn)
 	{
-		DefineManager.Instance ().SetDefine (DefineType.SOUND_SFX, isBool ? 0 : 1);
+		DefineManager.Instance ().SetDefine (DefineType.SOUND_SFX, isOn ? 0 : 1);
 	}
 	public bool GetSFX()
 	{
-		int val = int.Parse ( DefineManager.Instance ().GetDefine (DefineType.SOUND_SFX).ToString() );
-		return val == 0 ? true : false;
+		int stored = int.Parse ( DefineManager.Instance ().GetDefine (DefineType.SOUND_SFX).ToString() );
+		return stored == 0 ? true : false;
 	}
 	
-	public void SetPUSH(bool isBool)
+	public void SetPUSH(bool isOn)
 	{
-		DefineManager.Instance ().SetDefine (DefineType.PUSH, isBool ? 0 : 1);
+		DefineManager.Instance ().SetDefine (DefineType.PUSH, isOn ? 0 : 1);
 	}
 	public bool GetPUSH()
 	{
-		int val = int.Parse ( DefineManager.Instance ().GetDefine (DefineType.PUSH).ToString() );
-		return val == 0 ? true : false;
+		int stored = int.Parse ( DefineManager.Instance ().GetDefine (DefineType.PUSH).ToString() );
+		return stored == 0 ? true : false;
 	}
 }
