@@ -100,11 +100,11 @@ public class GmData : MonoBehaviour
         }
         else
         {
-            MinimalJson.JsonObject andObject = jsonObject.get("android").asObject().get(nativeFieldName).asObject();
-            _nativeAdNetworkSeed[(int)NativeAdNetwork.IMobile] = andObject.get("i-mobile").asInt();
-            _nativeAdNetworkSeed[(int)NativeAdNetwork.Nend] = andObject.get("nend").asInt();
-            _nativeAdNetworkSeed[(int)NativeAdNetwork.AudienceNetwork] = andObject.get("FAN").asInt();
-            _nativeAdNetworkSeed[(int)NativeAdNetwork.Applovin] = andObject.get("applovin").asInt();
+            MinimalJson.JsonObject androidObject = jsonObject.get("android").asObject().get(nativeFieldName).asObject();
+            _nativeAdNetworkSeed[(int)NativeAdNetwork.IMobile] = androidObject.get("i-mobile").asInt();
+            _nativeAdNetworkSeed[(int)NativeAdNetwork.Nend] = androidObject.get("nend").asInt();
+            _nativeAdNetworkSeed[(int)NativeAdNetwork.AudienceNetwork] = androidObject.get("FAN").asInt();
+            _nativeAdNetworkSeed[(int)NativeAdNetwork.Applovin] = androidObject.get("applovin").asInt();
         }
 
         UserData.Get.SetAdViewCount(jsonObject.get("ad").asInt());
