@@ -253,10 +253,10 @@ public class AudioManager : MonoBehaviour {
 		go.GetComponent<AudioSource> ().Play ();
 		// Removes the temporary object one second after the clip ends. If the path does not load,
 		// audioClip is null and reading length throws.
-		StartCoroutine (this.Remove3DSountObject (go, audioClip.length + 1.0f));
+		StartCoroutine (this.Remove3DSoundObject (go, audioClip.length + 1.0f));
 	}
 
-	IEnumerator Remove3DSountObject(GameObject go, float delay) 
+	IEnumerator Remove3DSoundObject(GameObject go, float delay) 
 	{
 		yield return new WaitForSeconds(delay);
 		Destroy (go);
