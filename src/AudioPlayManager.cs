@@ -17,16 +17,16 @@ public class AudioPlayManager : MonoBehaviour
     {
         if (_instance == null)
         {
-            GameObject mainCanvas = Instantiate(Resources.Load(Constants.AUDIO_PLAY_MANAGER_PATH)) as GameObject;
-            mainCanvas.name = "AudioPlayManager";
-            _instance = mainCanvas.GetComponent<AudioPlayManager>();
-            DontDestroyOnLoad(mainCanvas);
+            GameObject managerObject = Instantiate(Resources.Load(Constants.AUDIO_PLAY_MANAGER_PATH)) as GameObject;
+            managerObject.name = "AudioPlayManager";
+            _instance = managerObject.GetComponent<AudioPlayManager>();
+            DontDestroyOnLoad(managerObject);
         }
         return _instance;
     }
 
     /// <summary>
-    /// Registers the clips in order, so BGMList must follow BGMType: PlayBGM(BGMType.Forest) plays
+    /// Registers the clips in order, so BGMList must follow BGMType: PlayBGM(BGMType.GAME) plays
     /// BGMList[1]. All music is set to loop.
     /// </summary>
     void Awake()
