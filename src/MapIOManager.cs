@@ -127,41 +127,41 @@ public class MapIOManager : MonoBehaviour
         map.shotCount = jsonObject.get("shotCount").asInt();
         int count;
         count = 0;
-        foreach (var index in jsonObject.get("starScore").asArray())
+        foreach (var score in jsonObject.get("starScore").asArray())
         {
-            map.starScore[count++] = index.asInt();
+            map.starScore[count++] = score.asInt();
         }
 
         map.bubbleSeed = new int[jsonObject.get("bubbleSeed").asArray().size()];
         count = 0;
-        foreach (var index in jsonObject.get("bubbleSeed").asArray())
+        foreach (var seed in jsonObject.get("bubbleSeed").asArray())
         {
-            map.bubbleSeed[count++] = index.asInt();
+            map.bubbleSeed[count++] = seed.asInt();
         }
 
         var jsonMission = jsonObject.get("mission").asObject();
         map.mission = new Mission();
         map.mission.missionType = (MISSION_TYPE)jsonMission.get("missionType").asInt();
         count = 0;
-        foreach (var index in jsonMission.get("missionCounts").asArray())
+        foreach (var missionCount in jsonMission.get("missionCounts").asArray())
         {
-            map.mission.missionCount[count] = index.asInt();
-            map.mission.missionRemainCount[count++] = index.asInt();
+            map.mission.missionCount[count] = missionCount.asInt();
+            map.mission.missionRemainCount[count++] = missionCount.asInt();
         }
 
 
         count = 0;
-        foreach (var count2 in jsonObject.get("ratio").asArray())
+        foreach (var ratio in jsonObject.get("ratio").asArray())
         {
-            map.randomRatio[count++] = count2.asInt();
+            map.randomRatio[count++] = ratio.asInt();
         }
 
         if (jsonObject.HasKey("map_ratio"))
         {
             count = 0;
-            foreach (var count3 in jsonObject.get("map_ratio").asArray())
+            foreach (var mapRatio in jsonObject.get("map_ratio").asArray())
             {
-                map.mapRandomRatio[count++] = count3.asInt();
+                map.mapRandomRatio[count++] = mapRatio.asInt();
             }
         }
         else
@@ -199,16 +199,16 @@ public class MapIOManager : MonoBehaviour
             map.shotCount = jsonObject.get("shotCount").asInt();
             int count;
             count = 0;
-            foreach (var index in jsonObject.get("starScore").asArray())
+            foreach (var score in jsonObject.get("starScore").asArray())
             {
-                map.starScore[count++] = index.asInt();
+                map.starScore[count++] = score.asInt();
             }
 
             map.bubbleSeed = new int[jsonObject.get("bubbleSeed").asArray().size()];
             count = 0;
-            foreach (var index in jsonObject.get("bubbleSeed").asArray())
+            foreach (var seed in jsonObject.get("bubbleSeed").asArray())
             {
-                map.bubbleSeed[count++] = index.asInt();
+                map.bubbleSeed[count++] = seed.asInt();
             }
 
 
@@ -216,24 +216,24 @@ public class MapIOManager : MonoBehaviour
             map.mission = new Mission();
             map.mission.missionType = (MISSION_TYPE)jsonMission.get("missionType").asInt();
             count = 0;
-            foreach (var index in jsonMission.get("missionCounts").asArray())
+            foreach (var missionCount in jsonMission.get("missionCounts").asArray())
             {
-                map.mission.missionCount[count] = index.asInt();
-                map.mission.missionRemainCount[count++] = index.asInt();
+                map.mission.missionCount[count] = missionCount.asInt();
+                map.mission.missionRemainCount[count++] = missionCount.asInt();
             }
 
 
             count = 0;
-            foreach (var count2 in jsonObject.get("ratio").asArray())
+            foreach (var ratio in jsonObject.get("ratio").asArray())
             {
-                map.randomRatio[count++] = count2.asInt();
+                map.randomRatio[count++] = ratio.asInt();
             }
 
 
             count = 0;
-            foreach (var count3 in jsonObject.get("map_ratio").asArray())
+            foreach (var mapRatio in jsonObject.get("map_ratio").asArray())
             {
-                map.mapRandomRatio[count++] = count3.asInt();
+                map.mapRandomRatio[count++] = mapRatio.asInt();
             }
 
             foreach (var index in jsonObject.get("korocke").asArray())
@@ -386,9 +386,9 @@ public class MapIOManager : MonoBehaviour
             System.IO.BinaryWriter bw = new System.IO.BinaryWriter(filestream);
 
             // Written as raw UTF-8 bytes with no byte order mark or length prefix.
-            byte[] array = System.Text.Encoding.UTF8.GetBytes(data);
+            byte[] bytes = System.Text.Encoding.UTF8.GetBytes(data);
 
-            bw.Write(array);
+            bw.Write(bytes);
             bw.Flush();
             bw.Close();
             filestream.Close();
