@@ -80,7 +80,7 @@ public class MaptoolUIController : MonoBehaviour
             _saveMissionButton.gameObject.SetActive(true);
             _saveMissionButton.onClick.AddListener(() => 
             {
-                JsonArray dic = new JsonArray();
+                JsonArray missions = new JsonArray();
 
                 // Stage files are looked up as Map/0001 to Map/0999, and missing numbers are
                 // skipped. Each file that exists must have stageIndex, shotCount and a mission
@@ -102,12 +102,12 @@ public class MaptoolUIController : MonoBehaviour
                     json.add("missionType", stageDes.get("mission").asObject().get("missionType").asInt() );
                     json.add("missionCounts", stageDes.get("mission").asObject().get("missionCounts").asArray() );
 
-                    dic.add(json);
+                    missions.add(json);
                 }
 
                 // Everything is written in one call after the loop, so an exception part way
                 // through saves nothing.
-                MapIOManager.GetSharedInstance().SaveLocal( "mission", dic.ToString() );
+                MapIOManager.GetSharedInstance().SaveLocal( "mission", missions.ToString() );
             });
         }
     }
@@ -245,9 +245,9 @@ public class MaptoolUIController : MonoBehaviour
                     _missionToggles[i].isOn = false;
                 }
 
-                // Selecting mission index 3 sets the last mission count field to 1; any other
-                // selection resets it to 0.
-                if( index == 3 )
+                // Selecting the QUESTION_BOX mission (index 3) sets the last mission count field
+                // to 1; any other selection resets it to 0.
+                if( index == (int)MISSION_TYPE.QUESTION_BOX )
                 {
                     _missionCount[_missionCount.Length-1].text = "1";
                 }
@@ -260,17 +260,17 @@ public class MaptoolUIController : MonoBehaviour
             {
                 // Turning the other toggles off from the on-branch also lands here. Those calls
                 // return at once, because the newly selected toggle is already on.
-                bool flag = true;
+                bool noneOn = true;
                 for( int i = 0; i < _missionToggles.Length; ++i )
                 {
                     if( _missionToggles[i].isOn )
                     {
-                        flag = false;
+                        noneOn = false;
                         return;
                     }
                 }
 
-                if( flag )
+                if( noneOn )
                 {
                     toggle.isOn = true;
                 }
@@ -288,39 +288,39 @@ public class MaptoolUIController : MonoBehaviour
         
     }
 
-    public void SetPalletScrollListener( System.Action<bool> aciton )
+    public void SetPalletScrollListener( System.Action<bool> action )
     {
         _palletScrollUpButton.onClick.AddListener(() =>
         {
-            aciton(true);
+            action(true);
         });
         _palletScrollDownButton.onClick.AddListener(() =>
         {
-            aciton(false);
+            action(false);
         });
     }
 
-    public void SetMapScrollListener( System.Action<bool> aciton )
+    public void SetMapScrollListener( System.Action<bool> action )
     {
         _mapScrollUpButton.onClick.AddListener(() =>
         {
-            aciton(true);
+            action(true);
         });
         _mapScrollDownButton.onClick.AddListener(() =>
         {
-            aciton(false);
+            action(false);
         });
     }
     
-    public void SetSeedScrollListener( System.Action<bool> aciton )
+    public void SetSeedScrollListener( System.Action<bool> action )
     {
         _seedScrollUpButton.onClick.AddListener(() =>
         {
-            aciton(true);
+            action(true);
         });
         _seedScrollDownButton.onClick.AddListener(() =>
         {
-            aciton(false);
+            action(false);
         });
     }
 
