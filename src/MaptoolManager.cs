@@ -18,7 +18,7 @@ public class MaptoolManager : MonoBehaviour
 
 
 
-    Vector2 _oldTouch = Vector2.zero;
+    Vector2 _beginTouch = Vector2.zero;
 
     List<int> _korockeIndexes = new List<int>();
 
@@ -211,25 +211,25 @@ public class MaptoolManager : MonoBehaviour
 
         // Empty or unparsable mission count fields become 0.
         var missionCounts = GetUIController().GetMissionCounts();
-        var ints = new int[missionCounts.Length];
+        var parsedCounts = new int[missionCounts.Length];
         for (int i = 0; i < missionCounts.Length; i++)
         {
             if (string.IsNullOrEmpty(missionCounts[i]) == false)
             {
-                int.TryParse(missionCounts[i], out ints[i]);
+                int.TryParse(missionCounts[i], out parsedCounts[i]);
             }
             else
             {
-                ints[i] = 0;
+                parsedCounts[i] = 0;
             }
         }
 
         Mission mission = new Mission();
         mission.missionType = (MISSION_TYPE)GetUIController().GetSelectedMissionIndex();
-        mission.missionCount = ints;
+        mission.missionCount = parsedCounts;
 
         // Slot 6 holds the korocke count. A korocke mission with none is not saved.
-        if (mission.missionType == MISSION_TYPE.KOROCKE && ints[6] == 0)
+        if (mission.missionType == MISSION_TYPE.KOROCKE && parsedCounts[6] == 0)
         {
             GetUIController().SetSystemLog("Korocke count is zero");
             return;
@@ -396,7 +396,7 @@ public class MaptoolManager : MonoBehaviour
     /// </summary>
     void DeleteKorocke(int index)
     {
-        if (_korockeIndexes.Exists(koroke => koroke == index) == false)
+        if (_korockeIndexes.Exists(korockeIndex => korockeIndex == index) == false)
         {
             return;
         }
@@ -411,7 +411,7 @@ public class MaptoolManager : MonoBehaviour
     /// </summary>
     void AddKorocke(int index)
     {
-        if (_korockeIndexes.Exists(koroke => koroke == index) == true)
+        if (_korockeIndexes.Exists(korockeIndex => korockeIndex == index) == true)
         {
             return;
         }
@@ -450,12 +450,12 @@ public class MaptoolManager : MonoBehaviour
 
     void SetBeginTouch(Vector2 point)
     {
-        _oldTouch = point;
+        _beginTouch = point;
     }
 
     Vector2 GetBeginTouch()
     {
-        return _oldTouch;
+        return _beginTouch;
     }
 
     public BoardController GetBoardController()
