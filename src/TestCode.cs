@@ -47,12 +47,12 @@ public class TestCode : MonoBehaviour
 
         for (int i = 0; i < Constants.MAX_MAP_PAGE_COUNT; ++i)
         {
-            for (int j = 0; j < 10; ++j)
+            for (int j = 0; j < Constants.MAX_STAGE_COUNT; ++j)
             {
                 string stageObject = "STAGEITEM" + (j + 1);
                 Button stageButton = _mapObjectList[i].transform.Find(stageObject).GetComponent<Button>();
                 // Numbers run ten per page, so page index 1, button 0 is stage 11.
-                int stageNum = i * 10 + (j + 1);
+                int stageNum = i * Constants.MAX_STAGE_COUNT + (j + 1);
                 stageButton.name = "Stage_" + stageNum;
                 stageButton.onClick.AddListener(delegate
                 {
