@@ -2,7 +2,7 @@ using UnityEngine;
 
 public static class NLOG
 {
-    public static void Nlog(string cla, string method, string str = "")
+    public static void Nlog(string className, string method, string str = "")
     {
     }
 }
