@@ -1587,22 +1587,22 @@ public class UserData : MonoBehaviour {
     }
 
     /// <summary>
-    /// Returns the star cost of the first locked slot. When every slot is open, count stays 0 and
-    /// the cost of slot 0 is returned. OPEN_SLOT_STAR_COUNT needs at least as many entries as the
-    /// slot list.
+    /// Returns the star cost of the first locked slot. When every slot is open, the index stays 0
+    /// and the cost of slot 0 is returned. OPEN_SLOT_STAR_COUNT needs at least as many entries as
+    /// the slot list.
     /// </summary>
     public int GetUnlockSlotStarCount()
     {
-        int count = 0;
+        int slotIndex = 0;
         for(int i = 0; i < GetUnlockSlotList().Count; ++i)
         {
             if(GetUnlockSlot(i) == false)
             {
-                count = i;
+                slotIndex = i;
                 break;
             }
         }
-        return Constants.OPEN_SLOT_STAR_COUNT[count];
+        return Constants.OPEN_SLOT_STAR_COUNT[slotIndex];
     }
 
     public int GetUsedCharacter(int index)
