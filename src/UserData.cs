@@ -239,9 +239,9 @@ public class UserData : MonoBehaviour {
     /// <summary>
     /// Registration is marked only by the key existing. IsRegistUser ignores the stored value.
     /// </summary>
-    public void SetRegistUser(bool isBool = true)
+    public void SetRegistUser(bool isRegist = true)
     {
-        if (isBool)
+        if (isRegist)
             DefineManager.Instance().SetDefine(DefineType.REGIST_USER, 1);
         else
             DefineManager.Instance().RemoveDefine(DefineType.REGIST_USER);
@@ -249,38 +249,38 @@ public class UserData : MonoBehaviour {
 
     public void InitCharacterInfo()
     {
-        int incre = 0;
+        int characterIndex = 0;
         _characterInfoList = new List<CharacterInfo>();
 
         XmlDocument doc = new XmlDocument();
 
         // LANGUAGE must be 0, 1, 2, 4, 5 or 7. Only those codes have a character file here.
-        if (int.Parse(DefineManager.Instance().GetDefine(DefineType.LANGUAGE).ToString()) == 1)
+        if (int.Parse(DefineManager.Instance().GetDefine(DefineType.LANGUAGE).ToString()) == (int)LANGUAGE.KOREAN)
         {
             TextAsset charAsset = Resources.Load("NEKO_INFO/Neko_Char_Data_kor") as TextAsset;
             doc.LoadXml(charAsset.text);
         }
-        else if (int.Parse(DefineManager.Instance().GetDefine(DefineType.LANGUAGE).ToString()) == 2)
+        else if (int.Parse(DefineManager.Instance().GetDefine(DefineType.LANGUAGE).ToString()) == (int)LANGUAGE.JAPANES)
         {
             TextAsset charAsset = Resources.Load("NEKO_INFO/Neko_Char_Data_jpn") as TextAsset;
             doc.LoadXml(charAsset.text);
         }
-        else if (int.Parse(DefineManager.Instance().GetDefine(DefineType.LANGUAGE).ToString()) == 4)
+        else if (int.Parse(DefineManager.Instance().GetDefine(DefineType.LANGUAGE).ToString()) == (int)LANGUAGE.CHINES_TRADITINAL)
         {
             TextAsset charAsset = Resources.Load("NEKO_INFO/Neko_Char_Data_chs_td") as TextAsset;
             doc.LoadXml(charAsset.text);
         }
-        else if (int.Parse(DefineManager.Instance().GetDefine(DefineType.LANGUAGE).ToString()) == 0)
+        else if (int.Parse(DefineManager.Instance().GetDefine(DefineType.LANGUAGE).ToString()) == (int)LANGUAGE.ENGLISH)
         {
             TextAsset charAsset = Resources.Load("NEKO_INFO/Neko_Char_Data_eng") as TextAsset;
             doc.LoadXml(charAsset.text);
         }
-        else if (int.Parse(DefineManager.Instance().GetDefine(DefineType.LANGUAGE).ToString()) == 7)
+        else if (int.Parse(DefineManager.Instance().GetDefine(DefineType.LANGUAGE).ToString()) == (int)LANGUAGE.SPANISH)
         {
             TextAsset charAsset = Resources.Load("NEKO_INFO/Neko_Char_Data_esp") as TextAsset;
             doc.LoadXml(charAsset.text);
         }
-        else if (int.Parse(DefineManager.Instance().GetDefine(DefineType.LANGUAGE).ToString()) == 5) //rus
+        else if (int.Parse(DefineManager.Instance().GetDefine(DefineType.LANGUAGE).ToString()) == (int)LANGUAGE.RUSIAN) //rus
         {
             TextAsset charAsset = Resources.Load("NEKO_INFO/Neko_Char_Data_rus") as TextAsset;
             doc.LoadXml(charAsset.text);
@@ -320,7 +320,7 @@ public class UserData : MonoBehaviour {
             else
                 itemType = ITEM_TYPE.UNLIMITE_60;
 
-            int ItemValue = int.Parse(node.ChildNodes[3].InnerText);
+            int itemValue = int.Parse(node.ChildNodes[3].InnerText);
 
             int grade = int.Parse(node.ChildNodes[4].InnerText);
 
@@ -328,9 +328,9 @@ public class UserData : MonoBehaviour {
 
             string info = node.ChildNodes[6].InnerText;
 
-            CharacterInfo cInfo = new CharacterInfo(incre, name, isKind, itemType, ItemValue, grade, bonus, info);
+            CharacterInfo cInfo = new CharacterInfo(characterIndex, name, isKind, itemType, itemValue, grade, bonus, info);
             _characterInfoList.Add(cInfo);
-            incre++;
+            characterIndex++;
         }
     }
 
@@ -412,11 +412,11 @@ public class UserData : MonoBehaviour {
         if (DefineManager.Instance().IsDefine(DefineType.CLEAR_STAGE))
         {
             NLOG.Nlog("UserData", "Load", "CLEAR_STAGE : " + DefineManager.Instance().GetDefine(DefineType.CLEAR_STAGE).ToString());
-            string[] val = DefineManager.Instance().GetDefine(DefineType.CLEAR_STAGE).ToString().Split(',');
+            string[] entries = DefineManager.Instance().GetDefine(DefineType.CLEAR_STAGE).ToString().Split(',');
             for (int i = 0; i < Constants.MAX_STAGE_COUNT * Constants.MAX_MAP_PAGE_COUNT; ++i)
             {
-                if (i < val.Length)
-                    _playerState.ClearStageList.Add(val[i] == "1" ? true : false);
+                if (i < entries.Length)
+                    _playerState.ClearStageList.Add(entries[i] == "1" ? true : false);
                 else
                     _playerState.ClearStageList.Add(false);
             }
@@ -433,11 +433,11 @@ public class UserData : MonoBehaviour {
         if (DefineManager.Instance().IsDefine(DefineType.CLEAR_STAR))
         {
             NLOG.Nlog("UserData", "Load", "CLEAR_STAR : " + DefineManager.Instance().GetDefine(DefineType.CLEAR_STAR).ToString());
-            string[] val = DefineManager.Instance().GetDefine(DefineType.CLEAR_STAR).ToString().Split(',');
+            string[] entries = DefineManager.Instance().GetDefine(DefineType.CLEAR_STAR).ToString().Split(',');
             for (int i = 0; i < Constants.MAX_STAGE_COUNT * Constants.MAX_MAP_PAGE_COUNT; ++i)
             {
-                if (i < val.Length)
-                    _playerState.ClearStarList.Add(int.Parse(val[i]));
+                if (i < entries.Length)
+                    _playerState.ClearStarList.Add(int.Parse(entries[i]));
                 else
                     _playerState.ClearStarList.Add(0);
             }
@@ -452,11 +452,11 @@ public class UserData : MonoBehaviour {
         if(DefineManager.Instance().IsDefine(DefineType.CLEAR_SCORE))
         {
             NLOG.Nlog("UserData", "Load", "CLEAR_SCORE : " + DefineManager.Instance().GetDefine(DefineType.CLEAR_SCORE).ToString());
-            string[] val = DefineManager.Instance().GetDefine(DefineType.CLEAR_SCORE).ToString().Split(',');
+            string[] entries = DefineManager.Instance().GetDefine(DefineType.CLEAR_SCORE).ToString().Split(',');
             for(int i = 0; i < Constants.MAX_STAGE_COUNT * Constants.MAX_MAP_PAGE_COUNT; ++i)
             {
-                if (i < val.Length)
-                    _playerState.ClearScoreList.Add(int.Parse(val[i]));
+                if (i < entries.Length)
+                    _playerState.ClearScoreList.Add(int.Parse(entries[i]));
                 else
                     _playerState.ClearScoreList.Add(0);
             }
@@ -501,10 +501,10 @@ public class UserData : MonoBehaviour {
         // slot starts at -1.
         if (DefineManager.Instance().IsDefine(DefineType.USED_CHARACTER))
         {
-            string[] val = DefineManager.Instance().GetDefine(DefineType.USED_CHARACTER).ToString().Split(',');
-            for(int i = 0; i < val.Length; ++i)
+            string[] entries = DefineManager.Instance().GetDefine(DefineType.USED_CHARACTER).ToString().Split(',');
+            for(int i = 0; i < entries.Length; ++i)
             {
-                _playerState.UsedCharacterList.Add(int.Parse(val[i]));
+                _playerState.UsedCharacterList.Add(int.Parse(entries[i]));
             }
         }
         else
@@ -518,11 +518,11 @@ public class UserData : MonoBehaviour {
         // list.
         if(DefineManager.Instance().IsDefine(DefineType.UNLOCK_SLOT))
         {
-            string[] val = DefineManager.Instance().GetDefine(DefineType.UNLOCK_SLOT).ToString().Split(',');
+            string[] entries = DefineManager.Instance().GetDefine(DefineType.UNLOCK_SLOT).ToString().Split(',');
            
-            for (int i = 0; i < val.Length; ++i)
+            for (int i = 0; i < entries.Length; ++i)
             {
-                _playerState.UnlockSlotList.Add(val[i] == "1" ? true : false);
+                _playerState.UnlockSlotList.Add(entries[i] == "1" ? true : false);
             }
         }
         else
@@ -589,73 +589,73 @@ public class UserData : MonoBehaviour {
         DefineManager.Instance().SetDefine(DefineType.LAST_STAGE, _playerState.LastStage);
 
         // Clear Stage
-        string val = string.Empty;
+        string clearStage = string.Empty;
         // Written at full length and padded with "0", so Load always finds one entry per stage.
         for(int i = 0; i < Constants.MAX_MAP_PAGE_COUNT * Constants.MAX_STAGE_COUNT; ++i)
         {
             if (i < _playerState.ClearStageList.Count)
-                val += (_playerState.ClearStageList[i] == false ? 0 : 1);
+                clearStage += (_playerState.ClearStageList[i] == false ? 0 : 1);
             else
-                val += "0";
+                clearStage += "0";
 
             if (i < Constants.MAX_MAP_PAGE_COUNT * Constants.MAX_STAGE_COUNT - 1)
-                val += ",";
+                clearStage += ",";
         }
-        DefineManager.Instance().SetDefine(DefineType.CLEAR_STAGE, val);
+        DefineManager.Instance().SetDefine(DefineType.CLEAR_STAGE, clearStage);
 
         // Clear Star
-        string val2 = string.Empty;
+        string clearStar = string.Empty;
         for(int i = 0; i < Constants.MAX_MAP_PAGE_COUNT * Constants.MAX_STAGE_COUNT; ++i)
         {
             if (i < _playerState.ClearStarList.Count)
-                val2 += _playerState.ClearStarList[i];
+                clearStar += _playerState.ClearStarList[i];
             else
-                val2 += "0";
+                clearStar += "0";
 
             if (i < Constants.MAX_MAP_PAGE_COUNT * Constants.MAX_STAGE_COUNT - 1)
-                val2 += ",";
+                clearStar += ",";
         }
-        DefineManager.Instance().SetDefine(DefineType.CLEAR_STAR, val2);
+        DefineManager.Instance().SetDefine(DefineType.CLEAR_STAR, clearStar);
 
         
         // Clear Score
-        string val3 = string.Empty;
+        string clearScore = string.Empty;
         for(int i = 0; i < Constants.MAX_MAP_PAGE_COUNT * Constants.MAX_STAGE_COUNT; ++i)
         {
             if (i < _playerState.ClearScoreList.Count)
-                val3 += _playerState.ClearScoreList[i];
+                clearScore += _playerState.ClearScoreList[i];
             else
-                val3 += "0";
+                clearScore += "0";
 
             if (i < Constants.MAX_MAP_PAGE_COUNT * Constants.MAX_STAGE_COUNT - 1)
-                val3 += ",";
+                clearScore += ",";
         }
-        DefineManager.Instance().SetDefine(DefineType.CLEAR_SCORE, val3);
+        DefineManager.Instance().SetDefine(DefineType.CLEAR_SCORE, clearScore);
 
         // Character
-        string val4 = string.Empty;
+        string character = string.Empty;
         for(int i = 0; i < Constants.MAX_CHARACTER_COUNT; ++i)
         {
             if (i < _playerState.CharacterList.Count)
-                val4 += (_playerState.CharacterList[i] == false ? 0 : 1);
+                character += (_playerState.CharacterList[i] == false ? 0 : 1);
             else
-                val4 += "0";
+                character += "0";
 
             if (i < _playerState.CharacterList.Count - 1)
-                val4 += ",";
+                character += ",";
         }
-        DefineManager.Instance().SetDefine(DefineType.CHARACTER, val4);
+        DefineManager.Instance().SetDefine(DefineType.CHARACTER, character);
 
         // Used Character
-        string val5 = string.Empty;
+        string usedCharacter = string.Empty;
         for(int i = 0; i < _playerState.UsedCharacterList.Count; ++i)
         {
-            val5 += _playerState.UsedCharacterList[i].ToString();
+            usedCharacter += _playerState.UsedCharacterList[i].ToString();
 
             if (i < _playerState.UsedCharacterList.Count - 1)
-                val5 += ",";
+                usedCharacter += ",";
         }
-        DefineManager.Instance().SetDefine(DefineType.USED_CHARACTER, val5);
+        DefineManager.Instance().SetDefine(DefineType.USED_CHARACTER, usedCharacter);
 
         // Unlock Slot
         string unlockSlot = string.Empty;
@@ -693,9 +693,9 @@ public class UserData : MonoBehaviour {
         return _isClearNewStage;
     }
 
-    public void SetClearNewStage(bool isbool)
+    public void SetClearNewStage(bool isClearNewStage)
     {
-        _isClearNewStage = isbool;
+        _isClearNewStage = isClearNewStage;
 
         // The achievement is reported at most once. The PlayerPrefs marker is written only when
         // the report succeeds, so an unauthenticated or failed attempt is retried on a later
@@ -721,10 +721,10 @@ public class UserData : MonoBehaviour {
     /// <summary>
     /// Keeps the star count from before the improved clear for later display.
     /// </summary>
-    public void SetClearNewStar(bool isbool, int prevStarCount = 0)
+    public void SetClearNewStar(bool isClearNewStar, int prevStarCount = 0)
     {
         _prevStarCount = prevStarCount;
-        _isClearNewStar = isbool;
+        _isClearNewStar = isClearNewStar;
     }
 
     public bool GetClearNewStar()
@@ -744,13 +744,13 @@ public class UserData : MonoBehaviour {
 
     public int GetRetryStageIndex()
     {
-        return _isRetryIndex;
+        return _retryStageIndex;
     }
 
-    public void SetRetry(bool isBool, int stageIndex)
+    public void SetRetry(bool isRetry, int stageIndex)
     {
-        _isRetry = isBool;
-        _isRetryIndex = stageIndex;
+        _isRetry = isRetry;
+        _retryStageIndex = stageIndex;
     }
 
     public PlayerData GetPlayerData()
@@ -814,47 +814,47 @@ public class UserData : MonoBehaviour {
 
     void SaveStageData()
     {
-        string val = string.Empty;
+        string clearStage = string.Empty;
         for (int i = 0; i < Constants.MAX_MAP_PAGE_COUNT * Constants.MAX_STAGE_COUNT; ++i)
         {
             if (i < _playerState.ClearStageList.Count)
-                val += (_playerState.ClearStageList[i] == false ? 0 : 1);
+                clearStage += (_playerState.ClearStageList[i] == false ? 0 : 1);
             else
-                val += "0";
+                clearStage += "0";
 
             if (i < Constants.MAX_MAP_PAGE_COUNT * Constants.MAX_STAGE_COUNT - 1)
-                val += ",";
+                clearStage += ",";
         }
-        DefineManager.Instance().SetDefine(DefineType.CLEAR_STAGE, val);
+        DefineManager.Instance().SetDefine(DefineType.CLEAR_STAGE, clearStage);
 
         // Clear Star
-        string val2 = string.Empty;
+        string clearStar = string.Empty;
         for (int i = 0; i < Constants.MAX_MAP_PAGE_COUNT * Constants.MAX_STAGE_COUNT; ++i)
         {
             if (i < _playerState.ClearStarList.Count)
-                val2 += _playerState.ClearStarList[i];
+                clearStar += _playerState.ClearStarList[i];
             else
-                val2 += "0";
+                clearStar += "0";
 
             if (i < Constants.MAX_MAP_PAGE_COUNT * Constants.MAX_STAGE_COUNT - 1)
-                val2 += ",";
+                clearStar += ",";
         }
-        DefineManager.Instance().SetDefine(DefineType.CLEAR_STAR, val2);
+        DefineManager.Instance().SetDefine(DefineType.CLEAR_STAR, clearStar);
 
 
         // Clear Score
-        string val3 = string.Empty;
+        string clearScore = string.Empty;
         for (int i = 0; i < Constants.MAX_MAP_PAGE_COUNT * Constants.MAX_STAGE_COUNT; ++i)
         {
             if (i < _playerState.ClearScoreList.Count)
-                val3 += _playerState.ClearScoreList[i];
+                clearScore += _playerState.ClearScoreList[i];
             else
-                val3 += "0";
+                clearScore += "0";
 
             if (i < Constants.MAX_MAP_PAGE_COUNT * Constants.MAX_STAGE_COUNT - 1)
-                val3 += ",";
+                clearScore += ",";
         }
-        DefineManager.Instance().SetDefine(DefineType.CLEAR_SCORE, val3);
+        DefineManager.Instance().SetDefine(DefineType.CLEAR_SCORE, clearScore);
     }
 
     /// <summary>
@@ -915,7 +915,7 @@ public class UserData : MonoBehaviour {
         return _playerState.Heart + _playerState.HeartPay;
     }
 
-    void UserHeart()
+    void UseHeart()
     {
         if (_playerState.Heart + _playerState.HeartPay > 0)
         {
@@ -1006,7 +1006,7 @@ public class UserData : MonoBehaviour {
             ServerDataManager.Get.UploadStage(stageIndex);
 
         // 하트 1개 증가
-        if (!_playerState.isInfinityHeart && (_playerState.Heart + _playerState.HeartPay) < 5)
+        if (!_playerState.isInfinityHeart && (_playerState.Heart + _playerState.HeartPay) < Constants.MAX_HEART_COUNT)
             _playerState.Heart++;
         Save();
     }
@@ -1174,7 +1174,7 @@ public class UserData : MonoBehaviour {
     public void UseStartItem()
     {
         if (!_playerState.isInfinityHeart)
-            UserHeart();               // 하트 소모
+            UseHeart();               // 하트 소모
 
         // 아이템 소모
         if (isPlusBall)
@@ -1247,17 +1247,17 @@ public class UserData : MonoBehaviour {
             // Timed packs refill free hearts to 5 and set the expiry from now, replacing any
             // expiry that is still running. HEART_EVENT_3 runs for 30 minutes.
             case BUY_TYPE.UNLIMIT_3:
-                _playerState.Heart = 5;
+                _playerState.Heart = Constants.MAX_HEART_COUNT;
                 _playerState.isInfinityHeart = true;
                 _playerState.infinityHeartTime = DateTime.Now.AddHours(3.0f);
                 break;
             case BUY_TYPE.UNLIMIT_24:
-                _playerState.Heart = 5;
+                _playerState.Heart = Constants.MAX_HEART_COUNT;
                 _playerState.isInfinityHeart = true;
                 _playerState.infinityHeartTime = DateTime.Now.AddHours(24f);
                 break;
             case BUY_TYPE.HEART_EVENT_3:
-                _playerState.Heart = 5;
+                _playerState.Heart = Constants.MAX_HEART_COUNT;
                 _playerState.isInfinityHeart = true;
                 _playerState.infinityHeartTime = DateTime.Now.AddMinutes(30f);
                 break;
@@ -1326,17 +1326,17 @@ public class UserData : MonoBehaviour {
                 _playerState.Heart += amount;
                 break;
             case BUY_TYPE.UNLIMIT_3:
-                _playerState.Heart = 5;
+                _playerState.Heart = Constants.MAX_HEART_COUNT;
                 _playerState.isInfinityHeart = true;
                 _playerState.infinityHeartTime = DateTime.Now.AddHours(3.0f);
                 break;
             case BUY_TYPE.UNLIMIT_24:
-                _playerState.Heart = 5;
+                _playerState.Heart = Constants.MAX_HEART_COUNT;
                 _playerState.isInfinityHeart = true;
                 _playerState.infinityHeartTime = DateTime.Now.AddHours(24f);
                 break;
             case BUY_TYPE.HEART_EVENT_3:
-                _playerState.Heart = 5;
+                _playerState.Heart = Constants.MAX_HEART_COUNT;
                 _playerState.isInfinityHeart = true;
                 _playerState.infinityHeartTime = DateTime.Now.AddMinutes(30f);
                 break;
@@ -1395,7 +1395,7 @@ public class UserData : MonoBehaviour {
         if (_playerState.PresentCount == 0)
             DefineManager.Instance().SetDefine(DefineType.PRESENTS_RESET_DATE, DateTime.Today.ToString());
         _playerState.PresentCount++;
-        _playerState.PresentCount = Mathf.Min(_playerState.PresentCount, 5);
+        _playerState.PresentCount = Mathf.Min(_playerState.PresentCount, Constants.MAX_PRESENT_COUNT);
         Save();
     }
 
@@ -1587,22 +1587,22 @@ public class UserData : MonoBehaviour {
     }
 
     /// <summary>
-    /// Returns the star cost of the first locked slot. When every slot is open, count stays 0 and
-    /// the cost of slot 0 is returned. OPEN_SLOT_STAR_COUNT needs at least as many entries as the
-    /// slot list.
+    /// Returns the star cost of the first locked slot. When every slot is open, the index stays 0
+    /// and the cost of slot 0 is returned. OPEN_SLOT_STAR_COUNT needs at least as many entries as
+    /// the slot list.
     /// </summary>
     public int GetUnlockSlotStarCount()
     {
-        int count = 0;
+        int slotIndex = 0;
         for(int i = 0; i < GetUnlockSlotList().Count; ++i)
         {
             if(GetUnlockSlot(i) == false)
             {
-                count = i;
+                slotIndex = i;
                 break;
             }
         }
-        return Constants.OPEN_SLOT_STAR_COUNT[count];
+        return Constants.OPEN_SLOT_STAR_COUNT[slotIndex];
     }
 
     public int GetUsedCharacter(int index)
@@ -1703,17 +1703,17 @@ public class UserData : MonoBehaviour {
         // GetLastStageIndex rescans the clear flags on every call, so a stage cleared moments ago
         // already moves the player into the next band. Unity's int Random.Range excludes its
         // maximum, so Range(0, 486) yields indices 0 to 485.
-        if (GetLastStageIndex() < 25)
+        if (GetLastStageIndex() < Constants.ITEM_READY_STAGE_1)
         {
             // 1 stage
             return _presentItemType[UnityEngine.Random.Range(0, 486)];
         }
-        else if (GetLastStageIndex() < 35)
+        else if (GetLastStageIndex() < Constants.ITEM_READY_STAGE_2)
         {
             // 2 stage
             return _presentItemType[UnityEngine.Random.Range(0, 524)];
         }
-        else if (GetLastStageIndex() < 47)
+        else if (GetLastStageIndex() < Constants.ITEM_READY_STAGE_3)
         {
             // 3 stage
             return _presentItemType[UnityEngine.Random.Range(0, 562)];
@@ -1886,7 +1886,7 @@ public class UserData : MonoBehaviour {
 
     private bool _isClearNewStage = false;
     private bool _isRetry = false;
-    private int _isRetryIndex = 0;
+    private int _retryStageIndex = 0;
 
     private bool _isClearNewStar = false;
     private int _prevStarCount = 0;
