@@ -592,19 +592,15 @@ public class TutorialController : MonoBehaviour
             _textBalloon.SetActive(true);
             SystemData.Get.SetLanguageByKey(_textBalloon.GetComponentInChildren<Text>(), "Tuto_Play03_1");
 
-            MeshRenderer shotMitanex_renderer = shotMitanex.GetComponent<MeshRenderer>();
-            shotMitanex_renderer.sortingOrder += ADD_DEPTH;
+            shotMitanex.GetComponent<MeshRenderer>().sortingOrder += ADD_DEPTH;
 
-            MeshRenderer shotMitanex_superBird_renderer = shotMitanex.transform.Find("SuperBird").GetComponent<MeshRenderer>();
-            shotMitanex_superBird_renderer.sortingOrder += ADD_DEPTH;
+            shotMitanex.transform.Find("SuperBird").GetComponent<MeshRenderer>().sortingOrder += ADD_DEPTH;
 
             shotMitanex.transform.Find("CCanvas").GetComponent<Canvas>().sortingOrder += ADD_DEPTH;
 
-            SpriteRenderer shotBubble_renderer = boardController.GetShotBubble().GetComponent<SpriteRenderer>();
-            shotBubble_renderer.sortingOrder += ADD_DEPTH;
+            boardController.GetShotBubble().GetComponent<SpriteRenderer>().sortingOrder += ADD_DEPTH;
 
-            SpriteRenderer subBubble_renderer = boardController.GetSubBubble().GetComponent<SpriteRenderer>();
-            subBubble_renderer.sortingOrder += ADD_DEPTH;
+            boardController.GetSubBubble().GetComponent<SpriteRenderer>().sortingOrder += ADD_DEPTH;
 
             GameObject newFinger = Instantiate(_fingerPrefab, transform);
             // A fixed world position, not a board cell.
@@ -627,19 +623,15 @@ public class TutorialController : MonoBehaviour
                 return;
             }
 
-            MeshRenderer shotMitanex_renderer = shotMitanex.GetComponent<MeshRenderer>();
-            shotMitanex_renderer.sortingOrder -= ADD_DEPTH;
+            shotMitanex.GetComponent<MeshRenderer>().sortingOrder -= ADD_DEPTH;
 
-            MeshRenderer shotMitanex_superBird_renderer = shotMitanex.transform.Find("SuperBird").GetComponent<MeshRenderer>();
-            shotMitanex_superBird_renderer.sortingOrder -= ADD_DEPTH;
+            shotMitanex.transform.Find("SuperBird").GetComponent<MeshRenderer>().sortingOrder -= ADD_DEPTH;
 
             shotMitanex.transform.Find("CCanvas").GetComponent<Canvas>().sortingOrder -= ADD_DEPTH;
 
-            SpriteRenderer shotBubble_renderer = boardController.GetShotBubble().GetComponent<SpriteRenderer>();
-            shotBubble_renderer.sortingOrder -= ADD_DEPTH;
+            boardController.GetShotBubble().GetComponent<SpriteRenderer>().sortingOrder -= ADD_DEPTH;
 
-            SpriteRenderer subBubble_renderer = boardController.GetSubBubble().GetComponent<SpriteRenderer>();
-            subBubble_renderer.sortingOrder -= ADD_DEPTH;
+            boardController.GetSubBubble().GetComponent<SpriteRenderer>().sortingOrder -= ADD_DEPTH;
 
             DestroyAllFinger();
             _blackout.SetActive(false);
@@ -710,30 +702,21 @@ public class TutorialController : MonoBehaviour
             balloonSize.x = 600;
             _textBalloon.GetComponentInChildren<Image>().GetComponent<RectTransform>().sizeDelta = balloonSize;
 
-            MeshRenderer shotMitanex_renderer = shotMitanex.GetComponent<MeshRenderer>();
-            shotMitanex_renderer.sortingOrder += ADD_DEPTH;
+            shotMitanex.GetComponent<MeshRenderer>().sortingOrder += ADD_DEPTH;
 
-            MeshRenderer shotMitanex_superBird_renderer = shotMitanex.transform.Find("SuperBird").GetComponent<MeshRenderer>();
-            shotMitanex_superBird_renderer.sortingOrder += ADD_DEPTH;
+            shotMitanex.transform.Find("SuperBird").GetComponent<MeshRenderer>().sortingOrder += ADD_DEPTH;
 
             shotMitanex.transform.Find("CCanvas").GetComponent<Canvas>().sortingOrder += ADD_DEPTH;
 
             // Each of these seven cells must hold a bubble here. The same cells are raised again
             // in phase 3.
-            SpriteRenderer bubble_1th = board[8, 8].bubble.GetComponent<SpriteRenderer>();
-            bubble_1th.sortingOrder += ADD_DEPTH;
-            SpriteRenderer bubble_2th = board[10, 8].bubble.GetComponent<SpriteRenderer>();
-            bubble_2th.sortingOrder += ADD_DEPTH;
-            SpriteRenderer bubble_3th = board[7, 9].bubble.GetComponent<SpriteRenderer>();
-            bubble_3th.sortingOrder += ADD_DEPTH;
-            SpriteRenderer bubble_4th = board[9, 9].bubble.GetComponent<SpriteRenderer>();
-            bubble_4th.sortingOrder += ADD_DEPTH;
-            SpriteRenderer bubble_5th = board[11, 9].bubble.GetComponent<SpriteRenderer>();
-            bubble_5th.sortingOrder += ADD_DEPTH;
-            SpriteRenderer bubble_6th = board[8, 10].bubble.GetComponent<SpriteRenderer>();
-            bubble_6th.sortingOrder += ADD_DEPTH;
-            SpriteRenderer bubble_7th = board[10, 10].bubble.GetComponent<SpriteRenderer>();
-            bubble_7th.sortingOrder += ADD_DEPTH;
+            board[8, 8].bubble.GetComponent<SpriteRenderer>().sortingOrder += ADD_DEPTH;
+            board[10, 8].bubble.GetComponent<SpriteRenderer>().sortingOrder += ADD_DEPTH;
+            board[7, 9].bubble.GetComponent<SpriteRenderer>().sortingOrder += ADD_DEPTH;
+            board[9, 9].bubble.GetComponent<SpriteRenderer>().sortingOrder += ADD_DEPTH;
+            board[11, 9].bubble.GetComponent<SpriteRenderer>().sortingOrder += ADD_DEPTH;
+            board[8, 10].bubble.GetComponent<SpriteRenderer>().sortingOrder += ADD_DEPTH;
+            board[10, 10].bubble.GetComponent<SpriteRenderer>().sortingOrder += ADD_DEPTH;
 
             SpriteRenderer shotBubble = boardController.GetShotBubble().GetComponent<SpriteRenderer>();
             shotBubble.sortingOrder += ADD_DEPTH;
@@ -784,20 +767,13 @@ public class TutorialController : MonoBehaviour
                 _textBalloon.GetComponent<RectTransform>().localPosition = new Vector3(-50, 170, 0);
                 SystemData.Get.SetLanguageByKey(_textBalloon.GetComponentInChildren<Text>(), "Tuto_Play02_2");
 
-                SpriteRenderer bubble_1th = board[8, 8].bubble.GetComponent<SpriteRenderer>();
-                bubble_1th.sortingOrder += ADD_DEPTH;
-                SpriteRenderer bubble_2th = board[10, 8].bubble.GetComponent<SpriteRenderer>();
-                bubble_2th.sortingOrder += ADD_DEPTH;
-                SpriteRenderer bubble_3th = board[7, 9].bubble.GetComponent<SpriteRenderer>();
-                bubble_3th.sortingOrder += ADD_DEPTH;
-                SpriteRenderer bubble_4th = board[9, 9].bubble.GetComponent<SpriteRenderer>();
-                bubble_4th.sortingOrder += ADD_DEPTH;
-                SpriteRenderer bubble_5th = board[11, 9].bubble.GetComponent<SpriteRenderer>();
-                bubble_5th.sortingOrder += ADD_DEPTH;
-                SpriteRenderer bubble_6th = board[8, 10].bubble.GetComponent<SpriteRenderer>();
-                bubble_6th.sortingOrder += ADD_DEPTH;
-                SpriteRenderer bubble_7th = board[10, 10].bubble.GetComponent<SpriteRenderer>();
-                bubble_7th.sortingOrder += ADD_DEPTH;
+                board[8, 8].bubble.GetComponent<SpriteRenderer>().sortingOrder += ADD_DEPTH;
+                board[10, 8].bubble.GetComponent<SpriteRenderer>().sortingOrder += ADD_DEPTH;
+                board[7, 9].bubble.GetComponent<SpriteRenderer>().sortingOrder += ADD_DEPTH;
+                board[9, 9].bubble.GetComponent<SpriteRenderer>().sortingOrder += ADD_DEPTH;
+                board[11, 9].bubble.GetComponent<SpriteRenderer>().sortingOrder += ADD_DEPTH;
+                board[8, 10].bubble.GetComponent<SpriteRenderer>().sortingOrder += ADD_DEPTH;
+                board[10, 10].bubble.GetComponent<SpriteRenderer>().sortingOrder += ADD_DEPTH;
 
                 GameObject newFinger = Instantiate(_fingerPrefab, transform);
                 newFinger.transform.position = board[18, 4].position;
@@ -839,12 +815,10 @@ public class TutorialController : MonoBehaviour
             balloonSize.x = 650;
             _textBalloon.GetComponentInChildren<Image>().GetComponent<RectTransform>().sizeDelta = balloonSize;
 
-            MeshRenderer shotMitanex_renderer = shotMitanex.GetComponent<MeshRenderer>();
             // Undoes the launcher raise from phase 1.
-            shotMitanex_renderer.sortingOrder -= ADD_DEPTH;
+            shotMitanex.GetComponent<MeshRenderer>().sortingOrder -= ADD_DEPTH;
 
-            MeshRenderer shotMitanex_superBird_renderer = shotMitanex.transform.Find("SuperBird").GetComponent<MeshRenderer>();
-            shotMitanex_superBird_renderer.sortingOrder -= ADD_DEPTH;
+            shotMitanex.transform.Find("SuperBird").GetComponent<MeshRenderer>().sortingOrder -= ADD_DEPTH;
 
             shotMitanex.transform.Find("CCanvas").GetComponent<Canvas>().sortingOrder -= ADD_DEPTH;
 
@@ -899,18 +873,14 @@ public class TutorialController : MonoBehaviour
             _textBalloon.SetActive(true);
             SystemData.Get.SetLanguageByKey(_textBalloon.GetComponentInChildren<Text>(), "Tuto_Play01_1");
 
-            MeshRenderer shotMitanex_renderer = shotMitanex.GetComponent<MeshRenderer>();
-            shotMitanex_renderer.sortingOrder += ADD_DEPTH;
+            shotMitanex.GetComponent<MeshRenderer>().sortingOrder += ADD_DEPTH;
 
-            MeshRenderer shotMitanex_superBird_renderer = shotMitanex.transform.Find("SuperBird").GetComponent<MeshRenderer>();
-            shotMitanex_superBird_renderer.sortingOrder += ADD_DEPTH;
+            shotMitanex.transform.Find("SuperBird").GetComponent<MeshRenderer>().sortingOrder += ADD_DEPTH;
 
             shotMitanex.transform.Find("CCanvas").GetComponent<Canvas>().sortingOrder += ADD_DEPTH;
 
-            SpriteRenderer bubble_7_3 = board[7, 3].bubble.GetComponent<SpriteRenderer>();
-            bubble_7_3.sortingOrder += ADD_DEPTH;
-            SpriteRenderer bubble_9_3 = board[9, 3].bubble.GetComponent<SpriteRenderer>();
-            bubble_9_3.sortingOrder += ADD_DEPTH;
+            board[7, 3].bubble.GetComponent<SpriteRenderer>().sortingOrder += ADD_DEPTH;
+            board[9, 3].bubble.GetComponent<SpriteRenderer>().sortingOrder += ADD_DEPTH;
 
             SpriteRenderer shotBubble = boardController.GetShotBubble().GetComponent<SpriteRenderer>();
             shotBubble.sortingOrder += ADD_DEPTH;
@@ -957,44 +927,26 @@ public class TutorialController : MonoBehaviour
             SystemData.Get.SetLanguageByKey(_textBalloon.GetComponentInChildren<Text>(), "Tuto_Play01_2");
 
             // 2단계로 가기 위해서 화살에 버블 장전된 상태에서 블락스 실행
-            SpriteRenderer bubble_3_3 = board[3, 3].bubble.GetComponent<SpriteRenderer>();
-            bubble_3_3.sortingOrder += ADD_DEPTH;
-            SpriteRenderer bubble_5_3 = board[5, 3].bubble.GetComponent<SpriteRenderer>();
-            bubble_5_3.sortingOrder += ADD_DEPTH;
-            SpriteRenderer bubble_7_3 = board[7, 3].bubble.GetComponent<SpriteRenderer>();
-            bubble_7_3.sortingOrder += ADD_DEPTH;
-            SpriteRenderer bubble_9_3 = board[9, 3].bubble.GetComponent<SpriteRenderer>();
-            bubble_9_3.sortingOrder += ADD_DEPTH;
-            SpriteRenderer bubble_11_3 = board[11, 3].bubble.GetComponent<SpriteRenderer>();
-            bubble_11_3.sortingOrder += ADD_DEPTH;
-            SpriteRenderer bubble_13_3 = board[13, 3].bubble.GetComponent<SpriteRenderer>();
-            bubble_13_3.sortingOrder += ADD_DEPTH;
-            SpriteRenderer bubble_15_3 = board[15, 3].bubble.GetComponent<SpriteRenderer>();
-            bubble_15_3.sortingOrder += ADD_DEPTH;
+            board[3, 3].bubble.GetComponent<SpriteRenderer>().sortingOrder += ADD_DEPTH;
+            board[5, 3].bubble.GetComponent<SpriteRenderer>().sortingOrder += ADD_DEPTH;
+            board[7, 3].bubble.GetComponent<SpriteRenderer>().sortingOrder += ADD_DEPTH;
+            board[9, 3].bubble.GetComponent<SpriteRenderer>().sortingOrder += ADD_DEPTH;
+            board[11, 3].bubble.GetComponent<SpriteRenderer>().sortingOrder += ADD_DEPTH;
+            board[13, 3].bubble.GetComponent<SpriteRenderer>().sortingOrder += ADD_DEPTH;
+            board[15, 3].bubble.GetComponent<SpriteRenderer>().sortingOrder += ADD_DEPTH;
 
-            SpriteRenderer bubble_4_4 = board[4, 4].bubble.GetComponent<SpriteRenderer>();
-            bubble_4_4.sortingOrder += ADD_DEPTH;
-            SpriteRenderer bubble_6_4 = board[6, 4].bubble.GetComponent<SpriteRenderer>();
-            bubble_6_4.sortingOrder += ADD_DEPTH;
-            SpriteRenderer bubble_8_4 = board[8, 4].bubble.GetComponent<SpriteRenderer>();
-            bubble_8_4.sortingOrder += ADD_DEPTH;
-            SpriteRenderer bubble_10_4 = board[10, 4].bubble.GetComponent<SpriteRenderer>();
-            bubble_10_4.sortingOrder += ADD_DEPTH;
-            SpriteRenderer bubble_12_4 = board[12, 4].bubble.GetComponent<SpriteRenderer>();
-            bubble_12_4.sortingOrder += ADD_DEPTH;
-            SpriteRenderer bubble_14_4 = board[14, 4].bubble.GetComponent<SpriteRenderer>();
-            bubble_14_4.sortingOrder += ADD_DEPTH;
+            board[4, 4].bubble.GetComponent<SpriteRenderer>().sortingOrder += ADD_DEPTH;
+            board[6, 4].bubble.GetComponent<SpriteRenderer>().sortingOrder += ADD_DEPTH;
+            board[8, 4].bubble.GetComponent<SpriteRenderer>().sortingOrder += ADD_DEPTH;
+            board[10, 4].bubble.GetComponent<SpriteRenderer>().sortingOrder += ADD_DEPTH;
+            board[12, 4].bubble.GetComponent<SpriteRenderer>().sortingOrder += ADD_DEPTH;
+            board[14, 4].bubble.GetComponent<SpriteRenderer>().sortingOrder += ADD_DEPTH;
 
-            SpriteRenderer bubble_5_5 = board[5, 5].bubble.GetComponent<SpriteRenderer>();
-            bubble_5_5.sortingOrder += ADD_DEPTH;
-            SpriteRenderer bubble_7_5 = board[7, 5].bubble.GetComponent<SpriteRenderer>();
-            bubble_7_5.sortingOrder += ADD_DEPTH;
-            SpriteRenderer bubble_9_5 = board[9, 5].bubble.GetComponent<SpriteRenderer>();
-            bubble_9_5.sortingOrder += ADD_DEPTH;
-            SpriteRenderer bubble_11_5 = board[11, 5].bubble.GetComponent<SpriteRenderer>();
-            bubble_11_5.sortingOrder += ADD_DEPTH;
-            SpriteRenderer bubble_13_5 = board[13, 5].bubble.GetComponent<SpriteRenderer>();
-            bubble_13_5.sortingOrder += ADD_DEPTH;
+            board[5, 5].bubble.GetComponent<SpriteRenderer>().sortingOrder += ADD_DEPTH;
+            board[7, 5].bubble.GetComponent<SpriteRenderer>().sortingOrder += ADD_DEPTH;
+            board[9, 5].bubble.GetComponent<SpriteRenderer>().sortingOrder += ADD_DEPTH;
+            board[11, 5].bubble.GetComponent<SpriteRenderer>().sortingOrder += ADD_DEPTH;
+            board[13, 5].bubble.GetComponent<SpriteRenderer>().sortingOrder += ADD_DEPTH;
 
             // Six targets on row 2 at even columns 4..14, each between two neighbouring row 3
             // columns. A tap near any of them fires there.
@@ -1025,13 +977,11 @@ public class TutorialController : MonoBehaviour
             _textBalloon.SetActive(true);
             SystemData.Get.SetLanguageByKey(_textBalloon.GetComponentInChildren<Text>(), "Tuto_Play01_3");
 
-            MeshRenderer shotMitanex_renderer = shotMitanex.GetComponent<MeshRenderer>();
             // Undoes the launcher raise from phase 0, so the launcher drops back under the
             // blackout for the closing text.
-            shotMitanex_renderer.sortingOrder -= ADD_DEPTH;
+            shotMitanex.GetComponent<MeshRenderer>().sortingOrder -= ADD_DEPTH;
 
-            MeshRenderer shotMitanex_superBird_renderer = shotMitanex.transform.Find("SuperBird").GetComponent<MeshRenderer>();
-            shotMitanex_superBird_renderer.sortingOrder -= ADD_DEPTH;
+            shotMitanex.transform.Find("SuperBird").GetComponent<MeshRenderer>().sortingOrder -= ADD_DEPTH;
 
             shotMitanex.transform.Find("CCanvas").GetComponent<Canvas>().sortingOrder -= ADD_DEPTH;
 
