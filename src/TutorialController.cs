@@ -69,14 +69,14 @@ public class TutorialController : MonoBehaviour
         // Only fingers within 0.55 world units count. Among those the nearest wins, and on an
         // exact tie the earlier one in the list wins. Returns null when the list is empty or no
         // finger is in range.
-        float killDistance = 0.55f;
+        float nearestDistance = 0.55f;
         int fingerIndex = -1;
         for(int i = 0; i < _fingers.Count; ++i)
         {
             float distance = Vector3.Distance(convertedPoint, _fingers[i].transform.position);
-            if (distance < killDistance)
+            if (distance < nearestDistance)
             {
-                killDistance = distance;
+                nearestDistance = distance;
                 fingerIndex = i;
             }
         }
@@ -950,13 +950,13 @@ public class TutorialController : MonoBehaviour
 
             // Six targets on row 2 at even columns 4..14, each between two neighbouring row 3
             // columns. A tap near any of them fires there.
-            Point[] pointArray = new Point[6] { new Point(4, 2), new Point(6, 2), new Point(8, 2),
+            Point[] targetPoints = new Point[6] { new Point(4, 2), new Point(6, 2), new Point(8, 2),
                                                 new Point(10, 2), new Point(12, 2), new Point(14, 2)  };
 
             for (int i = 0; i < 6; ++i)
             {
                 GameObject newFinger = Instantiate(_fingerPrefab, transform);
-                newFinger.transform.position = board[pointArray[i].x, pointArray[i].y].position;
+                newFinger.transform.position = board[targetPoints[i].x, targetPoints[i].y].position;
                 ParticleSystemRenderer[] particleSystemRenderers = newFinger.GetComponentsInChildren<ParticleSystemRenderer>();
                 for (int j = 0; j < particleSystemRenderers.Length; ++j)
                 {
