@@ -351,19 +351,19 @@ public class IngameUIController : MonoBehaviour
 			}
 			// Places the guide line. Gauge 10 puts it at y = -95 and gauge 100 puts it at y = 40,
 			// 1.5 units per point.
-			float guideThickness = -110 + gauge * 1.5f;
+			float guideY = -110 + gauge * 1.5f;
 
 			if (gauge == 100) {
 				// At 100 the line already sits at y = 40 after the first full update, so the full
 				// animation plays only when the gauge first reaches 100, not on repeated 100
 				// updates.
-				if (guideGameObject.GetComponent<RectTransform> ().localPosition.y != guideThickness) {
+				if (guideGameObject.GetComponent<RectTransform> ().localPosition.y != guideY) {
 					anim.Play ("FeverGaugeFull");
 				}
 			}
 
 			guideGameObject.SetActive (true);
-			guideGameObject.GetComponent<RectTransform> ().localPosition = new Vector3 (0, guideThickness);
+			guideGameObject.GetComponent<RectTransform> ().localPosition = new Vector3 (0, guideY);
 		}
 
 		_skillGague.transform.Find ("Set/Particle_GuageFull").gameObject.SetActive ((gauge >= 100));
@@ -373,12 +373,12 @@ public class IngameUIController : MonoBehaviour
 		_skillGague.transform.Find ("Set/Image_Full").GetComponent<Image> ().fillAmount = gauge / 117.6f;
 	}
 
-	public void AddItemButtonListener(System.Action item1, System.Action item2, System.Action item3){
+	public void AddItemButtonListener(System.Action onRainbowBomb, System.Action onWaterBomb, System.Action onSameSameBomb){
 		_itemButton [0].onClick.AddListener (() => {
 
 			if ((!PlayManager.GetSharedInstance().GetTutorialController().IsTutorialProgressing (UserData.Get.GetCurrentStageIndex())) 
 			    && (PlayManager.GetSharedInstance().IsPlayable ())) {
-				item1 ();
+				onRainbowBomb ();
 				AudioPlayManager.GetSharedInstance().PlaySFX(SFXType.BUTTON);
 			}
 		});
@@ -387,7 +387,7 @@ public class IngameUIController : MonoBehaviour
 
 			if ((!PlayManager.GetSharedInstance().GetTutorialController().IsTutorialProgressing (UserData.Get.GetCurrentStageIndex())) 
 				&& (PlayManager.GetSharedInstance().IsPlayable ())) {
-				item2 ();
+				onWaterBomb ();
 				AudioPlayManager.GetSharedInstance().PlaySFX(SFXType.BUTTON);
 			}
 		});
@@ -396,7 +396,7 @@ public class IngameUIController : MonoBehaviour
 
 			if ((!PlayManager.GetSharedInstance().GetTutorialController().IsTutorialProgressing (UserData.Get.GetCurrentStageIndex())) 
 				&& (PlayManager.GetSharedInstance().IsPlayable ())) {
-				item3 ();
+				onSameSameBomb ();
 				AudioPlayManager.GetSharedInstance().PlaySFX(SFXType.BUTTON);
 			}
 		});
@@ -526,20 +526,20 @@ public class IngameUIController : MonoBehaviour
 		SystemData.Get.SetLanguageByString (_missionPreview.transform.Find ("Popup/Text_Title").GetComponentInChildren<Text> (),
 			SystemData.Get.GetLanguageString ("Start_StageNo").Replace ("*", UserData.Get.GetCurrentStageIndex ().ToString ()));
 
-		int player_info_index = 1;
+		int stageInfoIndex = 1;
 		// Mission types not listed here use message 1.
 		if (mission.missionType == MISSION_TYPE.NORMAL) {
-			player_info_index = 1;
+			stageInfoIndex = 1;
 		} else if (mission.missionType == MISSION_TYPE.BUCHAIKU) {
-			player_info_index = 2;
+			stageInfoIndex = 2;
 		} else if (mission.missionType == MISSION_TYPE.KOROCKE) {
-			player_info_index = 3;
+			stageInfoIndex = 3;
 		} else if (mission.missionType == MISSION_TYPE.QUESTION_BOX) {
-			player_info_index = 4;
+			stageInfoIndex = 4;
 		}
 
 		SystemData.Get.SetLanguageByString (_missionPreview.transform.Find ("Popup/Text_Message").GetComponentInChildren<Text> (),
-			SystemData.Get.GetLanguageString ("Start_Stageinfo_" + player_info_index.ToString ()));
+			SystemData.Get.GetLanguageString ("Start_Stageinfo_" + stageInfoIndex.ToString ()));
 
 		for (int i = 1; i <= MISSION_ITEM_COUNT; i++) {
 			_missionPreview.transform.Find ("Popup/Mission_" + i.ToString()).gameObject.SetActive (false);
