@@ -505,8 +505,8 @@ public class IngameUIController : MonoBehaviour
 	public void UpdateScore(int score){
 
 		SystemData.Get.SetLanguageByString(_score, score.ToString());
-		float fullScore = (float)_maxScore;
-		float progress = (float)score / fullScore;
+		float fullScore = _maxScore;
+		float progress = score / fullScore;
 
 		// Scores above the full score fill the bar but do not overflow it. For example, 4500 of
 		// 3000 gives 1.5, which is clamped to 1.
