@@ -193,16 +193,16 @@ public class MenuSceneController : MonoBehaviour
             _mapObjectList.Add(obj);
         }
 
-        for (int laop = 0; laop < Constants.MAX_MAP_PAGE_COUNT; laop++)
+        for (int page = 0; page < Constants.MAX_MAP_PAGE_COUNT; page++)
         {
             for (int i = 0; i < 10; i++)
             {
                 string name = "STAGEITEM" + (i + 1);
-                Button btn = _mapObjectList[laop].transform.Find(name).GetComponent<Button>();
+                Button btn = _mapObjectList[page].transform.Find(name).GetComponent<Button>();
                 // Pages are added in order, 10 buttons each. So _stageObjectList[stageNum - 1] is
                 // always the button for stageNum. Example: page 2, item 3 gives stage 23 at list
                 // index 22.
-                int stageNum = (laop * 10) + (i + 1);
+                int stageNum = (page * 10) + (i + 1);
                 // ProcessStageButton parses this name after the six characters of "Stage_".
                 // Renaming breaks stage opening.
                 btn.name = "Stage_" + stageNum;
@@ -993,11 +993,11 @@ public class MenuSceneController : MonoBehaviour
     }
 
     // Native Ad
-    public void MoveNativeAd(bool isBool, Transform parent)
+    public void MoveNativeAd(bool intoParent, Transform parent)
     {
         // Moves the ad into the given parent above its content (sort order 11). The else branch
         // puts it back under Panel at order 5.
-        if (isBool)
+        if (intoParent)
         {
             _nativeAdObject.transform.SetParent(parent);
             _nativeAdObject.transform.localScale = Vector3.one;
@@ -1136,12 +1136,12 @@ public class MenuSceneController : MonoBehaviour
 
                 if (DateTime.Compare(UserData.Get.GetHeartTime(), DateTime.Now) <= 0)
                 {
-                    TimeSpan gapTime2 = DateTime.Now - UserData.Get.GetHeartTime();
+                    TimeSpan elapsedTime = DateTime.Now - UserData.Get.GetHeartTime();
                     // Worked example: if the stored heart time passed 45 minutes ago, 45 / 30 = 1,
                     // plus 1 gives 2 hearts. The heart time then moves 60 minutes forward, so the
                     // next heart is due 15 minutes from now. The +1 counts the period that just
                     // ended.
-                    int addHeartPeriod = (int)gapTime2.TotalMinutes / 30;
+                    int addHeartPeriod = (int)elapsedTime.TotalMinutes / 30;
                     addHeartPeriod += 1;
                     UserData.Get.AddHeartFromTime(addHeartPeriod);
                     // The time moves forward by whole periods instead of being set to now, so
