@@ -195,14 +195,14 @@ public class MenuSceneController : MonoBehaviour
 
         for (int page = 0; page < Constants.MAX_MAP_PAGE_COUNT; page++)
         {
-            for (int i = 0; i < 10; i++)
+            for (int i = 0; i < Constants.MAX_STAGE_COUNT; i++)
             {
                 string name = "STAGEITEM" + (i + 1);
                 Button btn = _mapObjectList[page].transform.Find(name).GetComponent<Button>();
                 // Pages are added in order, 10 buttons each. So _stageObjectList[stageNum - 1] is
                 // always the button for stageNum. Example: page 2, item 3 gives stage 23 at list
                 // index 22.
-                int stageNum = (page * 10) + (i + 1);
+                int stageNum = (page * Constants.MAX_STAGE_COUNT) + (i + 1);
                 // ProcessStageButton parses this name after the six characters of "Stage_".
                 // Renaming breaks stage opening.
                 btn.name = "Stage_" + stageNum;
@@ -466,7 +466,7 @@ public class MenuSceneController : MonoBehaviour
             {
                 // A clear on a multiple of 10 is the last stage of its page, so the next stage is
                 // on the next page.
-                bool isPass = lastStageIndex % 10 == 0 ? true : false;
+                bool isPass = lastStageIndex % Constants.MAX_STAGE_COUNT == 0 ? true : false;
                 // At the final index there is no next page to pass to.
                 if (UserData.Get.GetLastStageIndex() == Constants.MAX_MAP_PAGE_COUNT * Constants.MAX_STAGE_COUNT)
                 {
@@ -524,7 +524,7 @@ public class MenuSceneController : MonoBehaviour
 
         // Checks every slot threshold on each InitUI, so a slot opens as soon as the stars reach
         // it.
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < Constants.MAX_UNLOCK_SLOT_COUNT; i++)
         {
             if (UserData.Get.CurrentStar() >= Constants.OPEN_SLOT_STAR_COUNT[i])
             {
@@ -546,7 +546,7 @@ public class MenuSceneController : MonoBehaviour
         if (UserData.Get.GetClearNewStage())
         {
             int lastStageIndex = UserData.Get.GetLastStageIndex();
-            bool isPass = lastStageIndex % 10 == 0 ? true : false;
+            bool isPass = lastStageIndex % Constants.MAX_STAGE_COUNT == 0 ? true : false;
 
             if (UserData.Get.GetLastStageIndex() == Constants.MAX_MAP_PAGE_COUNT * Constants.MAX_STAGE_COUNT)
             {
@@ -562,7 +562,7 @@ public class MenuSceneController : MonoBehaviour
     {
         // Pages hold 10 stages, so the page index is the last stage index / 10. Example: 23 gives
         // 2 and an x of -1500.
-        int pos = UserData.Get.GetLastStageIndex() / 10 * -750;
+        int pos = UserData.Get.GetLastStageIndex() / Constants.MAX_STAGE_COUNT * -750;
         if (isNewStage || UserData.Get.GetLastStageIndex() == Constants.MAX_STAGE_COUNT * Constants.MAX_MAP_PAGE_COUNT)
         {
             // One page back. When stage 20 has just been cleared, 20 / 10 = 2, but stage 20 sits
@@ -925,7 +925,7 @@ public class MenuSceneController : MonoBehaviour
 
     public void RefreshAdNotiCount()
     {
-        if (UserData.Get.GetPresentCount() >= 5)
+        if (UserData.Get.GetPresentCount() >= Constants.MAX_PRESENT_COUNT)
         {
             transform.Find("Panel/Panel_Bottom/Button_Ads_Item/Noti").gameObject.SetActive(false);
         }
@@ -935,7 +935,7 @@ public class MenuSceneController : MonoBehaviour
         }
 
         // Shows how many of 5 gifts remain. The text is set even while the badge is hidden.
-        transform.Find("Panel/Panel_Bottom/Button_Ads_Item/Noti/Text").GetComponent<Text>().text = (5 - UserData.Get.GetPresentCount()).ToString();
+        transform.Find("Panel/Panel_Bottom/Button_Ads_Item/Noti/Text").GetComponent<Text>().text = (Constants.MAX_PRESENT_COUNT - UserData.Get.GetPresentCount()).ToString();
     }
 
     public void NewNekoNotiOn()
@@ -1126,7 +1126,7 @@ public class MenuSceneController : MonoBehaviour
             _infinityObject.SetActive(false);
 
             // At 5 or more hearts nothing refills, so the timer is hidden.
-            if (UserData.Get.CurrentHeart() >= 5)
+            if (UserData.Get.CurrentHeart() >= Constants.MAX_HEART_COUNT)
             {
                 _heartTimerText.gameObject.SetActive(false);
             }
@@ -1149,7 +1149,7 @@ public class MenuSceneController : MonoBehaviour
                     UserData.Get.SetHeartTime(UserData.Get.GetHeartTime().AddMinutes(addHeartPeriod * 30));
                     // A placeholder until the next one-second tick shows the real remaining time.
                     _heartTimerText.text = "29:59";
-                    if (UserData.Get.CurrentHeart() >= 5)
+                    if (UserData.Get.CurrentHeart() >= Constants.MAX_HEART_COUNT)
                     {
                         _heartTimerText.gameObject.SetActive(false);
                     }
