@@ -40,9 +40,9 @@ public class StagePanelController : MonoBehaviour
 	 */
 	private int _stageIndex = 1;
 
-	private bool _isItem_1 = false;
-	private bool _isItem_2 = false;
-	private bool _isItem_3 = false;
+	private bool _isPlusBall = false;
+	private bool _isStartBomb = false;
+	private bool _isGuide = false;
 
 	/*
 	 *  프로그레스바에 필요한 만큼 남은 개수
@@ -75,9 +75,9 @@ public class StagePanelController : MonoBehaviour
 
 		_stageIndex = stageIndex;
 
-		_isItem_1 = false;
-		_isItem_2 = false;
-		_isItem_3 = false;
+		_isPlusBall = false;
+		_isStartBomb = false;
+		_isGuide = false;
 
 		SystemData.Get.SetLanguageByString(gameObject.transform.Find("Popup/Text_Title").GetComponent<Text>(),
 			SystemData.Get.GetLanguageString("Start_StageNo").Replace("*", stageIndex.ToString()));
@@ -183,21 +183,21 @@ public class StagePanelController : MonoBehaviour
 
 		Button btnItem_1 = gameObject.transform.Find("Popup/START_ITEM_BUBBLE").GetComponent<Button>();
 		SystemData.Get.SetLanguageByString(btnItem_1.transform.Find("Count/Text").GetComponent<Text>(), UserData.Get.GetCountPlusBall().ToString());
-		btnItem_1.transform.Find("Image_Selected").gameObject.SetActive(_isItem_1);
+		btnItem_1.transform.Find("Image_Selected").gameObject.SetActive(_isPlusBall);
 
 		SystemData.Get.SetLanguageByKey(btnItem_1.transform.Find("Text_ItemName").GetComponent<Text>(), "StartShop_3ball_Title");
 		SystemData.Get.SetLanguageByKey(btnItem_1.transform.Find("Image_Use/Text_MissionMessage (1)").GetComponent<Text>(), "StartShop_Button_Use");
 
 		Button btnItem_2 = gameObject.transform.Find("Popup/START_ITEM_BOMB").GetComponent<Button>();
 		SystemData.Get.SetLanguageByString(btnItem_2.transform.Find("Count/Text").GetComponent<Text>(), UserData.Get.GetCountStartBomb().ToString());
-		btnItem_2.transform.Find("Image_Selected").gameObject.SetActive(_isItem_2);
+		btnItem_2.transform.Find("Image_Selected").gameObject.SetActive(_isStartBomb);
 
 		SystemData.Get.SetLanguageByKey(btnItem_2.transform.Find("Text_ItemName").GetComponent<Text>(), "StartShop_Boom_Title");
 		SystemData.Get.SetLanguageByKey(btnItem_2.transform.Find("Image_Use/Text_MissionMessage (1)").GetComponent<Text>(), "StartShop_Button_Use");
 
 		Button btnItem_3 = gameObject.transform.Find("Popup/START_ITEM_GUIDE").GetComponent<Button>();
 		SystemData.Get.SetLanguageByString(btnItem_3.transform.Find("Count/Text").GetComponent<Text>(), UserData.Get.GetCountGuide().ToString());
-		btnItem_3.transform.Find("Image_Selected").gameObject.SetActive(_isItem_3);
+		btnItem_3.transform.Find("Image_Selected").gameObject.SetActive(_isGuide);
 
 		SystemData.Get.SetLanguageByKey(btnItem_3.transform.Find("Text_ItemName").GetComponent<Text>(), "StartShop_Guide_Title");
 		SystemData.Get.SetLanguageByKey(btnItem_3.transform.Find("Image_Use/Text_MissionMessage (1)").GetComponent<Text>(), "StartShop_Button_Use");
@@ -282,14 +282,14 @@ public class StagePanelController : MonoBehaviour
 		if ( type == ITEM_TYPE.PLUS_BALL ) {
 			// Turning an item off is always allowed. Turning it on without stock opens the buy
 			// popup instead and leaves the item off. After buying, the player has to tap again.
-			if ( !_isItem_1 && !UserData.Get.UsePossiblePlusBall() ) {
+			if ( !_isPlusBall && !UserData.Get.UsePossiblePlusBall() ) {
 				PopupController.InstanceBuyItem( transform, ITEM_TYPE.PLUS_BALL, RefreshItemCount, FailedCallBack, CancelCallBack );
 			} else {
-				_isItem_1 = !_isItem_1;
+				_isPlusBall = !_isPlusBall;
 				
-				btn.transform.Find( "Image_Selected" ).gameObject.SetActive( _isItem_1 );
+				btn.transform.Find( "Image_Selected" ).gameObject.SetActive( _isPlusBall );
 
-				if ( _isItem_1 )  {
+				if ( _isPlusBall )  {
 					AudioPlayManager.GetSharedInstance().PlaySFX( SFXType.ITEM_ON );
 					SystemData.Get.SetLanguageByKey(transform.Find("Popup/Text_ItemInfo").GetComponent<Text>(), "StartShop_3ball_Text");
 				} else {
@@ -298,14 +298,14 @@ public class StagePanelController : MonoBehaviour
 				}
 			}
 		} else if ( type == ITEM_TYPE.START_BOMB ) {
-			if ( !_isItem_2 && !UserData.Get.UsePossibleStartBomb() ) {
+			if ( !_isStartBomb && !UserData.Get.UsePossibleStartBomb() ) {
 				PopupController.InstanceBuyItem( transform, ITEM_TYPE.START_BOMB, RefreshItemCount, FailedCallBack, CancelCallBack );
 			} else {
-				_isItem_2 = !_isItem_2;
+				_isStartBomb = !_isStartBomb;
 				
-				btn.transform.Find( "Image_Selected" ).gameObject.SetActive( _isItem_2 );
+				btn.transform.Find( "Image_Selected" ).gameObject.SetActive( _isStartBomb );
 				
-				if ( _isItem_2 )  {
+				if ( _isStartBomb )  {
 					SystemData.Get.SetLanguageByKey(transform.Find("Popup/Text_ItemInfo").GetComponent<Text>(), "StartShop_Boom_Text");
 					AudioPlayManager.GetSharedInstance().PlaySFX( SFXType.ITEM_ON );
 				} else {
@@ -314,14 +314,14 @@ public class StagePanelController : MonoBehaviour
 				}
 			}
 		} else if ( type == ITEM_TYPE.GUIDE ) {
-			if ( !_isItem_3 && !UserData.Get.UsePossibleGuide() ) {
+			if ( !_isGuide && !UserData.Get.UsePossibleGuide() ) {
 				PopupController.InstanceBuyItem( transform, ITEM_TYPE.GUIDE, RefreshItemCount, FailedCallBack, CancelCallBack );
 			} else {
-				_isItem_3 = !_isItem_3;
+				_isGuide = !_isGuide;
 				
-				btn.transform.Find( "Image_Selected" ).gameObject.SetActive( _isItem_3 );
+				btn.transform.Find( "Image_Selected" ).gameObject.SetActive( _isGuide );
 				
-				if ( _isItem_3 )  {
+				if ( _isGuide )  {
 					SystemData.Get.SetLanguageByKey(transform.Find("Popup/Text_ItemInfo").GetComponent<Text>(), "StartShop_Guide_Text");
 					AudioPlayManager.GetSharedInstance().PlaySFX( SFXType.ITEM_ON );
 				} else {
@@ -422,7 +422,7 @@ public class StagePanelController : MonoBehaviour
 		// Stage, item choices and the retry flag must be stored before LoadScene, so the game
 		// scene can read them.
 		UserData.Get.SetCurrentStageIndex(_stageIndex);
-		UserData.Get.SetPlayItem(_isItem_1, _isItem_2, _isItem_3);
+		UserData.Get.SetPlayItem(_isPlusBall, _isStartBomb, _isGuide);
 		UserData.Get.SetRetry(false, _stageIndex);
 
 		_isDirection = false;
