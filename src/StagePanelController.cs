@@ -181,26 +181,26 @@ public class StagePanelController : MonoBehaviour
 
 		SystemData.Get.SetLanguageByKey(transform.Find("Popup/Text_ItemInfo").GetComponent<Text>(), "Start_item");
 
-		Button btnItem_1 = gameObject.transform.Find("Popup/START_ITEM_BUBBLE").GetComponent<Button>();
-		SystemData.Get.SetLanguageByString(btnItem_1.transform.Find("Count/Text").GetComponent<Text>(), UserData.Get.GetCountPlusBall().ToString());
-		btnItem_1.transform.Find("Image_Selected").gameObject.SetActive(_isPlusBall);
+		Button plusBallButton = gameObject.transform.Find("Popup/START_ITEM_BUBBLE").GetComponent<Button>();
+		SystemData.Get.SetLanguageByString(plusBallButton.transform.Find("Count/Text").GetComponent<Text>(), UserData.Get.GetCountPlusBall().ToString());
+		plusBallButton.transform.Find("Image_Selected").gameObject.SetActive(_isPlusBall);
 
-		SystemData.Get.SetLanguageByKey(btnItem_1.transform.Find("Text_ItemName").GetComponent<Text>(), "StartShop_3ball_Title");
-		SystemData.Get.SetLanguageByKey(btnItem_1.transform.Find("Image_Use/Text_MissionMessage (1)").GetComponent<Text>(), "StartShop_Button_Use");
+		SystemData.Get.SetLanguageByKey(plusBallButton.transform.Find("Text_ItemName").GetComponent<Text>(), "StartShop_3ball_Title");
+		SystemData.Get.SetLanguageByKey(plusBallButton.transform.Find("Image_Use/Text_MissionMessage (1)").GetComponent<Text>(), "StartShop_Button_Use");
 
-		Button btnItem_2 = gameObject.transform.Find("Popup/START_ITEM_BOMB").GetComponent<Button>();
-		SystemData.Get.SetLanguageByString(btnItem_2.transform.Find("Count/Text").GetComponent<Text>(), UserData.Get.GetCountStartBomb().ToString());
-		btnItem_2.transform.Find("Image_Selected").gameObject.SetActive(_isStartBomb);
+		Button startBombButton = gameObject.transform.Find("Popup/START_ITEM_BOMB").GetComponent<Button>();
+		SystemData.Get.SetLanguageByString(startBombButton.transform.Find("Count/Text").GetComponent<Text>(), UserData.Get.GetCountStartBomb().ToString());
+		startBombButton.transform.Find("Image_Selected").gameObject.SetActive(_isStartBomb);
 
-		SystemData.Get.SetLanguageByKey(btnItem_2.transform.Find("Text_ItemName").GetComponent<Text>(), "StartShop_Boom_Title");
-		SystemData.Get.SetLanguageByKey(btnItem_2.transform.Find("Image_Use/Text_MissionMessage (1)").GetComponent<Text>(), "StartShop_Button_Use");
+		SystemData.Get.SetLanguageByKey(startBombButton.transform.Find("Text_ItemName").GetComponent<Text>(), "StartShop_Boom_Title");
+		SystemData.Get.SetLanguageByKey(startBombButton.transform.Find("Image_Use/Text_MissionMessage (1)").GetComponent<Text>(), "StartShop_Button_Use");
 
-		Button btnItem_3 = gameObject.transform.Find("Popup/START_ITEM_GUIDE").GetComponent<Button>();
-		SystemData.Get.SetLanguageByString(btnItem_3.transform.Find("Count/Text").GetComponent<Text>(), UserData.Get.GetCountGuide().ToString());
-		btnItem_3.transform.Find("Image_Selected").gameObject.SetActive(_isGuide);
+		Button guideButton = gameObject.transform.Find("Popup/START_ITEM_GUIDE").GetComponent<Button>();
+		SystemData.Get.SetLanguageByString(guideButton.transform.Find("Count/Text").GetComponent<Text>(), UserData.Get.GetCountGuide().ToString());
+		guideButton.transform.Find("Image_Selected").gameObject.SetActive(_isGuide);
 
-		SystemData.Get.SetLanguageByKey(btnItem_3.transform.Find("Text_ItemName").GetComponent<Text>(), "StartShop_Guide_Title");
-		SystemData.Get.SetLanguageByKey(btnItem_3.transform.Find("Image_Use/Text_MissionMessage (1)").GetComponent<Text>(), "StartShop_Button_Use");
+		SystemData.Get.SetLanguageByKey(guideButton.transform.Find("Text_ItemName").GetComponent<Text>(), "StartShop_Guide_Title");
+		SystemData.Get.SetLanguageByKey(guideButton.transform.Find("Image_Use/Text_MissionMessage (1)").GetComponent<Text>(), "StartShop_Button_Use");
 
 		_startButton = gameObject.transform.Find("Popup/Button_Play").GetComponent<Button>();
 		// _isDirection ignores taps while the heart animation runs, so a heart is spent and the
@@ -222,42 +222,42 @@ public class StagePanelController : MonoBehaviour
 		// Start items only work above stage 5. Below that they are greyed out and tapping them
 		// opens a notice popup.
 		if (stageIndex > 5) {
-			btnItem_1.onClick.AddListener(() => {
-				btnItem_1.GetComponent<Animation>().Play("Button_Reactor");
-				SetIsItem(ITEM_TYPE.PLUS_BALL, btnItem_1);
+			plusBallButton.onClick.AddListener(() => {
+				plusBallButton.GetComponent<Animation>().Play("Button_Reactor");
+				SetIsItem(ITEM_TYPE.PLUS_BALL, plusBallButton);
 			});
 			
-			btnItem_2.onClick.AddListener(() => {
-				btnItem_2.GetComponent<Animation>().Play("Button_Reactor");
-				SetIsItem(ITEM_TYPE.START_BOMB, btnItem_2);
+			startBombButton.onClick.AddListener(() => {
+				startBombButton.GetComponent<Animation>().Play("Button_Reactor");
+				SetIsItem(ITEM_TYPE.START_BOMB, startBombButton);
 			});
 			
-			btnItem_3.onClick.AddListener(() => {
-				btnItem_3.GetComponent<Animation>().Play("Button_Reactor");
-				SetIsItem(ITEM_TYPE.GUIDE, btnItem_3);
+			guideButton.onClick.AddListener(() => {
+				guideButton.GetComponent<Animation>().Play("Button_Reactor");
+				SetIsItem(ITEM_TYPE.GUIDE, guideButton);
 			});
 		} else {
-			foreach ( Image images in btnItem_1.GetComponentsInChildren<Image>() ) {
-				images.color = Color.gray;
+			foreach ( Image image in plusBallButton.GetComponentsInChildren<Image>() ) {
+				image.color = Color.gray;
 			}
 			
-			foreach ( Image images in btnItem_2.GetComponentsInChildren<Image>() ) {
-				images.color = Color.gray;
+			foreach ( Image image in startBombButton.GetComponentsInChildren<Image>() ) {
+				image.color = Color.gray;
 			}
 			
-			foreach ( Image images in btnItem_3.GetComponentsInChildren<Image>() ) {
-				images.color = Color.gray;
+			foreach ( Image image in guideButton.GetComponentsInChildren<Image>() ) {
+				image.color = Color.gray;
 			}
 
-			btnItem_1.onClick.AddListener(() => {
+			plusBallButton.onClick.AddListener(() => {
 				PopupController.Instance(transform, PopupType.UNPREPARED_START_ITEM);
 			});
 
-			btnItem_2.onClick.AddListener(() => {
+			startBombButton.onClick.AddListener(() => {
 				PopupController.Instance(transform, PopupType.UNPREPARED_START_ITEM);
 			});
 
-			btnItem_3.onClick.AddListener(() => {
+			guideButton.onClick.AddListener(() => {
 				PopupController.Instance(transform, PopupType.UNPREPARED_START_ITEM);
 			});
 		}
@@ -356,14 +356,14 @@ public class StagePanelController : MonoBehaviour
 	/// turned off if one exists.
 	/// </summary>
 	public void RefreshItemCount() {
-		Button btnItem_1 = gameObject.transform.Find("Popup/START_ITEM_BUBBLE").GetComponent<Button>();
-		SystemData.Get.SetLanguageByString(btnItem_1.transform.Find("Count/Text").GetComponent<Text>(), UserData.Get.GetCountPlusBall().ToString());
+		Button plusBallButton = gameObject.transform.Find("Popup/START_ITEM_BUBBLE").GetComponent<Button>();
+		SystemData.Get.SetLanguageByString(plusBallButton.transform.Find("Count/Text").GetComponent<Text>(), UserData.Get.GetCountPlusBall().ToString());
 
-		Button btnItem_2 = gameObject.transform.Find("Popup/START_ITEM_BOMB").GetComponent<Button>();
-		SystemData.Get.SetLanguageByString(btnItem_2.transform.Find("Count/Text").GetComponent<Text>(), UserData.Get.GetCountStartBomb().ToString());
+		Button startBombButton = gameObject.transform.Find("Popup/START_ITEM_BOMB").GetComponent<Button>();
+		SystemData.Get.SetLanguageByString(startBombButton.transform.Find("Count/Text").GetComponent<Text>(), UserData.Get.GetCountStartBomb().ToString());
 
-		Button btnItem_3 = gameObject.transform.Find("Popup/START_ITEM_GUIDE").GetComponent<Button>();
-		SystemData.Get.SetLanguageByString(btnItem_3.transform.Find("Count/Text").GetComponent<Text>(), UserData.Get.GetCountGuide().ToString());
+		Button guideButton = gameObject.transform.Find("Popup/START_ITEM_GUIDE").GetComponent<Button>();
+		SystemData.Get.SetLanguageByString(guideButton.transform.Find("Count/Text").GetComponent<Text>(), UserData.Get.GetCountGuide().ToString());
 
         if (ProgressController.GetInstance() != null)
         {
