@@ -367,8 +367,8 @@ public class PopupController : MonoBehaviour
 			SystemData.Get.SetLanguageByString (playAd.transform.Find ("Noti/Text").GetComponent<Text> (), (5 - UserData.Get.GetGuideAdCount ()).ToString ());
 		}
 
-		Button buy_1 = _instance.transform.Find ("Popup/Button_3_Buy").GetComponent<Button> ();
-		buy_1.onClick.AddListener (() =>
+		Button buySmall = _instance.transform.Find ("Popup/Button_3_Buy").GetComponent<Button> ();
+		buySmall.onClick.AddListener (() =>
 		{
 			_instance.transform.Find ("Popup/Button_3_Buy").GetComponent<Animation> ().Play ("Button_Reactor");
 			AudioPlayManager.GetSharedInstance ().PlaySFX (SFXType.BUTTON);
@@ -383,8 +383,8 @@ public class PopupController : MonoBehaviour
 			}
 		});
 
-		Button buy_2 = _instance.transform.Find ("Popup/Button_45_Buy").GetComponent<Button> ();
-		buy_2.onClick.AddListener (() =>
+		Button buyLarge = _instance.transform.Find ("Popup/Button_45_Buy").GetComponent<Button> ();
+		buyLarge.onClick.AddListener (() =>
 		{
 			_instance.transform.Find ("Popup/Button_45_Buy").GetComponent<Animation> ().Play ("Button_Reactor");
 			AudioPlayManager.GetSharedInstance ().PlaySFX (SFXType.BUTTON);
@@ -419,8 +419,8 @@ public class PopupController : MonoBehaviour
 			// affected.
 			if (UserData.Get.GetCountPlusBall () > 0) {
 				playAd.onClick.RemoveAllListeners ();
-				buy_1.onClick.RemoveAllListeners ();
-				buy_2.onClick.RemoveAllListeners ();
+				buySmall.onClick.RemoveAllListeners ();
+				buyLarge.onClick.RemoveAllListeners ();
 			}
 		} else if (type == ITEM_TYPE.START_BOMB) {
 			SystemData.Get.SetLanguageByKey (_instance.transform.Find ("Popup/Text_Title").GetComponent<Text> (), "StartShop_Boom_Title");
@@ -430,8 +430,8 @@ public class PopupController : MonoBehaviour
 			SystemData.Get.SetLanguageByString (_instance.transform.Find ("Popup/Button_45_Buy/Text (1)").GetComponent<Text> (), SystemData.Get.GetLanguageString ("Shop_Bonus").Replace ("*", "25"));
 			if (UserData.Get.GetCountStartBomb () > 0) {
 				playAd.onClick.RemoveAllListeners ();
-				buy_1.onClick.RemoveAllListeners ();
-				buy_2.onClick.RemoveAllListeners ();
+				buySmall.onClick.RemoveAllListeners ();
+				buyLarge.onClick.RemoveAllListeners ();
 			}
 		} else if (type == ITEM_TYPE.GUIDE) {
 			SystemData.Get.SetLanguageByKey (_instance.transform.Find ("Popup/Text_Title").GetComponent<Text> (), "StartShop_Guide_Title");
@@ -441,8 +441,8 @@ public class PopupController : MonoBehaviour
 			SystemData.Get.SetLanguageByString (_instance.transform.Find ("Popup/Button_45_Buy/Text (1)").GetComponent<Text> (), SystemData.Get.GetLanguageString ("Shop_Bonus").Replace ("*", "15"));
 			if (UserData.Get.GetCountGuide ()> 0) {
 				playAd.onClick.RemoveAllListeners ();
-				buy_1.onClick.RemoveAllListeners ();
-				buy_2.onClick.RemoveAllListeners ();
+				buySmall.onClick.RemoveAllListeners ();
+				buyLarge.onClick.RemoveAllListeners ();
 			}
 		}
 
