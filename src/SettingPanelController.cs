@@ -211,16 +211,16 @@ public class SettingPanelController : MonoBehaviour
 
         sd.SetLanguageByString(trans.Find("Popup/Text").GetComponent<Text>(), Application.version);
 
-        Text howText = trans.Find("Popup/HELP/Button/Text").GetComponent<Text>();
-        Text changeText = trans.Find("Popup/LANGUAGE/Button/Text").GetComponent<Text>();
+        Text helpText = trans.Find("Popup/HELP/Button/Text").GetComponent<Text>();
+        Text howToPlayText = trans.Find("Popup/LANGUAGE/Button/Text").GetComponent<Text>();
         // The font size is set in both branches. A rerun after switching away from Russian then
         // brings the size back to 25.
         if (SystemData.Get.GetLanguage() == LANGUAGE.RUSIAN) {
-            howText.fontSize = 20;
-            changeText.fontSize = 20;
+            helpText.fontSize = 20;
+            howToPlayText.fontSize = 20;
         } else {
-            howText.fontSize = 25;
-            changeText.fontSize = 25;
+            helpText.fontSize = 25;
+            howToPlayText.fontSize = 25;
         }
         Text label = trans.Find("Popup/LANGUAGE_CHANGE/Button/Text").GetComponent<Text>();
         if (SystemData.Get.GetLanguage() == LANGUAGE.CHINES_TRADITINAL) {            
