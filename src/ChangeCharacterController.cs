@@ -60,8 +60,8 @@ public class ChangeCharacterController : MonoBehaviour
 		// need at least as many entries as the unlock list. Locked slots stay hidden.
 		for (int i = 0; i < UserData.Get.GetUnlockSlotList().Count; i++)
 		{
-			string checkString = "Popup/Item_ChangeGuide_" + (i + 1);
-			GameObject item = transform.Find(checkString).gameObject;
+			string itemPath = "Popup/Item_ChangeGuide_" + (i + 1);
+			GameObject item = transform.Find(itemPath).gameObject;
 			item.transform.position = CharacterPanelController.GetInstance()._slotList[i].transform.Find("Character/Image_Neko").position;
 			if (!UserData.Get.GetUnlockSlotList()[i])
 			{
@@ -81,8 +81,8 @@ public class ChangeCharacterController : MonoBehaviour
 					AudioPlayManager.GetSharedInstance().PlaySFX(SFXType.BUTTON);
 					ProcessChangeNeko(item.name);
 				});
-				string str = "Popup/Item_ChangeGuide_" + (i + 1) + "/Text_SELECT";
-				SystemData.Get.SetLanguageByKey(transform.Find(str).GetComponent<Text>(), string.Empty);
+				string selectTextPath = "Popup/Item_ChangeGuide_" + (i + 1) + "/Text_SELECT";
+				SystemData.Get.SetLanguageByKey(transform.Find(selectTextPath).GetComponent<Text>(), string.Empty);
 			}
 		}
 	}
