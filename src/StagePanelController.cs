@@ -40,9 +40,9 @@ public class StagePanelController : MonoBehaviour
 	 */
 	private int _stageIndex = 1;
 
-	private bool _isItem_1 = false;
-	private bool _isItem_2 = false;
-	private bool _isItem_3 = false;
+	private bool _isPlusBall = false;
+	private bool _isStartBomb = false;
+	private bool _isGuide = false;
 
 	/*
 	 *  프로그레스바에 필요한 만큼 남은 개수
@@ -75,9 +75,9 @@ public class StagePanelController : MonoBehaviour
 
 		_stageIndex = stageIndex;
 
-		_isItem_1 = false;
-		_isItem_2 = false;
-		_isItem_3 = false;
+		_isPlusBall = false;
+		_isStartBomb = false;
+		_isGuide = false;
 
 		SystemData.Get.SetLanguageByString(gameObject.transform.Find("Popup/Text_Title").GetComponent<Text>(),
 			SystemData.Get.GetLanguageString("Start_StageNo").Replace("*", stageIndex.ToString()));
@@ -181,26 +181,26 @@ public class StagePanelController : MonoBehaviour
 
 		SystemData.Get.SetLanguageByKey(transform.Find("Popup/Text_ItemInfo").GetComponent<Text>(), "Start_item");
 
-		Button btnItem_1 = gameObject.transform.Find("Popup/START_ITEM_BUBBLE").GetComponent<Button>();
-		SystemData.Get.SetLanguageByString(btnItem_1.transform.Find("Count/Text").GetComponent<Text>(), UserData.Get.GetCountPlusBall().ToString());
-		btnItem_1.transform.Find("Image_Selected").gameObject.SetActive(_isItem_1);
+		Button plusBallButton = gameObject.transform.Find("Popup/START_ITEM_BUBBLE").GetComponent<Button>();
+		SystemData.Get.SetLanguageByString(plusBallButton.transform.Find("Count/Text").GetComponent<Text>(), UserData.Get.GetCountPlusBall().ToString());
+		plusBallButton.transform.Find("Image_Selected").gameObject.SetActive(_isPlusBall);
 
-		SystemData.Get.SetLanguageByKey(btnItem_1.transform.Find("Text_ItemName").GetComponent<Text>(), "StartShop_3ball_Title");
-		SystemData.Get.SetLanguageByKey(btnItem_1.transform.Find("Image_Use/Text_MissionMessage (1)").GetComponent<Text>(), "StartShop_Button_Use");
+		SystemData.Get.SetLanguageByKey(plusBallButton.transform.Find("Text_ItemName").GetComponent<Text>(), "StartShop_3ball_Title");
+		SystemData.Get.SetLanguageByKey(plusBallButton.transform.Find("Image_Use/Text_MissionMessage (1)").GetComponent<Text>(), "StartShop_Button_Use");
 
-		Button btnItem_2 = gameObject.transform.Find("Popup/START_ITEM_BOMB").GetComponent<Button>();
-		SystemData.Get.SetLanguageByString(btnItem_2.transform.Find("Count/Text").GetComponent<Text>(), UserData.Get.GetCountStartBomb().ToString());
-		btnItem_2.transform.Find("Image_Selected").gameObject.SetActive(_isItem_2);
+		Button startBombButton = gameObject.transform.Find("Popup/START_ITEM_BOMB").GetComponent<Button>();
+		SystemData.Get.SetLanguageByString(startBombButton.transform.Find("Count/Text").GetComponent<Text>(), UserData.Get.GetCountStartBomb().ToString());
+		startBombButton.transform.Find("Image_Selected").gameObject.SetActive(_isStartBomb);
 
-		SystemData.Get.SetLanguageByKey(btnItem_2.transform.Find("Text_ItemName").GetComponent<Text>(), "StartShop_Boom_Title");
-		SystemData.Get.SetLanguageByKey(btnItem_2.transform.Find("Image_Use/Text_MissionMessage (1)").GetComponent<Text>(), "StartShop_Button_Use");
+		SystemData.Get.SetLanguageByKey(startBombButton.transform.Find("Text_ItemName").GetComponent<Text>(), "StartShop_Boom_Title");
+		SystemData.Get.SetLanguageByKey(startBombButton.transform.Find("Image_Use/Text_MissionMessage (1)").GetComponent<Text>(), "StartShop_Button_Use");
 
-		Button btnItem_3 = gameObject.transform.Find("Popup/START_ITEM_GUIDE").GetComponent<Button>();
-		SystemData.Get.SetLanguageByString(btnItem_3.transform.Find("Count/Text").GetComponent<Text>(), UserData.Get.GetCountGuide().ToString());
-		btnItem_3.transform.Find("Image_Selected").gameObject.SetActive(_isItem_3);
+		Button guideButton = gameObject.transform.Find("Popup/START_ITEM_GUIDE").GetComponent<Button>();
+		SystemData.Get.SetLanguageByString(guideButton.transform.Find("Count/Text").GetComponent<Text>(), UserData.Get.GetCountGuide().ToString());
+		guideButton.transform.Find("Image_Selected").gameObject.SetActive(_isGuide);
 
-		SystemData.Get.SetLanguageByKey(btnItem_3.transform.Find("Text_ItemName").GetComponent<Text>(), "StartShop_Guide_Title");
-		SystemData.Get.SetLanguageByKey(btnItem_3.transform.Find("Image_Use/Text_MissionMessage (1)").GetComponent<Text>(), "StartShop_Button_Use");
+		SystemData.Get.SetLanguageByKey(guideButton.transform.Find("Text_ItemName").GetComponent<Text>(), "StartShop_Guide_Title");
+		SystemData.Get.SetLanguageByKey(guideButton.transform.Find("Image_Use/Text_MissionMessage (1)").GetComponent<Text>(), "StartShop_Button_Use");
 
 		_startButton = gameObject.transform.Find("Popup/Button_Play").GetComponent<Button>();
 		// _isDirection ignores taps while the heart animation runs, so a heart is spent and the
@@ -222,42 +222,42 @@ public class StagePanelController : MonoBehaviour
 		// Start items only work above stage 5. Below that they are greyed out and tapping them
 		// opens a notice popup.
 		if (stageIndex > 5) {
-			btnItem_1.onClick.AddListener(() => {
-				btnItem_1.GetComponent<Animation>().Play("Button_Reactor");
-				SetIsItem(ITEM_TYPE.PLUS_BALL, btnItem_1);
+			plusBallButton.onClick.AddListener(() => {
+				plusBallButton.GetComponent<Animation>().Play("Button_Reactor");
+				SetIsItem(ITEM_TYPE.PLUS_BALL, plusBallButton);
 			});
 			
-			btnItem_2.onClick.AddListener(() => {
-				btnItem_2.GetComponent<Animation>().Play("Button_Reactor");
-				SetIsItem(ITEM_TYPE.START_BOMB, btnItem_2);
+			startBombButton.onClick.AddListener(() => {
+				startBombButton.GetComponent<Animation>().Play("Button_Reactor");
+				SetIsItem(ITEM_TYPE.START_BOMB, startBombButton);
 			});
 			
-			btnItem_3.onClick.AddListener(() => {
-				btnItem_3.GetComponent<Animation>().Play("Button_Reactor");
-				SetIsItem(ITEM_TYPE.GUIDE, btnItem_3);
+			guideButton.onClick.AddListener(() => {
+				guideButton.GetComponent<Animation>().Play("Button_Reactor");
+				SetIsItem(ITEM_TYPE.GUIDE, guideButton);
 			});
 		} else {
-			foreach ( Image images in btnItem_1.GetComponentsInChildren<Image>() ) {
-				images.color = Color.gray;
+			foreach ( Image image in plusBallButton.GetComponentsInChildren<Image>() ) {
+				image.color = Color.gray;
 			}
 			
-			foreach ( Image images in btnItem_2.GetComponentsInChildren<Image>() ) {
-				images.color = Color.gray;
+			foreach ( Image image in startBombButton.GetComponentsInChildren<Image>() ) {
+				image.color = Color.gray;
 			}
 			
-			foreach ( Image images in btnItem_3.GetComponentsInChildren<Image>() ) {
-				images.color = Color.gray;
+			foreach ( Image image in guideButton.GetComponentsInChildren<Image>() ) {
+				image.color = Color.gray;
 			}
 
-			btnItem_1.onClick.AddListener(() => {
+			plusBallButton.onClick.AddListener(() => {
 				PopupController.Instance(transform, PopupType.UNPREPARED_START_ITEM);
 			});
 
-			btnItem_2.onClick.AddListener(() => {
+			startBombButton.onClick.AddListener(() => {
 				PopupController.Instance(transform, PopupType.UNPREPARED_START_ITEM);
 			});
 
-			btnItem_3.onClick.AddListener(() => {
+			guideButton.onClick.AddListener(() => {
 				PopupController.Instance(transform, PopupType.UNPREPARED_START_ITEM);
 			});
 		}
@@ -282,14 +282,14 @@ public class StagePanelController : MonoBehaviour
 		if ( type == ITEM_TYPE.PLUS_BALL ) {
 			// Turning an item off is always allowed. Turning it on without stock opens the buy
 			// popup instead and leaves the item off. After buying, the player has to tap again.
-			if ( !_isItem_1 && !UserData.Get.UsePossiblePlusBall() ) {
+			if ( !_isPlusBall && !UserData.Get.UsePossiblePlusBall() ) {
 				PopupController.InstanceBuyItem( transform, ITEM_TYPE.PLUS_BALL, RefreshItemCount, FailedCallBack, CancelCallBack );
 			} else {
-				_isItem_1 = !_isItem_1;
+				_isPlusBall = !_isPlusBall;
 				
-				btn.transform.Find( "Image_Selected" ).gameObject.SetActive( _isItem_1 );
+				btn.transform.Find( "Image_Selected" ).gameObject.SetActive( _isPlusBall );
 
-				if ( _isItem_1 )  {
+				if ( _isPlusBall )  {
 					AudioPlayManager.GetSharedInstance().PlaySFX( SFXType.ITEM_ON );
 					SystemData.Get.SetLanguageByKey(transform.Find("Popup/Text_ItemInfo").GetComponent<Text>(), "StartShop_3ball_Text");
 				} else {
@@ -298,14 +298,14 @@ public class StagePanelController : MonoBehaviour
 				}
 			}
 		} else if ( type == ITEM_TYPE.START_BOMB ) {
-			if ( !_isItem_2 && !UserData.Get.UsePossibleStartBomb() ) {
+			if ( !_isStartBomb && !UserData.Get.UsePossibleStartBomb() ) {
 				PopupController.InstanceBuyItem( transform, ITEM_TYPE.START_BOMB, RefreshItemCount, FailedCallBack, CancelCallBack );
 			} else {
-				_isItem_2 = !_isItem_2;
+				_isStartBomb = !_isStartBomb;
 				
-				btn.transform.Find( "Image_Selected" ).gameObject.SetActive( _isItem_2 );
+				btn.transform.Find( "Image_Selected" ).gameObject.SetActive( _isStartBomb );
 				
-				if ( _isItem_2 )  {
+				if ( _isStartBomb )  {
 					SystemData.Get.SetLanguageByKey(transform.Find("Popup/Text_ItemInfo").GetComponent<Text>(), "StartShop_Boom_Text");
 					AudioPlayManager.GetSharedInstance().PlaySFX( SFXType.ITEM_ON );
 				} else {
@@ -314,14 +314,14 @@ public class StagePanelController : MonoBehaviour
 				}
 			}
 		} else if ( type == ITEM_TYPE.GUIDE ) {
-			if ( !_isItem_3 && !UserData.Get.UsePossibleGuide() ) {
+			if ( !_isGuide && !UserData.Get.UsePossibleGuide() ) {
 				PopupController.InstanceBuyItem( transform, ITEM_TYPE.GUIDE, RefreshItemCount, FailedCallBack, CancelCallBack );
 			} else {
-				_isItem_3 = !_isItem_3;
+				_isGuide = !_isGuide;
 				
-				btn.transform.Find( "Image_Selected" ).gameObject.SetActive( _isItem_3 );
+				btn.transform.Find( "Image_Selected" ).gameObject.SetActive( _isGuide );
 				
-				if ( _isItem_3 )  {
+				if ( _isGuide )  {
 					SystemData.Get.SetLanguageByKey(transform.Find("Popup/Text_ItemInfo").GetComponent<Text>(), "StartShop_Guide_Text");
 					AudioPlayManager.GetSharedInstance().PlaySFX( SFXType.ITEM_ON );
 				} else {
@@ -356,14 +356,14 @@ public class StagePanelController : MonoBehaviour
 	/// turned off if one exists.
 	/// </summary>
 	public void RefreshItemCount() {
-		Button btnItem_1 = gameObject.transform.Find("Popup/START_ITEM_BUBBLE").GetComponent<Button>();
-		SystemData.Get.SetLanguageByString(btnItem_1.transform.Find("Count/Text").GetComponent<Text>(), UserData.Get.GetCountPlusBall().ToString());
+		Button plusBallButton = gameObject.transform.Find("Popup/START_ITEM_BUBBLE").GetComponent<Button>();
+		SystemData.Get.SetLanguageByString(plusBallButton.transform.Find("Count/Text").GetComponent<Text>(), UserData.Get.GetCountPlusBall().ToString());
 
-		Button btnItem_2 = gameObject.transform.Find("Popup/START_ITEM_BOMB").GetComponent<Button>();
-		SystemData.Get.SetLanguageByString(btnItem_2.transform.Find("Count/Text").GetComponent<Text>(), UserData.Get.GetCountStartBomb().ToString());
+		Button startBombButton = gameObject.transform.Find("Popup/START_ITEM_BOMB").GetComponent<Button>();
+		SystemData.Get.SetLanguageByString(startBombButton.transform.Find("Count/Text").GetComponent<Text>(), UserData.Get.GetCountStartBomb().ToString());
 
-		Button btnItem_3 = gameObject.transform.Find("Popup/START_ITEM_GUIDE").GetComponent<Button>();
-		SystemData.Get.SetLanguageByString(btnItem_3.transform.Find("Count/Text").GetComponent<Text>(), UserData.Get.GetCountGuide().ToString());
+		Button guideButton = gameObject.transform.Find("Popup/START_ITEM_GUIDE").GetComponent<Button>();
+		SystemData.Get.SetLanguageByString(guideButton.transform.Find("Count/Text").GetComponent<Text>(), UserData.Get.GetCountGuide().ToString());
 
         if (ProgressController.GetInstance() != null)
         {
@@ -422,7 +422,7 @@ public class StagePanelController : MonoBehaviour
 		// Stage, item choices and the retry flag must be stored before LoadScene, so the game
 		// scene can read them.
 		UserData.Get.SetCurrentStageIndex(_stageIndex);
-		UserData.Get.SetPlayItem(_isItem_1, _isItem_2, _isItem_3);
+		UserData.Get.SetPlayItem(_isPlusBall, _isStartBomb, _isGuide);
 		UserData.Get.SetRetry(false, _stageIndex);
 
 		_isDirection = false;
