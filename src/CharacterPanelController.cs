@@ -10,7 +10,7 @@ public class CharacterPanelController : MonoBehaviour
 
 	private Text _starText;																//스타 갯수 확인 텍스트
 	public List<GameObject> _slotList;													//슬롯리스트
-	private int _seletedItemSlotIndex;													//선택된 아이템슬롯
+	private int _selectedItemSlotIndex;													//선택된 아이템슬롯
 	private float _slotItemTime;														//아이템슬롯 시간체크
 
 	private GameObject _scrollView;														//스크롤뷰
@@ -335,15 +335,15 @@ public class CharacterPanelController : MonoBehaviour
 		// Slot objects are named "Slot1" to "Slot3", so the text after the four-letter prefix is
 		// the 1-based number: "Slot2" gives 2, stored as index 1. The index is kept in a field
 		// because ReceiveItem runs later as an argument-less callback from the get-item popup.
-		_seletedItemSlotIndex = int.Parse(name.Substring(4)) - 1;
+		_selectedItemSlotIndex = int.Parse(name.Substring(4)) - 1;
 
-		CharacterInfo info = UserData.Get.GetCharacterInfo()[UserData.Get.GetUsedCharacter(_seletedItemSlotIndex)];
+		CharacterInfo info = UserData.Get.GetCharacterInfo()[UserData.Get.GetUsedCharacter(_selectedItemSlotIndex)];
 		PopupController.InstanceGetItem(transform, info, ReceiveItem);
 	}
 
 	private void ReceiveItem()
 	{
-		CharacterInfo info = UserData.Get.GetCharacterInfo()[UserData.Get.GetUsedCharacter(_seletedItemSlotIndex)];
+		CharacterInfo info = UserData.Get.GetCharacterInfo()[UserData.Get.GetUsedCharacter(_selectedItemSlotIndex)];
 
 		//무한하트체크
 		if(info.GetItemType() == ITEM_TYPE.UNLIMITE_15 || info.GetItemType() == ITEM_TYPE.UNLIMITE_30  || info.GetItemType() == ITEM_TYPE.UNLIMITE_60)
@@ -374,11 +374,11 @@ public class CharacterPanelController : MonoBehaviour
 		
 		// Collecting always restarts production, counted in hours from now using the character's
 		// time value.
-		UserData.Get.SetSlotTimer(_seletedItemSlotIndex, DateTime.Now.AddHours(info.GetTime()));
+		UserData.Get.SetSlotTimer(_selectedItemSlotIndex, DateTime.Now.AddHours(info.GetTime()));
 		// The waiting branch of RefreshSlotItemTimer never hides ProductItem, so it has to be
 		// turned off here before the refresh, or the collected item would stay visible during the
 		// new countdown.
-		_slotList[_seletedItemSlotIndex].transform.Find("Character/ProductItem").gameObject.SetActive(false);
+		_slotList[_selectedItemSlotIndex].transform.Find("Character/ProductItem").gameObject.SetActive(false);
 		
 		RefreshSlotItemTimer();
 	}
@@ -557,12 +557,12 @@ public class CharacterPanelController : MonoBehaviour
 	/// </summary>
 	public void OpenNekoInfo(CharacterInfo info)
 	{
-		// Kept in a field so OpenSeleted and ChangeNeko, which run later as callbacks, know which
+		// Kept in a field so OpenSelected and ChangeNeko, which run later as callbacks, know which
 		// character was picked. Locked characters get an info popup with no way to place them.
 		_selectedInfo = info;
 		if(UserData.Get.GetCharacter()[info.GetCharacterIndex()] == true)
 		{
-			PopupController.InstanceCharacterInfo(transform, _selectedInfo, OpenSeleted);
+			PopupController.InstanceCharacterInfo(transform, _selectedInfo, OpenSelected);
 		}
 		else
 		{
@@ -574,9 +574,9 @@ public class CharacterPanelController : MonoBehaviour
 	/// <summary>
 	/// 선택 계속
 	/// </summary>
-	private void OpenSeleted()
+	private void OpenSelected()
 	{
-		NLOG.Nlog("ChangeCharacterController", "OpenSeleted", string.Empty);
+		NLOG.Nlog("ChangeCharacterController", "OpenSelected", string.Empty);
 		ChangeCharacterController.Instance(transform, _selectedInfo, ChangeNeko);
 	}
 	

@@ -15,11 +15,11 @@ public class LobbyTutorialController : MonoBehaviour {
 	private RectTransform _textRect;
 	private Text _text;
 
-	private GameObject _charcterButton;
+	private GameObject _characterButton;
 	private GameObject _nekoObject;
 
 	private void Awake() {
-		_charcterButton.GetComponent<Button> ().onClick.AddListener (delegate {
+		_characterButton.GetComponent<Button> ().onClick.AddListener (delegate {
 
 			StartCoroutine(Step_2());
 		});
@@ -37,12 +37,12 @@ public class LobbyTutorialController : MonoBehaviour {
 		_textRect = transform.Find ("Tutorial_SpeachBubble").GetComponent<RectTransform> ();
 		_text = transform.Find ("Tutorial_SpeachBubble/Set/Text").GetComponent<Text> ();
 		_effect = transform.Find ("FingerTouch_Guide").gameObject;
-		_charcterButton = transform.Find ("Button_Neko").gameObject;
+		_characterButton = transform.Find ("Button_Neko").gameObject;
 		_nekoObject = transform.Find ("Neko_Item_New").gameObject;
 
 		_textObject.SetActive (false);
 		_effect.SetActive (false);
-		_charcterButton.SetActive (false);
+		_characterButton.SetActive (false);
 		_nekoObject.SetActive (false);
 
 		gameObject.SetActive (true);
@@ -58,16 +58,16 @@ public class LobbyTutorialController : MonoBehaviour {
 
 		// Copies the world position of the real character menu button so the tutorial button
 		// covers it.
-		_charcterButton.transform.position = MenuSceneController.Get._characterButton.transform.position;
+		_characterButton.transform.position = MenuSceneController.Get._characterButton.transform.position;
 
-		_charcterButton.SetActive (true);
+		_characterButton.SetActive (true);
 
 		_effect.SetActive (true);
-		_effect.transform.position = _charcterButton.transform.position;
+		_effect.transform.position = _characterButton.transform.position;
 	}
 
 	IEnumerator Step_2() {
-		_charcterButton.SetActive (false);
+		_characterButton.SetActive (false);
 
 		MenuSceneController.Get.ProcessBottomMenu (MenuType.CHARACTER);
 

@@ -43,7 +43,7 @@ public class MenuSceneController : MonoBehaviour
     private List<Button> _stageObjectList;
 
     // Fluid
-    private GameObject _floudTouchObj;
+    private GameObject _fluidTouchObj;
     private GameObject _fluidNekoTop;
     private List<GameObject> _fluidNekoList;
     private int gravityScale = 30;
@@ -96,8 +96,8 @@ public class MenuSceneController : MonoBehaviour
 
         _topPanel = _canvasTransform.Find("Panel/Panel_Top").gameObject;
         _bottomPanel = _canvasTransform.Find("Panel/Panel_Bottom").gameObject;
-        _floudTouchObj = _canvasTransform.Find("Panel/NekoShake/TouchObject").gameObject;
-        _floudTouchObj.SetActive(false);
+        _fluidTouchObj = _canvasTransform.Find("Panel/NekoShake/TouchObject").gameObject;
+        _fluidTouchObj.SetActive(false);
 
         _fluidNekoTop = _canvasTransform.Find("Panel/NekoShake/Wall_Top").gameObject;
         if (Constants.IPHONE_X)
@@ -735,7 +735,7 @@ public class MenuSceneController : MonoBehaviour
         // 리뷰
         else if (UserData.Get.GetLastStageIndex() == 9)
         {
-            ReviewController.Instance(transform, OpenAppStroe);
+            ReviewController.Instance(transform, OpenAppStore);
         }
         else if (UserData.Get.GetLastStageIndex() % 15 == 0 && !CheckHiddenCharacterBox())
         {
@@ -1085,18 +1085,18 @@ public class MenuSceneController : MonoBehaviour
         // between.
         if (Input.GetMouseButtonDown(0))
         {
-            _floudTouchObj.gameObject.SetActive(true);
+            _fluidTouchObj.gameObject.SetActive(true);
         }
         else if (Input.GetMouseButtonUp(0))
         {
-            _floudTouchObj.gameObject.SetActive(false);
+            _fluidTouchObj.gameObject.SetActive(false);
         }
-        else if (_floudTouchObj.gameObject.activeInHierarchy)
+        else if (_fluidTouchObj.gameObject.activeInHierarchy)
         {
             // The canvas is laid out 1334 high, so a screen offset from the centre is divided by
             // the screen's height over 1334 to give canvas units.
             float ratio = Screen.height / 1334f;
-            _floudTouchObj.transform.GetComponent<RectTransform>().anchoredPosition = new Vector2((Input.mousePosition.x - Screen.width * 0.5f) / ratio, (Input.mousePosition.y - Screen.height * 0.5f) / ratio);
+            _fluidTouchObj.transform.GetComponent<RectTransform>().anchoredPosition = new Vector2((Input.mousePosition.x - Screen.width * 0.5f) / ratio, (Input.mousePosition.y - Screen.height * 0.5f) / ratio);
         }
     }
 
@@ -1165,7 +1165,7 @@ public class MenuSceneController : MonoBehaviour
         RefreshHeartCount();
     }
 
-    private void OpenAppStroe()
+    private void OpenAppStore()
     {
         Application.OpenURL("https://apps.example/store/apps/details?id=com.example.app");
     }

@@ -64,11 +64,11 @@ public class PopupController : MonoBehaviour
 		popup.transform.GetComponent<RectTransform> ().anchoredPosition3D = Vector3.zero;
 		// The Init methods work through _instance, so it must be assigned before they run.
 		_instance = popup.AddComponent<PopupController> ();
-		_instance.InitDefalut (type);
+		_instance.InitDefault (type);
 		return _instance;
 	}
 
-	public void InitDefalut (PopupType type)
+	public void InitDefault (PopupType type)
 	{
 		// Default button labels are set before the switch so that individual cases can overwrite
 		// them.
@@ -902,10 +902,10 @@ public class PopupController : MonoBehaviour
 			ProcessYesButton ();
 		});
 
-		StartCoroutine (RresentSound ());
+		StartCoroutine (PresentSound ());
 	}
 
-	IEnumerator RresentSound ()
+	IEnumerator PresentSound ()
 	{
 		// GIFT_OPEN has already played at once. GIFT_GET follows 1.5 s later in scaled time.
 		yield return new WaitForSeconds (1.5f);

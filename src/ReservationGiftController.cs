@@ -48,7 +48,7 @@ public class ReservationGiftController : MonoBehaviour
 			MenuSceneController.Get.RefreshHeartTimer();
 
             RefreshReservationButton();
-            ProcessConfitmButton();
+            ProcessConfirmButton();
         });
 
         transform.Find("3M_REWARD_POPUP/Popup/Button_Recieve").GetComponent<Button>().onClick.AddListener(delegate
@@ -59,7 +59,7 @@ public class ReservationGiftController : MonoBehaviour
 			UserData.Get.AddItem(BUY_TYPE.START_GUIDE_X3, 10);
 
             RefreshReservationButton();
-            ProcessConfitmButton();
+            ProcessConfirmButton();
         });
 
         transform.Find("5M_REWARD_POPUP/Popup/Button_Recieve").GetComponent<Button>().onClick.AddListener(delegate
@@ -68,7 +68,7 @@ public class ReservationGiftController : MonoBehaviour
 			UserData.Get.OpenHiddenCharacter(0);
 
             RefreshReservationButton();
-            ProcessConfitmButton();
+            ProcessConfirmButton();
 
 			// Runs after the unlock so the menu reads the updated character data.
 			MenuSceneController.Get.ChangeFluidNeko();
@@ -108,7 +108,7 @@ public class ReservationGiftController : MonoBehaviour
     /// <summary>
     /// Closes all three reward popups, whichever one was open.
     /// </summary>
-    private void ProcessConfitmButton()
+    private void ProcessConfirmButton()
     {
         transform.Find("1M_REWARD_POPUP").gameObject.SetActive(false);
         transform.Find("3M_REWARD_POPUP").gameObject.SetActive(false);

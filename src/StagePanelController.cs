@@ -413,11 +413,11 @@ public class StagePanelController : MonoBehaviour
 
 		yield return new WaitForSeconds(1f);
 
-		GameObject loding = Instantiate(Resources.Load(Constants.LOADING_PATH)) as GameObject;
-		loding.transform.SetParent(MenuSceneController.Get.transform);
-		loding.GetComponent<RectTransform>().localScale = Vector3.one;
-		loding.GetComponent<RectTransform>().sizeDelta = Vector3.zero;
-		loding.GetComponent<RectTransform>().anchoredPosition3D = Vector3.zero;
+		GameObject loading = Instantiate(Resources.Load(Constants.LOADING_PATH)) as GameObject;
+		loading.transform.SetParent(MenuSceneController.Get.transform);
+		loading.GetComponent<RectTransform>().localScale = Vector3.one;
+		loading.GetComponent<RectTransform>().sizeDelta = Vector3.zero;
+		loading.GetComponent<RectTransform>().anchoredPosition3D = Vector3.zero;
 
 		// Stage, item choices and the retry flag must be stored before LoadScene, so the game
 		// scene can read them.
