@@ -369,7 +369,7 @@ public class CharacterPanelController : MonoBehaviour
 		}
 		else
 		{
-			UserData.Get.AddReciveItem(info.GetItemType(), info.GetAmount());
+			UserData.Get.AddReceiveItem(info.GetItemType(), info.GetAmount());
 		}
 		
 		// Collecting always restarts production, counted in hours from now using the character's

@@ -1243,7 +1243,7 @@ public class IngameUIController : MonoBehaviour
 			UserData.Get.GetCurrentStageIndex () == Constants.ITEM_READY_STAGE_1 + 1 &&
 			!DefineManager.Instance ().IsDefine (DefineType.FIRST_ITEM_READY_STAGE_1)) {
 			DefineManager.Instance ().SetDefine (DefineType.FIRST_ITEM_READY_STAGE_1, 1);
-			UserData.Get.AddReciveItem (ITEM_TYPE.RAINBOW_BOMB, 3);
+			UserData.Get.AddReceiveItem (ITEM_TYPE.RAINBOW_BOMB, 3);
 			SystemData.Get.SetLanguageByString (_itemButton [0].GetComponentInChildren<Text> (), UserData.Get.GetRainbowBomb ().ToString ());
 		}
 
@@ -1254,7 +1254,7 @@ public class IngameUIController : MonoBehaviour
 			UserData.Get.GetCurrentStageIndex () == Constants.ITEM_READY_STAGE_2 + 1 &&
 			!DefineManager.Instance ().IsDefine (DefineType.FIRST_ITEM_READY_STAGE_2)) {
 			DefineManager.Instance ().SetDefine (DefineType.FIRST_ITEM_READY_STAGE_2, 1);
-			UserData.Get.AddReciveItem (ITEM_TYPE.WATER_CANNON, 3);
+			UserData.Get.AddReceiveItem (ITEM_TYPE.WATER_CANNON, 3);
 			SystemData.Get.SetLanguageByString (_itemButton [1].GetComponentInChildren<Text> (), UserData.Get.GetWaterCannon ().ToString ());
 		}
 
@@ -1265,7 +1265,7 @@ public class IngameUIController : MonoBehaviour
 			UserData.Get.GetCurrentStageIndex () == Constants.ITEM_READY_STAGE_3 + 1 &&
 			!DefineManager.Instance ().IsDefine (DefineType.FIRST_ITEM_READY_STAGE_3)) {
 			DefineManager.Instance ().SetDefine (DefineType.FIRST_ITEM_READY_STAGE_3, 1);
-			UserData.Get.AddReciveItem (ITEM_TYPE.COLOR_BOMB, 3);
+			UserData.Get.AddReceiveItem (ITEM_TYPE.COLOR_BOMB, 3);
 			SystemData.Get.SetLanguageByString (_itemButton [2].GetComponentInChildren<Text> (), UserData.Get.GetColorBomb ().ToString ());
 		}
 	}

@@ -482,7 +482,7 @@ public class PopupController : MonoBehaviour
 		NLOG.Nlog (GetType ().Name, "ProcessPlayAD", "FinishAd");
 		// FinishAd grants the reward and raises the per-type ad count, but it leaves the popup
 		// open and the music muted. CloseAd closes the popup and restores the music.
-		UserData.Get.AddReciveItem (_presentType.GetItemType (), _presentType.GetAmount ());
+		UserData.Get.AddReceiveItem (_presentType.GetItemType (), _presentType.GetAmount ());
 
 		if (_adType == ITEM_TYPE.PLUS_BALL) {
 			UserData.Get.AddPlusBallAdCount ();

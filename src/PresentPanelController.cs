@@ -145,7 +145,7 @@ public class PresentPanelController : MonoBehaviour
         MenuSceneController.Get.RefreshAdNotiCount();
 
         _presentType = UserData.Get.GetPresentItem();
-        UserData.Get.AddReciveItem(_presentType.GetItemType(), _presentType.GetAmount());
+        UserData.Get.AddReceiveItem(_presentType.GetItemType(), _presentType.GetAmount());
 
         // Only the Button component is re-enabled here. Whether a box can be clicked is still
         // decided by interactable, which UpdatePresentCount sets.

@@ -43,7 +43,7 @@ public class ReservationGiftController : MonoBehaviour
         transform.Find("1M_REWARD_POPUP/Popup/Button_Recieve").GetComponent<Button>().onClick.AddListener(delegate
         {
             UserData.Get.SetTvItem(1);
-			UserData.Get.AddReciveItem(ITEM_TYPE.UNLIMITE_30, 1);
+			UserData.Get.AddReceiveItem(ITEM_TYPE.UNLIMITE_30, 1);
             
 			MenuSceneController.Get.RefreshHeartTimer();
 
@@ -77,7 +77,7 @@ public class ReservationGiftController : MonoBehaviour
 
     public void RefreshReservationButton()
     {
-        if (UserData.Get.IsTVITem1() == false)
+        if (UserData.Get.IsTVItem1() == false)
         {
             transform.Find("1M").gameObject.SetActive(true);
         }
@@ -86,7 +86,7 @@ public class ReservationGiftController : MonoBehaviour
             transform.Find("1M").gameObject.SetActive(false);
         }
 
-        if (UserData.Get.IsTVITem2() == false)
+        if (UserData.Get.IsTVItem2() == false)
         {
             transform.Find("3M").gameObject.SetActive(true);
         }
@@ -95,7 +95,7 @@ public class ReservationGiftController : MonoBehaviour
             transform.Find("3M").gameObject.SetActive(false);
         }
 
-        if (UserData.Get.IsTVITem3() == false)
+        if (UserData.Get.IsTVItem3() == false)
         {
             transform.Find("5M").gameObject.SetActive(true);
         }

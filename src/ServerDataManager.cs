@@ -29,7 +29,7 @@ public class ServerDataManager
 
     public void InitServerDataManager()
     {
-        string userId = UserData.Get.GetUSerId();
+        string userId = UserData.Get.GetUserId();
 
         if (userId == "Null")
         {
@@ -168,9 +168,9 @@ public class ServerDataManager
         status.slot_1 = userData.GetUsedCharacter(0);
         status.slot_2 = userData.GetUsedCharacter(1);
         status.slot_3 = userData.GetUsedCharacter(2);
-        status.earlyHeart = userData.IsTVITem1();
-        status.earlyItem = userData.IsTVITem2();
-        status.earlyCat = userData.IsTVITem3();
+        status.earlyHeart = userData.IsTVItem1();
+        status.earlyItem = userData.IsTVItem2();
+        status.earlyCat = userData.IsTVItem3();
         // The stored value, as SetPlayerStatus writes it (GetFirstPayment only asks whether the key exists).
         status.purchased = PlayerPrefs.GetInt(DefineType.FIRST_PAYMENT.ToString(), 0) == 1;
         status.addColorBomb = userData.GetPlayerData().IsAddColorBomb;

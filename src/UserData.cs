@@ -205,13 +205,13 @@ public class UserData : MonoBehaviour {
     
     public bool IsUserId()
     {
-        // The text "Null" counts as no id, matching the fallback that GetUSerId returns.
+        // The text "Null" counts as no id, matching the fallback that GetUserId returns.
         if (string.IsNullOrEmpty(_userId) || _userId == "Null")
             return false;
         else return true;
     }
 
-    public string GetUSerId()
+    public string GetUserId()
     {
         // Reads the stored id rather than _userId.
         if (DefineManager.Instance().IsDefine(DefineType.USER_ID))
@@ -1399,7 +1399,7 @@ public class UserData : MonoBehaviour {
         Save();
     }
 
-    public void AddReciveItem(ITEM_TYPE type, int amount)
+    public void AddReceiveItem(ITEM_TYPE type, int amount)
     {
         switch (type)
         {
@@ -1662,17 +1662,17 @@ public class UserData : MonoBehaviour {
 
         return _playerState.IsReservationDate;
     }
-    public bool IsTVITem1()
+    public bool IsTVItem1()
     {
         return _playerState.TV_Item1;
     }
 
-    public bool IsTVITem2()
+    public bool IsTVItem2()
     {
         return _playerState.TV_Item2;
     }
 
-    public bool IsTVITem3()
+    public bool IsTVItem3()
     {
         return _playerState.TV_Item3;
     }

@@ -221,7 +221,7 @@ public class BoardRulesTests : StageHarness
     [Fact]
     public void AWaterBombLeavesAloneTheDustNextToTheLastShotsBubble()
     {
-        UserData.Get.AddReciveItem(ITEM_TYPE.WATER_CANNON, 1);
+        UserData.Get.AddReceiveItem(ITEM_TYPE.WATER_CANNON, 1);
         Open(7);
         Lay(BUBBLE_TYPE.BLUE, (8, 8, BUBBLE_TYPE.GREEN), (6, 8, BUBBLE_TYPE.GREEN), (7, 7, BUBBLE_TYPE.BUCHAIKU), (9, 7, BUBBLE_TYPE.NINJA_BAMBOO),
             (14, 8, BUBBLE_TYPE.YELLOW));

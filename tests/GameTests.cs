@@ -198,7 +198,7 @@ public class GameTests : StageHarness
     public void TheItemButtonsLoadRainbowWaterAndColourBombsAndOpenTheShopWhenNoneAreLeft()
     {
         foreach (ITEM_TYPE item in new[] { ITEM_TYPE.RAINBOW_BOMB, ITEM_TYPE.WATER_CANNON, ITEM_TYPE.COLOR_BOMB })
-            UserData.Get.AddReciveItem(item, 1);
+            UserData.Get.AddReceiveItem(item, 1);
         Open(7);
         Lay(BUBBLE_TYPE.YELLOW, (6, 8, BUBBLE_TYPE.RED), (8, 8, BUBBLE_TYPE.RED), (10, 8, BUBBLE_TYPE.BLUE), (14, 8, BUBBLE_TYPE.GREEN));
         Assert.True(Tap("Canvas/_itemButton/0"));
@@ -318,7 +318,7 @@ public class GameTests : StageHarness
     [Fact]
     public void OutOfShotsAPlusFiveItemContinuesWithFiveShotsAndTheBackKeyLeavesTheTakenOffer()
     {
-        UserData.Get.AddReciveItem(ITEM_TYPE.PLUS_BALL_5, 1);
+        UserData.Get.AddReceiveItem(ITEM_TYPE.PLUS_BALL_5, 1);
         Open(7);
         Lay(null, (9, 7, BUBBLE_TYPE.BLUE));
         ShootUntil(() => Text("Canvas/_continueView/Popup/Text_Title") == "Continue");
