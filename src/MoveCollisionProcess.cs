@@ -1281,7 +1281,7 @@ public class MoveCollisionProcess : MonoBehaviour {
         });
     }
 
-    private void ProcessDestoryAfterProcess(List<Bubble> beeList, List<Bubble> matchingList, List<Bubble> dropList, List<Bubble> extraNinjaList, List<Bubble> emptyList)
+    private void ProcessDestroyAfterProcess(List<Bubble> beeList, List<Bubble> matchingList, List<Bubble> dropList, List<Bubble> extraNinjaList, List<Bubble> emptyList)
     {
         BoardUnit[,] board = PlayManager.GetSharedInstance().GetBoardController().GetBoardArray();
 
@@ -1352,11 +1352,11 @@ public class MoveCollisionProcess : MonoBehaviour {
 
         for(var i = 0; i < ninjaTarget.Count; i++)
         {
-            NLOG.Nlog("MoveCollisionProcess", "ProcessDestoryAfterProcess", "ninjatarget : "+ninjaTarget[i].name);
+            NLOG.Nlog("MoveCollisionProcess", "ProcessDestroyAfterProcess", "ninjatarget : "+ninjaTarget[i].name);
         }
         for(var i = 0; i < beeTarget.Count; i++)
         {
-            NLOG.Nlog("MoveCollisionProcess", "ProcessDestoryAfterProcess", "beeTarget : "+beeTarget[i].name);
+            NLOG.Nlog("MoveCollisionProcess", "ProcessDestroyAfterProcess", "beeTarget : "+beeTarget[i].name);
         }
         
     }

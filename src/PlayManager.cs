@@ -560,7 +560,7 @@ public class PlayManager : MonoBehaviour {
 		return WALL_RIGHT;
 	}
 
-	public float GetWallTOP() {
+	public float GetWallTop() {
 		return WALL_TOP;
 	}
 
