@@ -250,7 +250,7 @@ public class MenuSceneController : MonoBehaviour
         {
             if (i < UserData.Get.GetCharacter().Count && UserData.Get.GetCharacter()[i])
             {
-                GameObject ani = Instantiate(MenuSpriteManager.GetSharedInstance().FluidAnimationNekoObject[i]) as GameObject;
+                GameObject ani = Instantiate(MenuSpriteManager.GetSharedInstance().FluidAnimationNekoObject[i]);
                 ani.transform.SetParent(transform.Find("Panel/NekoShake"));
                 ani.GetComponent<RectTransform>().localScale = new Vector3(100f, 100f);
                 ani.name = "FluidNeko_Ani_" + i;
@@ -263,7 +263,7 @@ public class MenuSceneController : MonoBehaviour
             else
             {
                 // The int overload of Range excludes 25, giving indices 0 to 24.
-                GameObject ani = Instantiate(MenuSpriteManager.GetSharedInstance().FluidAnimationDefaultNekoObject[UnityEngine.Random.Range(0, 25)]) as GameObject;
+                GameObject ani = Instantiate(MenuSpriteManager.GetSharedInstance().FluidAnimationDefaultNekoObject[UnityEngine.Random.Range(0, 25)]);
                 ani.transform.SetParent(transform.Find("Panel/NekoShake"));
                 ani.GetComponent<RectTransform>().localScale = new Vector3(100f, 100f);
                 ani.name = "Default_FluidNeko_Ani_" + i;
@@ -802,7 +802,7 @@ public class MenuSceneController : MonoBehaviour
         int index = UserData.Get.GetLastStageIndex() / 15;
         GameObject oldFluidNeko = _fluidNekoList[index + 1];
         Destroy(oldFluidNeko);
-        _fluidNekoList[index + 1] = Instantiate(MenuSpriteManager.GetSharedInstance().FluidAnimationNekoObject[index + 1]) as GameObject;
+        _fluidNekoList[index + 1] = Instantiate(MenuSpriteManager.GetSharedInstance().FluidAnimationNekoObject[index + 1]);
         _fluidNekoList[index + 1].transform.SetParent(transform.Find("Panel/NekoShake"));
         _fluidNekoList[index + 1].GetComponent<RectTransform>().localScale = new Vector3(100f, 100f);
         _fluidNekoList[index + 1].name = "FluidNeko_Ani_" + (index + 1);
@@ -826,7 +826,7 @@ public class MenuSceneController : MonoBehaviour
         NLOG.Nlog("MenuSceneController", "ChangeFluidNeko", string.Empty);
         GameObject oldFluidNeko = _fluidNekoList[0];
         Destroy(oldFluidNeko);
-        _fluidNekoList[0] = Instantiate(MenuSpriteManager.GetSharedInstance().FluidAnimationNekoObject[0]) as GameObject;
+        _fluidNekoList[0] = Instantiate(MenuSpriteManager.GetSharedInstance().FluidAnimationNekoObject[0]);
         _fluidNekoList[0].transform.SetParent(transform.Find("Panel/NekoShake"));
         _fluidNekoList[0].GetComponent<RectTransform>().localScale = new Vector3(100f, 100f);
         _fluidNekoList[0].name = "FluidNeko_Ani_" + 0;
