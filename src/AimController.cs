@@ -65,7 +65,7 @@ public class AimController : MonoBehaviour
         Sprite dotTexture = _dotTexture[0];
         Sprite destinationTexture = _destinationTexture[0];
         
-        if(bubble != null && (int)bubble.GetBubbleType() < (int)BUBBLE_TYPE.RANDOM)
+        if(bubble != null && bubble.GetBubbleType() < BUBBLE_TYPE.RANDOM)
         {
             dotTexture = _dotTexture[(int)bubble.GetBubbleType()];
             destinationTexture = _destinationTexture[(int)bubble.GetBubbleType()];
@@ -161,9 +161,9 @@ public class AimController : MonoBehaviour
                             // match the plain colour found by subtracting MISSILE_LEFT. Types from
                             // NORMAL_MISSILE_LEFT to PUZZLE_28 match their own type or the colour
                             // offset from NORMAL_MISSILE_LEFT.
-                            if( ((int)bubble.GetBubbleType() < (int)BUBBLE_TYPE.RANDOM && bubble.GetBubbleType() == list[i].GetBubbleType())
-                                || ((int)bubble.GetBubbleType() > (int)BUBBLE_TYPE.SKILL_BOMB && (int)bubble.GetBubbleType() < (int)BUBBLE_TYPE.INGAME_ITEM_RAINBOW &&(int)bubble.GetBubbleType()-(int)BUBBLE_TYPE.MISSILE_LEFT == (int)list[i].GetBubbleType())
-                                || ((int)bubble.GetBubbleType() >= (int)BUBBLE_TYPE.NORMAL_MISSILE_LEFT && (int)bubble.GetBubbleType() <= (int)BUBBLE_TYPE.PUZZLE_28 && (bubble.GetBubbleType() == list[i].GetBubbleType() || (int)bubble.GetBubbleType()-(int)BUBBLE_TYPE.NORMAL_MISSILE_LEFT == (int)list[i].GetBubbleType()))
+                            if( (bubble.GetBubbleType() < BUBBLE_TYPE.RANDOM && bubble.GetBubbleType() == list[i].GetBubbleType())
+                                || (bubble.GetBubbleType() > BUBBLE_TYPE.SKILL_BOMB && bubble.GetBubbleType() < BUBBLE_TYPE.INGAME_ITEM_RAINBOW &&(int)bubble.GetBubbleType()-(int)BUBBLE_TYPE.MISSILE_LEFT == (int)list[i].GetBubbleType())
+                                || (bubble.GetBubbleType() >= BUBBLE_TYPE.NORMAL_MISSILE_LEFT && bubble.GetBubbleType() <= BUBBLE_TYPE.PUZZLE_28 && (bubble.GetBubbleType() == list[i].GetBubbleType() || (int)bubble.GetBubbleType()-(int)BUBBLE_TYPE.NORMAL_MISSILE_LEFT == (int)list[i].GetBubbleType()))
                             )
                             {
                                 select.Add(list[i]);   

@@ -256,7 +256,7 @@ public class BoardController : MonoBehaviour {
 				obj.GetComponent<SpriteRenderer> ().enabled = false;
 				GameObject question = Instantiate (_questionNeko, obj.transform);
 				_questionBoxNeko = question.GetComponent<QuestionBoxNeko> ();
-			} else if ((int)type >= (int)BUBBLE_TYPE.SAMESAME_1 && (int)type <= (int)BUBBLE_TYPE.SAMESAME_5) {
+			} else if (type >= BUBBLE_TYPE.SAMESAME_1 && type <= BUBBLE_TYPE.SAMESAME_5) {
 				// Reported once per device. The PlayerPrefs key is set right after the report,
 				// whatever its result.
 				if (Application.platform == RuntimePlatform.Android && Social.localUser.authenticated && !PlayerPrefs.HasKey (Constants.ACHIEVEMENTS_7)) {

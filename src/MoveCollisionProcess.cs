@@ -516,7 +516,7 @@ public class MoveCollisionProcess : MonoBehaviour {
     private List<Vector3> FindBeePositions(List<Bubble> matchingList)
     {
         // Bees are the types from BONUS_BLUE up to, but not including, CLOUD.
-        List<Bubble> beeList = matchingList.FindAll(bb => (int)bb.GetBubbleType() >= (int)BUBBLE_TYPE.BONUS_BLUE && (int)bb.GetBubbleType() < (int)BUBBLE_TYPE.CLOUD);
+        List<Bubble> beeList = matchingList.FindAll(bb => bb.GetBubbleType() >= BUBBLE_TYPE.BONUS_BLUE && bb.GetBubbleType() < BUBBLE_TYPE.CLOUD);
 
         List<Vector3> list = new List<Vector3>();
         for(var i = 0; i < beeList.Count; i++)
@@ -528,7 +528,7 @@ public class MoveCollisionProcess : MonoBehaviour {
 
     private List<Bubble> FindBee(List<Bubble> matchingList)
     {
-        return matchingList.FindAll(bb => (int)bb.GetBubbleType() >= (int)BUBBLE_TYPE.BONUS_BLUE && (int)bb.GetBubbleType() < (int)BUBBLE_TYPE.CLOUD);
+        return matchingList.FindAll(bb => bb.GetBubbleType() >= BUBBLE_TYPE.BONUS_BLUE && bb.GetBubbleType() < BUBBLE_TYPE.CLOUD);
     }
 
     /// <summary>
